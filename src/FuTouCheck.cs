@@ -25,7 +25,7 @@ public class FuTouCheck : Check
         angleSpeed = Random.Range(1f, 5f);
         // userdata must be a Vector3 throw direction; the cast throws if it is not. The start
         // velocity is then bent by gravity g.
-        speed = baseSpeed * (Vector3)userdata * attackObj.weapon.Speed*player.GetAttributeFieldValue("Speed");
+        speed = baseSpeed * (Vector3)userdata * attackObj.weapon.Speed*player.GetAttributeFieldValue("BulletSpeed");
         this.collider2D.enabled = true;
 
     }

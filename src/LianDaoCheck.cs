@@ -23,7 +23,6 @@ public class LianDaoCheck : Check
         dir = new Vector3(Mathf.Sin(angle * Mathf.Deg2Rad), Mathf.Cos(angle * Mathf.Deg2Rad), 0);
         count = attackObj.weapon.Penetration;
         this.collider2D.enabled = true;
-        // This uses the "BulletSpeed" attribute, while the other projectiles here use "Speed".
         speed = baseSpeed * attackObj.weapon.Speed*player.GetAttributeFieldValue("BulletSpeed");
         m_transform.localScale = Vector3.one * attackObj.weapon.Area*player.GetAttributeFieldValue("Area");
     }

@@ -25,7 +25,7 @@ public class ShengJingCheck : Check
     {
         base.Init(attackObj, userdata);
         hitObjs.Clear();
-        speed = baseSpeed * attackObj.weapon.Speed*player.GetAttributeFieldValue("Speed");
+        speed = baseSpeed * attackObj.weapon.Speed*player.GetAttributeFieldValue("BulletSpeed");
         radius = baseRadius * attackObj.weapon.Area*player.GetAttributeFieldValue("Area");
         playerTrans = player.GetRoot();
         m_transform.position = playerTrans.position;

@@ -27,7 +27,7 @@ public class ShiZiJiaCheck : Check
         m_transform.localEulerAngles = new Vector3(0, 0, Random.Range(-180, 180));
         //移动speed
         Vector3 dir = ((Vector3)userdata).normalized;
-        speed = baseSpeed * dir * attackObj.weapon.Speed*player.GetAttributeFieldValue("Speed");
+        speed = baseSpeed * dir * attackObj.weapon.Speed*player.GetAttributeFieldValue("BulletSpeed");
         // v is the opposite unit direction; with a negative acceleration, v*acceleration points
         // forward.
         v = -dir;

@@ -37,7 +37,7 @@ public class ZhuiZongQiCheck : Check
         // and the projectile stays still.
         dir = ((Vector3)userdata).normalized;
         collider2D.enabled = true;
-        speed = baseSpeed * attackObj.weapon.Speed * player.GetAttributeFieldValue("Speed");
+        speed = baseSpeed * attackObj.weapon.Speed * player.GetAttributeFieldValue("BulletSpeed");
     }
 
     public override void OnUpdate(float elapseSeconds, float realElapseSeconds)

@@ -44,6 +44,8 @@ namespace MelneTec
             DontDestroyOnLoad(gameObject);
 
             _params = new Dictionary<string, string>();
+            Application.logMessageReceived += OnLogMessageReceived;
+            AppDomain.CurrentDomain.UnhandledException += OnUncaughtExceptionHandler;
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GameFramework.DataTable;
 using GameFramework.Resource;
-using TelroDor.Common;
 using MelneTec;
 using LitJson;
 using Newtonsoft.Json;
@@ -846,25 +845,22 @@ namespace TelroDor
                     noMaxLevel[i].AddToolWeight = noMaxLevel[i].ToolWeight + noMaxLevel[i - 1].AddToolWeight;
                 }
             }
-            // Random.Range with ints excludes the max, so the last entry is never chosen and the
-            // pick starts at the first cumulative weight. With weights 10, 20, 30 the totals are
-            // 10, 30, 60 and the threshold falls in 10..59, so the entries weighted 10 and 20 are
-            // the only ones that can come out.
-            int threshold = UnityEngine.Random.Range(noMaxLevel[0].AddToolWeight, noMaxLevel[noMaxLevel.Count - 1].AddToolWeight);
-            // Scans from the end and returns the last entry whose cumulative weight is at or below
-            // the threshold. The level is then raised by one, so a drawn level-1 weapon comes back
-            // at level 2.
-            for (int i = noMaxLevel.Count - 1; i >= 0; i--)
+            // Random.Range with ints excludes the max. With weights 10, 20, 30 the totals are
+            // 10, 30, 60 and the threshold falls in 0..59, so each entry comes out by its weight.
+            int threshold = UnityEngine.Random.Range(0, noMaxLevel[noMaxLevel.Count - 1].AddToolWeight);
+            // Returns the first entry whose cumulative weight is above the threshold. The level is
+            // then raised by one, so a drawn level-1 weapon comes back at level 2.
+            for (int i = 0; i < noMaxLevel.Count; i++)
             {
-                if (threshold >= noMaxLevel[i].AddToolWeight)
+                if (threshold < noMaxLevel[i].AddToolWeight)
                 {
                     noMaxLevel[i].ToolLevel++;
 
                     return noMaxLevel[i];
                 }
             }
-            // Reached only when the threshold is below the first running total, which the range
-            // above does not allow unless weights are negative.
+            // Reached only when no running total is above the threshold, which the range above
+            // does not allow unless weights are negative.
             return new ToolData();
         }
 

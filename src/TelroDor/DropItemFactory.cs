@@ -107,9 +107,9 @@ namespace TelroDor
         /// </summary>
         private static int GetTools(Dictionary<int, bool> rewards)
         {
-            // Reads the player's current Lucky attribute on every call.
+            // Reads the player's current Luck attribute on every call.
             float lucky = ((ProcedureMain)GameEntry.Procedure.CurrentProcedure).GetGame().GetScene().GetPlayer()
-                .GetAttributeFieldValue("Lucky");
+                .GetAttributeFieldValue("Luck");
 
             var table = GameEntry.DataTable.GetDataTable<TBItemBase>();
             var temp = new List<DropData>();
@@ -152,13 +152,13 @@ namespace TelroDor
                 }
             }
 
-            // The roll runs from the first total to the last, with the last value excluded by int
+            // The roll runs from 0 to the last total, with the last value excluded by int
             // Random.Range. With totals 10/30/60, rolls 10..29 pick the second entry. An empty
             // rewards set makes temp[0] throw.
-            int randomNum = Random.Range(temp[0].Rarity, temp[temp.Count - 1].Rarity);
+            int randomNum = Random.Range(0, temp[temp.Count - 1].Rarity);
             for (int i = 0; i < temp.Count; i++)
             {
-                if (randomNum <= temp[i].Rarity)
+                if (randomNum < temp[i].Rarity)
                 {
                     return temp[i].ID;
                 }

@@ -125,7 +125,7 @@ namespace TelroDor
         /// Plays an audio row from TBAudio. Looping sounds follow the music setting, and one-shots
         /// follow the sound-effect setting. Returns -1 when the matching setting is off.
         /// </summary>
-        public static int PlaySound(string Hierarchy, int id,bool isLoop)
+        public static int PlaySound(string Hierarchy, int id,bool isLoop = false)
         {
             if (isLoop)
             {

@@ -2,7 +2,6 @@ using DG.Tweening;
 using GameFramework.Event;
 using MelneTec;
 using Newtonsoft.Json;
-using SerializationEntity.NoSql;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using GameFramework.Event;
+using MelneTec;
 using GameFramework.Resource;
 using System.Collections.Generic;
 using UnityEngine;

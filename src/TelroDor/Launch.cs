@@ -179,6 +179,8 @@ namespace TelroDor
             }
             QuitBtn.onClick.AddListener(OnClickQuit);
             ContinueBtn.onClick.AddListener(OnClickContinue);
+            MusicBtn.onClick.AddListener(OnClickMusic);
+            EffectBtn.onClick.AddListener(OnClickEffect);
             _skills = new List<SkillShow>();
         }
         protected override void OnOpen(object userData)
@@ -294,7 +296,7 @@ namespace TelroDor
                 // assigns.
                 LoadInfo.Node.transform.localScale = LoadInfo.Double;
                 // Only the pause panel adds loaded sprites to the shared LoadedImage cache, keyed
-                // by LoadContent.Name. LoadImage here never sets Name.
+                // by LoadContent.Name.
                 if (!Global.Instance.LoadedImage.ContainsKey(LoadInfo.Name))
                 {
                     Global.Instance.LoadedImage.Add(LoadInfo.Name, tempSprite);
@@ -487,6 +489,7 @@ namespace TelroDor
             {
                 LoadContent info = new LoadContent();
                 info.Node = node;
+                info.Name = resourceName;
                 GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath), _loadAssetCallbacks, info);
             }
         }

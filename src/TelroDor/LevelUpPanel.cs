@@ -1153,14 +1153,20 @@ namespace TelroDor
                 float price = 1 + 0.3f * qualityIndex - 1 / _player.GetAttributeFieldValue("Luck");
                 if (random < price)
                 {
-                    // Random.Range with int bounds excludes the maximum. The loop picks the
-                    // highest index whose weight is at or below the roll, and defaults to index 0.
-                    int weight = UnityEngine.Random.Range(tools[0].ToolWeight, tools[tools.Count - 1].ToolWeight);
+                    // tools holds raw weights: the roll runs over their sum, and the loop picks the
+                    // entry whose share holds the roll, defaulting to index 0.
+                    int total = 0;
+                    for (int i = 0; i < tools.Count; i++)
+                    {
+                        total += tools[i].ToolWeight;
+                    }
+                    int weight = UnityEngine.Random.Range(0, total);
                     int id = 0;
                     int index = 0;
-                    for (int i = tools.Count - 1; i >= 0; i--)
+                    for (int i = 0; i < tools.Count; i++)
                     {
-                        if (weight >= tools[i].ToolWeight)
+                        weight -= tools[i].ToolWeight;
+                        if (weight < 0)
                         {
                             index = i;
                             id = tools[i].ID;
@@ -1207,13 +1213,12 @@ namespace TelroDor
                 _chickenAndGold.Clear();
             }
             int id = 0;
-            // For example, with totals of 3, 8 and 10, a roll is drawn from 3 to 9. A roll of 3 to
-            // 7 picks the first entry and 8 or 9 picks the second, while the last entry is reached
-            // only when it is the only entry.
-            int weight = UnityEngine.Random.Range(toolWeight[0].ToolWeight, toolWeight[toolWeight.Count - 1].ToolWeight);
-            for (int i = toolWeight.Count - 1; i >= 0; i--)
+            // For example, with totals of 3, 8 and 10, a roll is drawn from 0 to 9. A roll of 0 to
+            // 2 picks the first entry, 3 to 7 the second and 8 or 9 the last.
+            int weight = UnityEngine.Random.Range(0, toolWeight[toolWeight.Count - 1].ToolWeight);
+            for (int i = 0; i < toolWeight.Count; i++)
             {
-                if (weight >= toolWeight[i].ToolWeight)
+                if (weight < toolWeight[i].ToolWeight)
                 {
                     id = toolWeight[i].ID;
                     break;

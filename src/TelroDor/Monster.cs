@@ -389,7 +389,7 @@ namespace TelroDor
             var pos = _hpPoint != null ? _hpPoint.position : GetRoot().position;
             // The popup shows the damage negated and rounded. For example, 12.6 damage shows as
             // -13.
-            GameEntry.Event.Fire(this, HpChangeEvent.Create(pos, Mathf.RoundToInt(-damage), isCrit));
+            GameEntry.Event.Fire(this, HpChangeEvent.Create(pos, Mathf.RoundToInt(-damage), isCrit, false));
             if (Hp <= 0f)
             {
                 // Hp is clamped at 0. Death runs each time Hp falls to 0 or below, so it runs

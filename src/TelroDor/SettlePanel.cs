@@ -76,9 +76,9 @@ namespace TelroDor
             int hardIndex = _game.HardIndex;
             TBStageBase rowStage = GameEntry.DataTable.GetDataTable<TBStageBase>().GetDataRow(sceneId);
             // Unlocks the next difficulty only if one exists and the run lasted over 1200
-            // game-time units, which is 20 minutes if GameTime counts seconds. With LevelDesign
-            // length 3, indexes 0 and 1 can unlock 1 and 2, and index 2 unlocks nothing.
-            if (hardIndex+1 < rowStage.LevelDesign.Length && _game.GetScene().GameTime > 1200)
+            // game-time units, which is 20 minutes if GameTime counts seconds. With 3 LevelDesign
+            // entries, indexes 0 and 1 can unlock 1 and 2, and index 2 unlocks nothing.
+            if (hardIndex+1 < rowStage.LevelDesign.Split('|').Length && _game.GetScene().GameTime > 1200)
             {
                 hardIndex++;
                 Global.Instance.AddSceneDifficulities(sceneId, hardIndex);

@@ -261,16 +261,8 @@ namespace TelroDor
                 _chooseMessage.MaxEntity.SetActive(false);
                 _chooseMessage.LevelUpBtn.gameObject.SetActive(true);
                 string cost = "";
-                // Levels 0 and 1 both read Cost[0]. Level n reads Cost[n-1], so "100|200|300"
-                // charges 100, 100 and 200, and Cost[2] is never used.
-                if (mess.Level == 0)
-                {
-                    cost = mess.Cost[0];
-                }
-                else
-                {
-                    cost = mess.Cost[mess.Level - 1];
-                }
+                // Level n buys level n+1 at Cost[n], so "100|200|300" charges 100, 200 and 300.
+                cost = mess.Cost[mess.Level];
                 _chooseMessage.GoldText.text = cost;
                 // Listeners are always removed first so the button never stacks handlers or keeps
                 // an old price. If gold is short, the button stays visible but does nothing.
@@ -289,7 +281,7 @@ namespace TelroDor
         }
 
         /// <summary>
-        /// Sets each item's affordable marker using the same price rule as Refreshinf. At max level
+        /// Sets each item's affordable marker from Cost[Level-1] (Cost[0] at level 0). At max level
         /// Cost[Level-1] is still a valid index.
         /// </summary>
         public void RefreshLevelUp()

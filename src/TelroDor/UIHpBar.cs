@@ -105,7 +105,7 @@ namespace TelroDor
             Vector2 screenpos = RectTransformUtility.WorldToScreenPoint(_mainCamera, worldPos);
             Vector2 localpos;
             // Hits whose point cannot be placed in the form's rectangle are not shown.
-            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, screenpos, UICamera, out localpos))
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, screenpos, _UICamere, out localpos))
             {
                 return;
             }

@@ -528,6 +528,7 @@ namespace TelroDor
         {
           
             NowGameData.Instance.Level = _level;
+            _player.Level = _level;
 
             Level.text = _level.ToString();
         }

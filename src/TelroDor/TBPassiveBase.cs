@@ -1,0 +1,103 @@
+using System.Globalization;
+using System.IO;
+using System.Text;
+using GameFramework;
+using UnityGameFramework.Runtime;
+
+namespace TelroDor
+{
+    /// <summary>
+    /// A hero passive that grows an attribute with the hero level.
+    /// </summary>
+    public class TBPassiveBase : DataRowBase
+    {
+        private int m_Id = 0;
+
+        /// <summary>
+        /// 获取 ID。
+        /// </summary>
+        public override int Id
+        {
+            get
+            {
+                return m_Id;
+            }
+        }
+
+        /// <summary>
+        /// string PlayerAttribute property name that the passive sets.
+        /// </summary>
+        public string AttributeMod { get; private set; }
+
+        /// <summary>
+        /// int Level after which the passive starts.
+        /// </summary>
+        public int StartLevel { get; private set; }
+
+        /// <summary>
+        /// int Levels per step.
+        /// </summary>
+        public int LevelInterval { get; private set; }
+
+        /// <summary>
+        /// float Bonus per step.
+        /// </summary>
+        public float AttributeNum { get; private set; }
+
+        /// <summary>
+        /// float Bonus cap.
+        /// </summary>
+        public float MaxNum { get; private set; }
+
+        /// <summary>
+        /// Text rows skip column 0, then read the ID and the fields in declaration order.
+        /// </summary>
+        public override bool ParseDataRow(string dataRowString, object userData)
+        {
+            string[] columnStrings = dataRowString.Split(DataTableExtension.DataSplitSeparators);
+            for (int i = 0; i < columnStrings.Length; i++)
+            {
+                columnStrings[i] = columnStrings[i].Trim(DataTableExtension.DataTrimSeparators);
+            }
+
+            int index = 0;
+            index++;
+            m_Id = int.Parse(columnStrings[index++]);
+            AttributeMod = columnStrings[index++];
+            StartLevel = int.Parse(columnStrings[index++]);
+            LevelInterval = int.Parse(columnStrings[index++]);
+            AttributeNum = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
+            MaxNum = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
+
+            GeneratePropertyArray();
+            return true;
+        }
+
+        /// <summary>
+        /// Binary rows have no skipped column: ints are 7-bit encoded, strings length-prefixed
+        /// UTF-8, in the same order as the text form.
+        /// </summary>
+        public override bool ParseDataRow(byte[] dataRowBytes, int startIndex, int length, object userData)
+        {
+            using (MemoryStream memoryStream = new MemoryStream(dataRowBytes, startIndex, length, false))
+            {
+                using (BinaryReader binaryReader = new BinaryReader(memoryStream, Encoding.UTF8))
+                {
+                    m_Id = binaryReader.Read7BitEncodedInt32();
+                    AttributeMod = binaryReader.ReadString();
+                    StartLevel = binaryReader.Read7BitEncodedInt32();
+                    LevelInterval = binaryReader.Read7BitEncodedInt32();
+                    AttributeNum = binaryReader.ReadSingle();
+                    MaxNum = binaryReader.ReadSingle();
+                }
+            }
+
+            GeneratePropertyArray();
+            return true;
+        }
+
+        private void GeneratePropertyArray()
+        {
+        }
+    }
+}

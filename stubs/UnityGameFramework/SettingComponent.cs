@@ -1,0 +1,181 @@
+// Small replacement of UnityGameFramework.Runtime: SettingComponent (typed settings kept in settings.json under GAME_DATA_DIR, loaded in Awake).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using GameFramework;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace UnityGameFramework.Runtime
+{
+    public sealed class SettingComponent : GameFrameworkComponent
+    {
+        public const string DataDirectoryVariable = "GAME_DATA_DIR";
+
+        private Dictionary<string, string> m_Settings = new Dictionary<string, string>(StringComparer.Ordinal);
+
+        /// <summary>
+        /// settings.json in the folder named by GAME_DATA_DIR, else &lt;AppContext.BaseDirectory&gt;/SaveData.
+        /// </summary>
+        public static string FilePath
+        {
+            get
+            {
+                string directory = Environment.GetEnvironmentVariable(DataDirectoryVariable);
+                if (string.IsNullOrEmpty(directory))
+                {
+                    directory = Path.Combine(AppContext.BaseDirectory, "SaveData");
+                }
+
+                return Path.Combine(directory, "settings.json");
+            }
+        }
+
+        public int Count
+        {
+            get
+            {
+                return m_Settings.Count;
+            }
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            Load();
+        }
+
+        /// <summary>
+        /// Replaces the settings in memory with those in the file (none when there is no file).
+        /// </summary>
+        public bool Load()
+        {
+            m_Settings = new Dictionary<string, string>(StringComparer.Ordinal);
+            string filePath = FilePath;
+            if (!File.Exists(filePath))
+            {
+                return false;
+            }
+
+            try
+            {
+                Dictionary<string, string> settings = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(filePath));
+                if (settings != null)
+                {
+                    m_Settings = new Dictionary<string, string>(settings, StringComparer.Ordinal);
+                }
+
+                return true;
+            }
+            catch (Exception exception)
+            {
+                Debug.LogWarning(Utility.Text.Format("Can not load settings from '{0}': {1}", filePath, exception.Message));
+                return false;
+            }
+        }
+
+        public bool Save()
+        {
+            string filePath = FilePath;
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                File.WriteAllText(filePath, JsonConvert.SerializeObject(m_Settings, Formatting.Indented));
+                return true;
+            }
+            catch (Exception exception)
+            {
+                Debug.LogWarning(Utility.Text.Format("Can not save settings to '{0}': {1}", filePath, exception.Message));
+                return false;
+            }
+        }
+
+        public string[] GetAllSettingNames()
+        {
+            return new List<string>(m_Settings.Keys).ToArray();
+        }
+
+        public bool HasSetting(string settingName)
+        {
+            return m_Settings.ContainsKey(settingName);
+        }
+
+        public bool RemoveSetting(string settingName)
+        {
+            return m_Settings.Remove(settingName);
+        }
+
+        public void RemoveAllSettings()
+        {
+            m_Settings.Clear();
+        }
+
+        public bool GetBool(string settingName)
+        {
+            return GetBool(settingName, false);
+        }
+
+        public bool GetBool(string settingName, bool defaultValue)
+        {
+            string value;
+            bool result;
+            return m_Settings.TryGetValue(settingName, out value) && bool.TryParse(value, out result) ? result : defaultValue;
+        }
+
+        public void SetBool(string settingName, bool value)
+        {
+            m_Settings[settingName] = value ? "true" : "false";
+        }
+
+        public int GetInt(string settingName)
+        {
+            return GetInt(settingName, 0);
+        }
+
+        public int GetInt(string settingName, int defaultValue)
+        {
+            string value;
+            int result;
+            return m_Settings.TryGetValue(settingName, out value) && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        public void SetInt(string settingName, int value)
+        {
+            m_Settings[settingName] = value.ToString(CultureInfo.InvariantCulture);
+        }
+
+        public float GetFloat(string settingName)
+        {
+            return GetFloat(settingName, 0f);
+        }
+
+        public float GetFloat(string settingName, float defaultValue)
+        {
+            string value;
+            float result;
+            return m_Settings.TryGetValue(settingName, out value) && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        public void SetFloat(string settingName, float value)
+        {
+            m_Settings[settingName] = value.ToString("R", CultureInfo.InvariantCulture);
+        }
+
+        public string GetString(string settingName)
+        {
+            return GetString(settingName, null);
+        }
+
+        public string GetString(string settingName, string defaultValue)
+        {
+            string value;
+            return m_Settings.TryGetValue(settingName, out value) ? value : defaultValue;
+        }
+
+        public void SetString(string settingName, string value)
+        {
+            m_Settings[settingName] = value;
+        }
+    }
+}
