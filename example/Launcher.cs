@@ -95,6 +95,13 @@ namespace Example
                     Click(words.Length > 1 ? words[1] : "");
                     Frames(1);
                     break;
+                case "slide":
+                    string[] pathValue = words.Length > 1 ? words[1].Split(' ') : new string[0];
+                    if (pathValue.Length > 1)
+                    {
+                        Slide(pathValue[0], ParseFloat(pathValue[1]));
+                    }
+                    break;
                 case "stick":
                     string[] xy = words.Length > 1 ? words[1].Split(' ') : new string[0];
                     Stick(xy.Length > 1 ? new Vector2(ParseFloat(xy[0]), ParseFloat(xy[1])) : Vector2.zero);
@@ -105,7 +112,7 @@ namespace Example
                 case "quit":
                     return false;
                 default:
-                    _output.WriteLine("unknown command: " + words[0] + " (screen, click PATH, stick X Y, wait SECONDS, quit)");
+                    _output.WriteLine("unknown command: " + words[0] + " (screen, click PATH, slide PATH VALUE, stick X Y, wait SECONDS, quit)");
                     break;
             }
             return true;
@@ -146,6 +153,31 @@ namespace Example
         /// </summary>
         public bool Click(string path)
         {
+            Button button = Find<Button>(path);
+            if (button == null)
+            {
+                return false;
+            }
+            button.onClick.Invoke();
+            return true;
+        }
+
+        /// <summary>
+        /// Drags the active slider at PATH to a value, as a finger on the screen would.
+        /// </summary>
+        public bool Slide(string path, float value)
+        {
+            Slider slider = Find<Slider>(path);
+            if (slider == null)
+            {
+                return false;
+            }
+            slider.value = value;
+            return true;
+        }
+
+        private T Find<T>(string path) where T : Component
+        {
             foreach (UIForm form in OpenForms().Reverse())
             {
                 Transform node = FindPath(form.transform, path);
@@ -153,17 +185,16 @@ namespace Example
                 {
                     continue;
                 }
-                Button button;
-                if (!node.gameObject.activeInHierarchy || !node.TryGetComponent(out button))
+                T component;
+                if (!node.gameObject.activeInHierarchy || !node.TryGetComponent(out component))
                 {
-                    _output.WriteLine("not an active button: " + path);
-                    return false;
+                    _output.WriteLine("not active or not a " + typeof(T).Name + ": " + path);
+                    return null;
                 }
-                button.onClick.Invoke();
-                return true;
+                return component;
             }
-            _output.WriteLine("no such button: " + path);
-            return false;
+            _output.WriteLine("not on screen: " + path);
+            return null;
         }
 
         private static Transform FindPath(Transform formRoot, string path)

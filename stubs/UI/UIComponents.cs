@@ -35,25 +35,15 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent
         {
-            [NonSerialized] internal Button m_Owner;
         }
 
-        [NonSerialized] private ButtonClickedEvent m_OnClick;
+        private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        /// <summary>
-        /// Runtime listeners belong to this button only: a copy made by Object.Instantiate gets its
-        /// own empty event on first use, as in Unity (where runtime listeners are not copied).
-        /// </summary>
+        /// <summary>A copy made by Object.Instantiate gets a new empty event (runtime listeners are not copied, as in Unity).</summary>
         public ButtonClickedEvent onClick
         {
-            get
-            {
-                if (m_OnClick == null || !ReferenceEquals(m_OnClick.m_Owner, this))
-                {
-                    m_OnClick = new ButtonClickedEvent { m_Owner = this };
-                }
-                return m_OnClick;
-            }
+            get { return m_OnClick; }
+            set { m_OnClick = value; }
         }
     }
 

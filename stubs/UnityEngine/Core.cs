@@ -30,6 +30,12 @@ namespace UnityEngine
 
         private static bool s_InCallback;
 
+        // Engine.Reset starts a new run of the program: its log listeners are gone.
+        internal static void ClearLogListeners()
+        {
+            logMessageReceived = null;
+        }
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             if (s_InCallback)

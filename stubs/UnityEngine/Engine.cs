@@ -88,6 +88,7 @@ namespace UnityEngine
             Time.deltaTime = Step;
             Physics2D.Reset();
             Input.anyKey = false;
+            Application.ClearLogListeners();
             Random.InitState(12345);
             FindTweenHooks();
             try

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Example;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// One run of the program, as the start in example/ runs it: a fresh launch scene, booted to
+    /// the main menu, with its saved settings in a folder of its own. Two sessions on the same
+    /// folder are a restart.
+    /// </summary>
+    public sealed class GameSession : IDisposable
+    {
+        private readonly TextWriter _console = Console.Out;
+        public readonly StringWriter Output = new StringWriter();
+        public readonly Launcher Launcher;
+        public readonly string DataDir;
+
+        public GameSession(string dataDir = null)
+        {
+            DataDir = dataDir ?? Directory.CreateTempSubdirectory("game-test").FullName;
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+            // A new process starts without the game's singletons.
+            foreach (Type type in new[] { typeof(TelroDor.Global), typeof(TelroDor.NowGameData), typeof(TelroDor.TimerManager), typeof(TelroDor.SimplePool) })
+            {
+                type.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+            AndroidJavaObject.AdsReady = false;
+            AndroidJavaObject.Received.Clear();
+            Console.SetOut(Output);
+            Launcher = new Launcher(Output);
+            Launcher.Boot();
+            Launcher.Wait(2f);
+        }
+
+        /// <summary>Runs typed commands, one a line, and returns the output they printed.</summary>
+        public string Run(params string[] commands)
+        {
+            int start = Output.GetStringBuilder().Length;
+            foreach (string command in commands)
+            {
+                Launcher.Run(command);
+            }
+            return Output.ToString().Substring(start);
+        }
+
+        public string Screen()
+        {
+            return Launcher.Screen();
+        }
+
+        /// <summary>The current battle, or null on the menus.</summary>
+        public TelroDor.Game Game
+        {
+            get { return ((TelroDor.ProcedureMain)TelroDor.GameEntry.Procedure.CurrentProcedure).GetGame(); }
+        }
+
+        public TelroDor.Player Player
+        {
+            get { return Game.GetScene() != null ? Game.GetScene().GetPlayer() : null; }
+        }
+
+        /// <summary>From the main menu into a battle with the free tool taken.</summary>
+        public void StartBattle()
+        {
+            Run("click OpenGamePanel/StartBtn", "click SelectRolePanel/EnterBtn", "click SelectMapPanel/EnterBtn",
+                "wait 1", "click GetToolPanel/NoVideoBtn");
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Console.SetOut(_console);
+        }
+    }
+}
