@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.IO;
-using System.Text;
 using GameFramework;
 using UnityGameFramework.Runtime;
 
@@ -182,55 +180,7 @@ namespace TelroDor
             Reroll = int.Parse(columnStrings[index++]);
             Skip = int.Parse(columnStrings[index++]);
             Passive = columnStrings[index++];
-
-            GeneratePropertyArray();
             return true;
-        }
-
-        /// <summary>
-        /// Binary rows have no skipped column: ints are 7-bit encoded, strings length-prefixed
-        /// UTF-8, in the same order as the text form.
-        /// </summary>
-        public override bool ParseDataRow(byte[] dataRowBytes, int startIndex, int length, object userData)
-        {
-            using (MemoryStream memoryStream = new MemoryStream(dataRowBytes, startIndex, length, false))
-            {
-                using (BinaryReader binaryReader = new BinaryReader(memoryStream, Encoding.UTF8))
-                {
-                    m_Id = binaryReader.Read7BitEncodedInt32();
-                    Name = binaryReader.ReadString();
-                    Desc = binaryReader.ReadString();
-                    Icon = binaryReader.ReadString();
-                    Prefab = binaryReader.ReadString();
-                    InitialWeapon = binaryReader.Read7BitEncodedInt32();
-                    MaxHP = binaryReader.ReadSingle();
-                    Armor = binaryReader.ReadSingle();
-                    Recover = binaryReader.ReadSingle();
-                    MoveSpd = binaryReader.ReadSingle();
-                    Power = binaryReader.ReadSingle();
-                    Area = binaryReader.ReadSingle();
-                    BulletSpeed = binaryReader.ReadSingle();
-                    Duration = binaryReader.ReadSingle();
-                    Amount = binaryReader.ReadSingle();
-                    Cooldown = binaryReader.ReadSingle();
-                    Luck = binaryReader.ReadSingle();
-                    Growth = binaryReader.ReadSingle();
-                    Curse = binaryReader.ReadSingle();
-                    Greed = binaryReader.ReadSingle();
-                    Magnitude = binaryReader.ReadSingle();
-                    Revive = binaryReader.Read7BitEncodedInt32();
-                    Reroll = binaryReader.Read7BitEncodedInt32();
-                    Skip = binaryReader.Read7BitEncodedInt32();
-                    Passive = binaryReader.ReadString();
-                }
-            }
-
-            GeneratePropertyArray();
-            return true;
-        }
-
-        private void GeneratePropertyArray()
-        {
         }
     }
 }

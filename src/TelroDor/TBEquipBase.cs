@@ -1,6 +1,3 @@
-using System.Globalization;
-using System.IO;
-using System.Text;
 using GameFramework;
 using UnityGameFramework.Runtime;
 
@@ -98,41 +95,7 @@ namespace TelroDor
             RelatedWeapon = columnStrings[index++];
             EvolveWeapon = columnStrings[index++];
             Baseseection = int.Parse(columnStrings[index++]);
-
-            GeneratePropertyArray();
             return true;
-        }
-
-        /// <summary>
-        /// Binary rows have no skipped column: ints are 7-bit encoded, strings length-prefixed
-        /// UTF-8, in the same order as the text form.
-        /// </summary>
-        public override bool ParseDataRow(byte[] dataRowBytes, int startIndex, int length, object userData)
-        {
-            using (MemoryStream memoryStream = new MemoryStream(dataRowBytes, startIndex, length, false))
-            {
-                using (BinaryReader binaryReader = new BinaryReader(memoryStream, Encoding.UTF8))
-                {
-                    m_Id = binaryReader.Read7BitEncodedInt32();
-                    Name = binaryReader.ReadString();
-                    Desc = binaryReader.ReadString();
-                    Icon = binaryReader.ReadString();
-                    MaxLevel = binaryReader.ReadString();
-                    Rarity = binaryReader.ReadString();
-                    BonusProperty = binaryReader.ReadString();
-                    BonusValue = binaryReader.ReadString();
-                    RelatedWeapon = binaryReader.ReadString();
-                    EvolveWeapon = binaryReader.ReadString();
-                    Baseseection = binaryReader.Read7BitEncodedInt32();
-                }
-            }
-
-            GeneratePropertyArray();
-            return true;
-        }
-
-        private void GeneratePropertyArray()
-        {
         }
     }
 }

@@ -1,6 +1,3 @@
-using System.Globalization;
-using System.IO;
-using System.Text;
 using GameFramework;
 using UnityGameFramework.Runtime;
 
@@ -80,38 +77,7 @@ namespace TelroDor
             UseEffect = columnStrings[index++];
             BonusValue = columnStrings[index++];
             Itemseection = int.Parse(columnStrings[index++]);
-
-            GeneratePropertyArray();
             return true;
-        }
-
-        /// <summary>
-        /// Binary rows have no skipped column: ints are 7-bit encoded, strings length-prefixed
-        /// UTF-8, in the same order as the text form.
-        /// </summary>
-        public override bool ParseDataRow(byte[] dataRowBytes, int startIndex, int length, object userData)
-        {
-            using (MemoryStream memoryStream = new MemoryStream(dataRowBytes, startIndex, length, false))
-            {
-                using (BinaryReader binaryReader = new BinaryReader(memoryStream, Encoding.UTF8))
-                {
-                    m_Id = binaryReader.Read7BitEncodedInt32();
-                    Name = binaryReader.ReadString();
-                    Desc = binaryReader.ReadString();
-                    Icon = binaryReader.ReadString();
-                    Rarity = binaryReader.ReadString();
-                    UseEffect = binaryReader.ReadString();
-                    BonusValue = binaryReader.ReadString();
-                    Itemseection = binaryReader.Read7BitEncodedInt32();
-                }
-            }
-
-            GeneratePropertyArray();
-            return true;
-        }
-
-        private void GeneratePropertyArray()
-        {
         }
     }
 }

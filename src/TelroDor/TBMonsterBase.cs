@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.IO;
-using System.Text;
 using GameFramework;
 using UnityGameFramework.Runtime;
 
@@ -116,44 +114,7 @@ namespace TelroDor
             ResistKill = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
             HpScale = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
             Xp = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
-
-            GeneratePropertyArray();
             return true;
-        }
-
-        /// <summary>
-        /// Binary rows have no skipped column: ints are 7-bit encoded, strings length-prefixed
-        /// UTF-8, in the same order as the text form.
-        /// </summary>
-        public override bool ParseDataRow(byte[] dataRowBytes, int startIndex, int length, object userData)
-        {
-            using (MemoryStream memoryStream = new MemoryStream(dataRowBytes, startIndex, length, false))
-            {
-                using (BinaryReader binaryReader = new BinaryReader(memoryStream, Encoding.UTF8))
-                {
-                    m_Id = binaryReader.Read7BitEncodedInt32();
-                    Prefab = binaryReader.ReadString();
-                    Level = binaryReader.Read7BitEncodedInt32();
-                    MaxHP = binaryReader.ReadSingle();
-                    MaxSpd = binaryReader.ReadSingle();
-                    MoveSpd = binaryReader.ReadSingle();
-                    BaseDamage = binaryReader.ReadSingle();
-                    Armor = binaryReader.ReadSingle();
-                    ResistCold = binaryReader.ReadSingle();
-                    ResistKnockBack = binaryReader.ReadSingle();
-                    ResistDebuff = binaryReader.ReadSingle();
-                    ResistKill = binaryReader.ReadSingle();
-                    HpScale = binaryReader.ReadSingle();
-                    Xp = binaryReader.ReadSingle();
-                }
-            }
-
-            GeneratePropertyArray();
-            return true;
-        }
-
-        private void GeneratePropertyArray()
-        {
         }
     }
 }

@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.IO;
-using System.Text;
 using GameFramework;
 using UnityGameFramework.Runtime;
 
@@ -68,36 +66,7 @@ namespace TelroDor
             LevelInterval = int.Parse(columnStrings[index++]);
             AttributeNum = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
             MaxNum = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
-
-            GeneratePropertyArray();
             return true;
-        }
-
-        /// <summary>
-        /// Binary rows have no skipped column: ints are 7-bit encoded, strings length-prefixed
-        /// UTF-8, in the same order as the text form.
-        /// </summary>
-        public override bool ParseDataRow(byte[] dataRowBytes, int startIndex, int length, object userData)
-        {
-            using (MemoryStream memoryStream = new MemoryStream(dataRowBytes, startIndex, length, false))
-            {
-                using (BinaryReader binaryReader = new BinaryReader(memoryStream, Encoding.UTF8))
-                {
-                    m_Id = binaryReader.Read7BitEncodedInt32();
-                    AttributeMod = binaryReader.ReadString();
-                    StartLevel = binaryReader.Read7BitEncodedInt32();
-                    LevelInterval = binaryReader.Read7BitEncodedInt32();
-                    AttributeNum = binaryReader.ReadSingle();
-                    MaxNum = binaryReader.ReadSingle();
-                }
-            }
-
-            GeneratePropertyArray();
-            return true;
-        }
-
-        private void GeneratePropertyArray()
-        {
         }
     }
 }

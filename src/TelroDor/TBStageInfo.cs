@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.IO;
-using System.Text;
 using GameFramework;
 using UnityGameFramework.Runtime;
 
@@ -122,45 +120,7 @@ namespace TelroDor
             Lifetime = float.Parse(columnStrings[index++], CultureInfo.InvariantCulture);
             LootTable = columnStrings[index++];
             LootChance = columnStrings[index++];
-
-            GeneratePropertyArray();
             return true;
-        }
-
-        /// <summary>
-        /// Binary rows have no skipped column: ints are 7-bit encoded, strings length-prefixed
-        /// UTF-8, in the same order as the text form.
-        /// </summary>
-        public override bool ParseDataRow(byte[] dataRowBytes, int startIndex, int length, object userData)
-        {
-            using (MemoryStream memoryStream = new MemoryStream(dataRowBytes, startIndex, length, false))
-            {
-                using (BinaryReader binaryReader = new BinaryReader(memoryStream, Encoding.UTF8))
-                {
-                    m_Id = binaryReader.Read7BitEncodedInt32();
-                    StageID = binaryReader.ReadString();
-                    Target = binaryReader.ReadString();
-                    MobID = binaryReader.Read7BitEncodedInt32();
-                    Start = binaryReader.ReadSingle();
-                    End = binaryReader.ReadSingle();
-                    Interval = binaryReader.ReadSingle();
-                    Num = binaryReader.Read7BitEncodedInt32();
-                    MaxNum = binaryReader.Read7BitEncodedInt32();
-                    RangeMin = binaryReader.ReadSingle();
-                    RangeMax = binaryReader.ReadSingle();
-                    Size = binaryReader.ReadSingle();
-                    Lifetime = binaryReader.ReadSingle();
-                    LootTable = binaryReader.ReadString();
-                    LootChance = binaryReader.ReadString();
-                }
-            }
-
-            GeneratePropertyArray();
-            return true;
-        }
-
-        private void GeneratePropertyArray()
-        {
         }
     }
 }
