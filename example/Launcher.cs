@@ -80,6 +80,9 @@ namespace Example
         /// </summary>
         public bool Run(string line)
         {
+            // " # ..." starts a note; "name#2" in a path is not one.
+            int note = line.IndexOf(" #", StringComparison.Ordinal);
+            line = note >= 0 ? line.Substring(0, note) : line;
             string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#"))
             {
