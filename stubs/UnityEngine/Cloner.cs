@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Object.Instantiate's deep copy, and placeholder objects (DESIGN.md).
+// Stand-in for the Unity engine: Object.Instantiate's deep copy, and placeholder objects (README.md).
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ namespace UnityEngine
         internal Transform m_Transform;
         internal bool m_ActiveSelf = true;
         internal bool m_InScene;
-        // Placeholder: Transform.Find / GetComponent<engine type> make what is missing (DESIGN.md).
+        // Placeholder: Transform.Find / GetComponent<engine type> make what is missing (README.md).
         internal bool m_Placeholder;
         internal Engine.SceneRecord m_Scene;
         private string m_Tag = "Untagged";

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: reader of the plain prefab file format (spec.md), one object a line.
+// Stand-in for the Unity engine: reader of the plain prefab file format (README.md), one object a line.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
