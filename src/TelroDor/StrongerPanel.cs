@@ -281,8 +281,8 @@ namespace TelroDor
         }
 
         /// <summary>
-        /// Sets each item's affordable marker from Cost[Level-1] (Cost[0] at level 0). At max level
-        /// Cost[Level-1] is still a valid index.
+        /// Sets each item's affordable marker using the same price rule as Refreshinf: level n buys
+        /// level n+1 at Cost[n], and an item at max level is never marked.
         /// </summary>
         public void RefreshLevelUp()
         {
@@ -290,24 +290,12 @@ namespace TelroDor
                 return;
             for (int i=0;i<_items.Count;i++)
             {
-                if (_items[i].Level == 0)
+                if (_items[i].Level < _items[i].Cost.Length && _golds >= int.Parse(_items[i].Cost[_items[i].Level]))
                 {
-                    if (_golds >= int.Parse(_items[i].Cost[0]))
-                    {
-                        _items[i].sign.SetActive(true);
-                    }
-                    else
-                        _items[i].sign.SetActive(false);
+                    _items[i].sign.SetActive(true);
                 }
                 else
-                {
-                    if (_golds >= int.Parse(_items[i].Cost[_items[i].Level - 1]))
-                    {
-                        _items[i].sign.SetActive(true);
-                    }
-                    else
-                        _items[i].sign.SetActive(false);
-                }
+                    _items[i].sign.SetActive(false);
             }
         }
 

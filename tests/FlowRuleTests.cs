@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MelneTec;
+using Newtonsoft.Json;
+using TelroDor;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Difficulty unlock and win, talent prices, timers, pause, and the error paths.</summary>
+    public class FlowRuleTests
+    {
+        private static Dictionary<string, string> Saved(GameSession session)
+        {
+            return JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(session.DataDir, "settings.json")));
+        }
+
+        /// <summary>
+        /// Quitting opens the WinPanel past 1800 s, else the SettlePanel; the SettlePanel unlocks the
+        /// next difficulty only when TBStageBase.LevelDesign has one and the run lasted over 1200 s.
+        /// </summary>
+        [Theory]
+        [InlineData(0, 1201f, "SettlePanel", 1)]
+        [InlineData(0, 1200f, "SettlePanel", 0)]
+        [InlineData(1, 1500f, "SettlePanel", 1)] // LevelDesign "1|2": there is no difficulty 2
+        [InlineData(0, 1801f, "WinPanel", 1)]
+        public void QuittingSettlesAndUnlocksNextDifficulty(int difficulty, float seconds, string panel, int unlocked)
+        {
+            using (GameSession session = Rules.WithSave("{\"Player.SceneID\":\"{\\\"10001\\\":" + difficulty + "}\"}"))
+            {
+                session.Run("click OpenGamePanel/StartBtn", "click SelectRolePanel/EnterBtn");
+                if (difficulty == 1)
+                {
+                    session.Run("click SelectMapPanel/RightBtn");
+                }
+                session.Run("click SelectMapPanel/EnterBtn", "wait 1", "click GetToolPanel/NoVideoBtn", "wait 1", "click UIMain/StopBtn");
+                Assert.Equal(difficulty, session.Game.HardIndex);
+                Rules.SetGameTime(session.Game.GetScene(), seconds);
+                string screen = session.Run("click PausePanel/QuitBtn", "wait 0.5", "screen");
+                Assert.Contains("[" + panel + "]", screen);
+                Assert.DoesNotContain(panel == "WinPanel" ? "[SettlePanel]" : "[WinPanel]", screen);
+                if (panel == "WinPanel")
+                {
+                    Assert.Contains("WinPanel/Golds = \"500\"", screen);
+                    screen = session.Run("click WinPanel/EnterBtn", "wait 0.5", "screen");
+                    Assert.Contains("[SettlePanel]", screen);
+                }
+                Assert.Contains("SettlePanel/LifeTIme = \"" + TimeUtils.FormatTime(seconds) + "\"", screen);
+                Assert.Equal("{\"10001\":" + unlocked + "}", Saved(session)["Player.SceneID"]);
+            }
+        }
+
+        /// <summary>
+        /// Level n buys level n+1 at Cost[n] (Might: 10|20|30), so 25 gold at level 2 cannot buy
+        /// level 3; max level shows the Max marker instead of the button.
+        /// </summary>
+        [Fact]
+        public void TalentShopChargesNextLevelPriceAndStopsAtMax()
+        {
+            using (GameSession session = Rules.WithSave("{\"Player.Gold\":\"55\"}"))
+            {
+                session.Run("click OpenGamePanel/StrengBtn");
+                GameObject max = Rules.Form<StrongerPanel>().MessageEntity.transform.Find("Max").gameObject;
+                string screen = session.Run("click StrongerPanel/MessageEntity/LevelUp", "click StrongerPanel/MessageEntity/LevelUp", "screen");
+                Assert.Contains("StrongerPanel/MessageEntity/LevelUp/Text = \"30\"", screen);
+                Assert.Contains("StrongerPanel/PlayerGold = \"25\"", screen);
+                screen = session.Run("click StrongerPanel/MessageEntity/LevelUp", "screen");
+                Assert.Contains("StrongerPanel/PlayerGold = \"25\"", screen);
+                Assert.Equal("{\"80001\":2}", Saved(session)["Player.Talents"]);
+                Assert.False(max.activeSelf);
+                // The affordable marker follows the same price: 25 gold cannot buy level 3 at 30.
+                Func<bool> sign = () => Rules.Form<StrongerPanel>().transform.Find("ItemContent/Item(Clone)/Sign").gameObject.activeSelf;
+                Assert.False(sign());
+
+                // Gold from a run; the reopened shop reads level 2 and its price 30 again.
+                Global.Instance.GetPlayerGold += 10;
+                screen = session.Run("click StrongerPanel/CloseBtn", "click OpenGamePanel/StrengBtn", "screen");
+                Assert.Contains("StrongerPanel/MessageEntity/LevelUp/Text = \"30\"", screen);
+                Assert.True(sign());
+                screen = session.Run("click StrongerPanel/MessageEntity/LevelUp", "screen");
+                Assert.True(max.activeSelf);
+                Assert.False(sign());
+                Assert.DoesNotContain("StrongerPanel/MessageEntity/LevelUp [button]", screen);
+                Assert.Contains("StrongerPanel/PlayerGold = \"5\"", screen);
+                Assert.Equal("{\"80001\":3}", Saved(session)["Player.Talents"]);
+            }
+        }
+
+        /// <summary>TimerManager: delay, repeat count (0 forever), cancel (also from a callback), pause/recover.</summary>
+        [Fact]
+        public void TimersRepeatDelayCancelAndPause()
+        {
+            using (GameSession session = new GameSession())
+            {
+                session.StartBattle();
+                TimerManager timers = TimerManager.Instance;
+                int forever = 0, twice = 0, delayed = 0, cancelled = 0, selfCancelled = 0, selfId = 0;
+                timers.AddTimer(1, 0, 1, () => forever++);
+                timers.AddTimer(1, 2, 1, () => twice++);
+                timers.AddTimer(1, 1, 2, () => delayed++);
+                int cancelId = timers.AddTimer(1, 0, 1, () => cancelled++);
+                selfId = timers.AddTimer(1, 0, 1, () => { if (++selfCancelled == 2) timers.CancelTimer(selfId); });
+                Func<int[]> counts = () => new[] { forever, twice, delayed, cancelled, selfCancelled };
+
+                session.Run("wait 1.5");
+                Assert.Equal(new[] { 1, 1, 0, 1, 1 }, counts());
+                timers.CancelTimer(cancelId);
+                timers.CancelTimer(99999); // unknown id: nothing happens
+                session.Run("wait 1");
+                Assert.Equal(new[] { 2, 2, 1, 1, 2 }, counts());
+                session.Run("wait 2");
+                Assert.Equal(new[] { 4, 2, 1, 1, 2 }, counts());
+
+                timers.PauseAllTimer();
+                session.Run("wait 2");
+                Assert.Equal(4, forever);
+                timers.RecoverAllTimer();
+                session.Run("wait 1");
+                Assert.Equal(5, forever);
+            }
+        }
+
+        /// <summary>Game.Pause (the pause menu) freezes timers, the scene clock, weapons, the hero and physics; Resume restarts them.</summary>
+        [Fact]
+        public void PauseFreezesTimersClockWeaponsAndPhysics()
+        {
+            using (GameSession session = new GameSession())
+            {
+                session.StartBattle();
+                session.Run("wait 3.2");
+                int ticks = 0;
+                TimerManager.Instance.AddTimer(0.5f, 0, 0.5f, () => ticks++);
+                Scene scene = session.Game.GetScene();
+                List<float> cooldowns = Rules.Get<List<float>>(session.Player.GetRoot().GetComponent<HeroWeapons>(), "wpcd");
+                Func<string> state = () => string.Join(";", ticks, scene.GameTime, cooldowns[0], session.Player.GetRoot().position,
+                    string.Join(",", UnityEngine.Object.FindObjectsOfType<Rigidbody2D>().Select(b => b.position)));
+
+                session.Run("click UIMain/StopBtn");
+                Assert.True(session.Game.IsPause);
+                Assert.Equal(SimulationMode2D.Script, Physics2D.simulationMode);
+                string paused = state();
+                session.Run("stick 1 0", "wait 2");
+                Assert.Equal(paused, state());
+
+                session.Run("click PausePanel/ContinueBtn", "wait 1");
+                Assert.False(session.Game.IsPause);
+                Assert.Equal(SimulationMode2D.FixedUpdate, Physics2D.simulationMode);
+                Assert.InRange(scene.GameTime - float.Parse(paused.Split(';')[1]), 0.9f, 1.1f);
+                Assert.Equal(2, ticks);
+                Assert.True(session.Player.GetRoot().position.x > 1f);
+                Assert.NotEqual(paused.Split(';')[2], cooldowns[0].ToString());
+            }
+        }
+
+        /// <summary>An unknown monster row id (GetDataRow null) is ignored by the scene's pool lookups.</summary>
+        [Fact]
+        public void UnknownMonsterIdIsIgnoredByScenePools()
+        {
+            using (GameSession session = new GameSession())
+            {
+                session.StartBattle();
+                session.Run("wait 3");
+                Scene scene = session.Game.GetScene();
+                Assert.Null(GameEntry.DataTable.GetDataTable<TBMonsterBase>().GetDataRow(99999));
+                Assert.True(scene.HasPool(30001));
+                Assert.False(scene.HasPool(99999));
+                scene.AddPool(99999, null);
+                scene.ReturnGameObjectToPool(99999, null);
+                Assert.Null(scene.GetGameObjectFromPool(99999));
+                Assert.False(scene.HasPool(99999));
+            }
+        }
+
+        /// <summary>
+        /// With an ad ready, the tool pick's video grants Heart (50009) only once the host reports
+        /// AdSuccess through AdManager.HandleShowReawrdResult, the method the host calls by name.
+        /// </summary>
+        [Fact]
+        public void RewardedVideoGrantsEquipmentOnlyOnHostSuccess()
+        {
+            using (GameSession session = new GameSession())
+            {
+                session.Run("click OpenGamePanel/StartBtn", "click SelectRolePanel/EnterBtn", "click SelectMapPanel/EnterBtn", "wait 1");
+                try
+                {
+                    AndroidJavaObject.AdsReady = true;
+                    session.Run("click GetToolPanel/VideoBtn", "wait 0.5");
+                    Assert.Contains("callJava(ShowRewardVideoAd, 10011)", AndroidJavaObject.Received);
+                    Rules.Call(AdManager.Instance, "HandleShowReawrdResult", "AdShow");
+                    session.Run("wait 0.5");
+                    Assert.Empty(NowGameData.Instance.GetPlayerEquip());
+                    Assert.NotNull(Rules.Form<GetToolPanel>());
+                    Rules.Call(AdManager.Instance, "HandleShowReawrdResult", "AdSuccess");
+                    session.Run("wait 0.5");
+                }
+                finally
+                {
+                    AndroidJavaObject.AdsReady = false;
+                }
+                Assert.Equal(new Dictionary<int, int> { { 50009, 1 } }, NowGameData.Instance.GetPlayerEquip());
+                Assert.Equal(120f, session.Player.GetAttributeFieldValue("MaxHp"), 3);
+                Assert.Null(Rules.Form<GetToolPanel>());
+                Assert.False(session.Game.IsPause);
+                Assert.Contains("UIMain/GiftContent/GiftsItem(Clone)/Text = \"Lv1\"", session.Screen());
+            }
+        }
+    }
+}
