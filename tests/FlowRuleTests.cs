@@ -13,11 +13,6 @@ namespace Tests
     /// <summary>Difficulty unlock and win, talent prices, timers, pause, and the error paths.</summary>
     public class FlowRuleTests
     {
-        private static Dictionary<string, string> Saved(GameSession session)
-        {
-            return JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(session.DataDir, "settings.json")));
-        }
-
         /// <summary>
         /// Quitting opens the WinPanel past 1800 s, else the SettlePanel; the SettlePanel unlocks the
         /// next difficulty only when TBStageBase.LevelDesign has one and the run lasted over 1200 s.
@@ -29,7 +24,7 @@ namespace Tests
         [InlineData(0, 1801f, "WinPanel", 1)]
         public void QuittingSettlesAndUnlocksNextDifficulty(int difficulty, float seconds, string panel, int unlocked)
         {
-            using (GameSession session = Rules.WithSave("{\"Player.SceneID\":\"{\\\"10001\\\":" + difficulty + "}\"}"))
+            using (GameSession session = new GameSession(Play.SaveDir("Player.SceneID", "{\"10001\":" + difficulty + "}")))
             {
                 session.Run("click OpenGamePanel/StartBtn", "click SelectRolePanel/EnterBtn");
                 if (difficulty == 1)
@@ -49,7 +44,7 @@ namespace Tests
                     Assert.Contains("[SettlePanel]", screen);
                 }
                 Assert.Contains("SettlePanel/LifeTIme = \"" + TimeUtils.FormatTime(seconds) + "\"", screen);
-                Assert.Equal("{\"10001\":" + unlocked + "}", Saved(session)["Player.SceneID"]);
+                Assert.Equal("{\"10001\":" + unlocked + "}", session.Saved()["Player.SceneID"]);
             }
         }
 
@@ -60,7 +55,7 @@ namespace Tests
         [Fact]
         public void TalentShopChargesNextLevelPriceAndStopsAtMax()
         {
-            using (GameSession session = Rules.WithSave("{\"Player.Gold\":\"55\"}"))
+            using (GameSession session = new GameSession(Play.SaveDir("Player.Gold", "55")))
             {
                 session.Run("click OpenGamePanel/StrengBtn");
                 GameObject max = Rules.Form<StrongerPanel>().MessageEntity.transform.Find("Max").gameObject;
@@ -69,7 +64,7 @@ namespace Tests
                 Assert.Contains("StrongerPanel/PlayerGold = \"25\"", screen);
                 screen = session.Run("click StrongerPanel/MessageEntity/LevelUp", "screen");
                 Assert.Contains("StrongerPanel/PlayerGold = \"25\"", screen);
-                Assert.Equal("{\"80001\":2}", Saved(session)["Player.Talents"]);
+                Assert.Equal("{\"80001\":2}", session.Saved()["Player.Talents"]);
                 Assert.False(max.activeSelf);
                 // The affordable marker follows the same price: 25 gold cannot buy level 3 at 30.
                 Func<bool> sign = () => Rules.Form<StrongerPanel>().transform.Find("ItemContent/Item(Clone)/Sign").gameObject.activeSelf;
@@ -85,7 +80,7 @@ namespace Tests
                 Assert.False(sign());
                 Assert.DoesNotContain("StrongerPanel/MessageEntity/LevelUp [button]", screen);
                 Assert.Contains("StrongerPanel/PlayerGold = \"5\"", screen);
-                Assert.Equal("{\"80001\":3}", Saved(session)["Player.Talents"]);
+                Assert.Equal("{\"80001\":3}", session.Saved()["Player.Talents"]);
             }
         }
 

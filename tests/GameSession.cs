@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Example;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +32,7 @@ namespace Tests
             {
                 type.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
+            GameFramework.Utility.Random.SetSeed(0);
             AndroidJavaObject.AdsReady = false;
             AndroidJavaObject.Received.Clear();
             Console.SetOut(Output);
@@ -47,6 +50,12 @@ namespace Tests
                 Launcher.Run(command);
             }
             return Output.ToString().Substring(start);
+        }
+
+        /// <summary>The saved settings as the program left them in its folder.</summary>
+        public Dictionary<string, string> Saved()
+        {
+            return JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(DataDir, "settings.json")));
         }
 
         public string Screen()

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityGameFramework.Runtime;
@@ -10,14 +9,6 @@ namespace Tests
     internal static class Rules
     {
         private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-
-        /// <summary>A session whose saved settings.json holds the given keys before the program starts.</summary>
-        public static GameSession WithSave(string settingsJson)
-        {
-            string dir = Directory.CreateTempSubdirectory("game-rule").FullName;
-            File.WriteAllText(Path.Combine(dir, "settings.json"), settingsJson);
-            return new GameSession(dir);
-        }
 
         /// <summary>The logic of the open form of type T, or null.</summary>
         public static T Form<T>() where T : UIFormLogic

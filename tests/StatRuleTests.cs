@@ -16,7 +16,7 @@ namespace Tests
         public void AttributeLayersCombineTalentsEquipmentAndStage()
         {
             // Saved before the run: Might level 3 (Power +0.15), Vitality level 2 (MaxHp x1.2).
-            using (GameSession session = Rules.WithSave("{\"Player.Talents\":\"{\\\"80001\\\":3,\\\"80002\\\":2}\"}"))
+            using (GameSession session = new GameSession(Play.SaveDir("Player.Talents", "{\"80001\":3,\"80002\":2}")))
             {
                 session.StartBattle();
                 session.Run("wait 0.5");
