@@ -18,14 +18,26 @@ namespace Tests
     /// </summary>
     public sealed class GameSession : IDisposable
     {
+        // Every session's save folder lies under one folder that goes when the test run ends.
+        private static readonly string Root = Directory.CreateTempSubdirectory("game-tests").FullName;
         private readonly TextWriter _console = Console.Out;
         public readonly StringWriter Output = new StringWriter();
         public readonly Launcher Launcher;
         public readonly string DataDir;
 
+        static GameSession()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Root, true);
+        }
+
+        public static string NewDataDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
+        }
+
         public GameSession(string dataDir = null)
         {
-            DataDir = dataDir ?? Directory.CreateTempSubdirectory("game-test").FullName;
+            DataDir = dataDir ?? NewDataDir();
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
             // A new process starts without the game's singletons.
             foreach (Type type in new[] { typeof(TelroDor.Global), typeof(TelroDor.NowGameData), typeof(TelroDor.TimerManager), typeof(TelroDor.SimplePool) })

@@ -21,7 +21,7 @@ internal static class Play
     // A save folder with settings.json as SettingComponent writes it.
     public static string SaveDir(params string[] keyValues)
     {
-        string dir = Directory.CreateTempSubdirectory("game-test").FullName;
+        string dir = GameSession.NewDataDir();
         var settings = new Dictionary<string, string>();
         for (int i = 0; i + 1 < keyValues.Length; i += 2)
             settings[keyValues[i]] = keyValues[i + 1];
