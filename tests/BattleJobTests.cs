@@ -345,6 +345,10 @@ public class BattleJobTests
             lashed = UnityEngine.Object.FindObjectsOfType<WhipCheck>().Any(c => c.transform.parent.GetComponent<AttackRound>().weapon.ID == 20002);
         }
         Assert.True(lashed);
+        // The evolution belongs to this run: the results clear it with the run's weapons.
+        Pause(s);
+        s.Run("click PausePanel/QuitBtn", "wait 1", "click SettlePanel/EnterBtn", "wait 1");
+        Assert.Empty(NowGameData.Instance.GetPlayerEvoed());
     }
 
     [Fact]

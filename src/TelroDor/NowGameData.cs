@@ -89,6 +89,7 @@ namespace TelroDor
         {
             _playerWeapon.Clear();
             _playerEquip.Clear();
+            _playerEvoedWeapon.Clear();
         }
 
         public bool HasWeaponID(int WeaponId)
