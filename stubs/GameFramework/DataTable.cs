@@ -23,8 +23,6 @@ namespace GameFramework.DataTable
             get;
         }
 
-        bool HasDataRow(int id);
-
         /// <summary>
         /// The row with this id, or null when there is none.
         /// </summary>
@@ -53,11 +51,6 @@ namespace GameFramework.DataTable
             {
                 return m_OrderedRows.Count;
             }
-        }
-
-        public bool HasDataRow(int id)
-        {
-            return m_DataRows.ContainsKey(id);
         }
 
         public T GetDataRow(int id)

@@ -7,18 +7,6 @@ namespace GameFramework.Fsm
 {
     public interface IFsm<T> where T : class
     {
-        T Owner
-        {
-            get;
-        }
-
-        /// <summary>
-        /// Seconds spent in the current state.
-        /// </summary>
-        float CurrentStateTime
-        {
-            get;
-        }
     }
 }
 
@@ -29,11 +17,6 @@ namespace GameFramework.Procedure
     public interface IProcedureManager
     {
         ProcedureBase CurrentProcedure
-        {
-            get;
-        }
-
-        float CurrentProcedureTime
         {
             get;
         }
@@ -54,10 +37,6 @@ namespace GameFramework.Procedure
         }
 
         protected internal virtual void OnLeave(IFsm<IProcedureManager> procedureOwner, bool isShutdown)
-        {
-        }
-
-        protected internal virtual void OnDestroy(IFsm<IProcedureManager> procedureOwner)
         {
         }
 
@@ -86,28 +65,6 @@ namespace GameFramework.Procedure
             private set;
         }
 
-        public float CurrentProcedureTime
-        {
-            get;
-            private set;
-        }
-
-        public IProcedureManager Owner
-        {
-            get
-            {
-                return this;
-            }
-        }
-
-        public float CurrentStateTime
-        {
-            get
-            {
-                return CurrentProcedureTime;
-            }
-        }
-
         public void Initialize(IEnumerable<ProcedureBase> procedures)
         {
             foreach (ProcedureBase procedure in procedures)
@@ -124,7 +81,6 @@ namespace GameFramework.Procedure
         public void StartProcedure(Type procedureType)
         {
             CurrentProcedure = GetProcedure(procedureType);
-            CurrentProcedureTime = 0f;
             CurrentProcedure.OnEnter(this);
         }
 
@@ -135,7 +91,6 @@ namespace GameFramework.Procedure
                 return;
             }
 
-            CurrentProcedureTime += elapseSeconds;
             CurrentProcedure.OnUpdate(this, elapseSeconds, realElapseSeconds);
         }
 
@@ -147,7 +102,6 @@ namespace GameFramework.Procedure
                 CurrentProcedure.OnLeave(this, false);
             }
 
-            CurrentProcedureTime = 0f;
             CurrentProcedure = next;
             CurrentProcedure.OnEnter(this);
         }

@@ -34,11 +34,6 @@ namespace GameFramework
             {
                 return s_Random.Next(minValue, maxValue);
             }
-
-            public static double GetRandomDouble()
-            {
-                return s_Random.NextDouble();
-            }
         }
 
         public static class Text

@@ -40,17 +40,6 @@ namespace UnityEngine
             return Answer<T>();
         }
 
-        public void CallStatic(string methodName, params object[] args)
-        {
-            Receive(methodName, args);
-        }
-
-        public T CallStatic<T>(string methodName, params object[] args)
-        {
-            Receive(methodName, args);
-            return Answer<T>();
-        }
-
         /// <summary>"currentActivity" (any AndroidJavaObject field) is the host activity; other fields are default.</summary>
         public T GetStatic<T>(string fieldName)
         {

@@ -76,7 +76,6 @@ namespace UnityEngine
 
         public void Sleep() { m_Asleep = true; }
         public void WakeUp() { m_Asleep = false; }
-        public bool IsSleeping() { return m_Asleep; }
     }
 
     public abstract class Collider2D : Behaviour

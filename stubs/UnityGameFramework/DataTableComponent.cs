@@ -28,14 +28,6 @@ namespace UnityGameFramework.Runtime
     {
         private readonly Dictionary<Type, object> m_DataTables = new Dictionary<Type, object>();
 
-        public int Count
-        {
-            get
-            {
-                return m_DataTables.Count;
-            }
-        }
-
         /// <summary>
         /// An empty table for rows of T; fill it with ParseData.
         /// </summary>
@@ -51,11 +43,6 @@ namespace UnityGameFramework.Runtime
             return dataTable;
         }
 
-        public bool HasDataTable<T>() where T : IDataRow
-        {
-            return m_DataTables.ContainsKey(typeof(T));
-        }
-
         /// <summary>
         /// The table for rows of T, or null when none was created.
         /// </summary>
@@ -63,11 +50,6 @@ namespace UnityGameFramework.Runtime
         {
             object dataTable;
             return m_DataTables.TryGetValue(typeof(T), out dataTable) ? (IDataTable<T>)dataTable : null;
-        }
-
-        public bool DestroyDataTable<T>() where T : IDataRow
-        {
-            return m_DataTables.Remove(typeof(T));
         }
     }
 }

@@ -20,18 +20,6 @@ namespace UnityGameFramework.Runtime
             }
         }
 
-        public int Count(int id)
-        {
-            List<EventHandler<GameEventArgs>> handlers;
-            return m_EventHandlers.TryGetValue(id, out handlers) ? handlers.Count : 0;
-        }
-
-        public bool Check(int id, EventHandler<GameEventArgs> handler)
-        {
-            List<EventHandler<GameEventArgs>> handlers;
-            return m_EventHandlers.TryGetValue(id, out handlers) && handlers.Contains(handler);
-        }
-
         /// <summary>
         /// Subscribing the same handler twice to one id throws, as in the framework.
         /// </summary>

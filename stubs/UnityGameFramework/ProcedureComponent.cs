@@ -31,14 +31,6 @@ namespace UnityGameFramework.Runtime
             }
         }
 
-        public float CurrentProcedureTime
-        {
-            get
-            {
-                return m_ProcedureManager != null ? m_ProcedureManager.CurrentProcedureTime : 0f;
-            }
-        }
-
         /// <summary>
         /// Creates the procedures and calls their OnInit. The entrance procedure is entered in the
         /// first Update, after every object's Start has run (the framework waits a frame too).

@@ -32,14 +32,6 @@ namespace UnityGameFramework.Runtime
             }
         }
 
-        public int Count
-        {
-            get
-            {
-                return m_Settings.Count;
-            }
-        }
-
         protected override void Awake()
         {
             base.Awake();
@@ -89,26 +81,6 @@ namespace UnityGameFramework.Runtime
                 Debug.LogWarning(Utility.Text.Format("Can not save settings to '{0}': {1}", filePath, exception.Message));
                 return false;
             }
-        }
-
-        public string[] GetAllSettingNames()
-        {
-            return new List<string>(m_Settings.Keys).ToArray();
-        }
-
-        public bool HasSetting(string settingName)
-        {
-            return m_Settings.ContainsKey(settingName);
-        }
-
-        public bool RemoveSetting(string settingName)
-        {
-            return m_Settings.Remove(settingName);
-        }
-
-        public void RemoveAllSettings()
-        {
-            m_Settings.Clear();
         }
 
         public bool GetBool(string settingName)

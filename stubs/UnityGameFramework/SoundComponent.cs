@@ -74,22 +74,12 @@ namespace UnityGameFramework.Runtime
             return sound.SerialId;
         }
 
-        public bool IsPlayingSound(int serialId)
-        {
-            return m_PlayingSounds.Exists(s => s.SerialId == serialId);
-        }
-
         /// <summary>
         /// False when no sound with this serial id plays.
         /// </summary>
         public bool StopSound(int serialId)
         {
             return m_PlayingSounds.RemoveAll(s => s.SerialId == serialId) > 0;
-        }
-
-        public void StopAllLoadedSounds()
-        {
-            m_PlayingSounds.Clear();
         }
 
         private void Update()

@@ -64,10 +64,6 @@ namespace UnityGameFramework.Runtime
         {
         }
 
-        protected internal virtual void OnRecycle()
-        {
-        }
-
         protected internal virtual void OnOpen(object userData)
         {
         }
@@ -76,31 +72,7 @@ namespace UnityGameFramework.Runtime
         {
         }
 
-        protected internal virtual void OnPause()
-        {
-        }
-
-        protected internal virtual void OnResume()
-        {
-        }
-
-        protected internal virtual void OnCover()
-        {
-        }
-
-        protected internal virtual void OnReveal()
-        {
-        }
-
-        protected internal virtual void OnRefocus(object userData)
-        {
-        }
-
         protected internal virtual void OnUpdate(float elapseSeconds, float realElapseSeconds)
-        {
-        }
-
-        protected internal virtual void OnDepthChanged(int uiGroupDepth, int depthInUIGroup)
         {
         }
 
@@ -275,16 +247,6 @@ namespace UnityGameFramework.Runtime
             return m_UIGroups.ToArray();
         }
 
-        public bool HasUIForm(int serialId)
-        {
-            return GetUIForm(serialId) != null;
-        }
-
-        public bool HasUIForm(string uiFormAssetName)
-        {
-            return GetUIForm(uiFormAssetName) != null;
-        }
-
         /// <summary>
         /// The open form with this serial id, or null.
         /// </summary>
@@ -293,23 +255,6 @@ namespace UnityGameFramework.Runtime
             foreach (UIGroup uiGroup in m_UIGroups)
             {
                 UIForm uiForm = uiGroup.Forms.Find(f => f.SerialId == serialId);
-                if (uiForm != null)
-                {
-                    return uiForm;
-                }
-            }
-
-            return null;
-        }
-
-        /// <summary>
-        /// An open form of this asset, or null.
-        /// </summary>
-        public UIForm GetUIForm(string uiFormAssetName)
-        {
-            foreach (UIGroup uiGroup in m_UIGroups)
-            {
-                UIForm uiForm = uiGroup.Forms.Find(f => f.UIFormAssetName == uiFormAssetName);
                 if (uiForm != null)
                 {
                     return uiForm;
