@@ -32,9 +32,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
         private static bool s_Dirty;
-        private static Action<float> s_TweenUpdate;
-        private static Action s_TweenKill;
-        private static bool s_TweenHooksLooked;
 
         // ---- frame loop ----
 
@@ -90,10 +87,9 @@ namespace UnityEngine
             Input.anyKey = false;
             Application.ClearLogListeners();
             Random.InitState(12345);
-            FindTweenHooks();
             try
             {
-                s_TweenKill?.Invoke();
+                DG.Tweening.DOTween.KillAllInternal();
             }
             catch (Exception e)
             {
@@ -145,38 +141,11 @@ namespace UnityEngine
             s_Coroutines.RemoveAll(c => c.m_Done);
         }
 
-        private static void FindTweenHooks()
-        {
-            if (s_TweenHooksLooked)
-            {
-                return;
-            }
-            s_TweenHooksLooked = true;
-            Type dotween = typeof(Engine).Assembly.GetType("DG.Tweening.DOTween");
-            if (dotween == null)
-            {
-                return;
-            }
-            const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-            MethodInfo update = dotween.GetMethod("ManualUpdate", flags, null, new[] { typeof(float) }, null);
-            MethodInfo kill = dotween.GetMethod("KillAllInternal", flags, null, Type.EmptyTypes, null);
-            if (update != null)
-            {
-                s_TweenUpdate = (Action<float>)update.CreateDelegate(typeof(Action<float>));
-            }
-            if (kill != null)
-            {
-                s_TweenKill = (Action)kill.CreateDelegate(typeof(Action));
-            }
-        }
-
-        // DG.Tweening.DOTween.ManualUpdate(float), found by reflection so the two parts build apart.
         private static void UpdateTweens()
         {
-            FindTweenHooks();
             try
             {
-                s_TweenUpdate?.Invoke(Time.deltaTime);
+                DG.Tweening.DOTween.ManualUpdate(Time.deltaTime);
             }
             catch (Exception e)
             {
