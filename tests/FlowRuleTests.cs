@@ -40,6 +40,7 @@ namespace Tests
                 if (panel == "WinPanel")
                 {
                     Assert.Contains("WinPanel/Golds = \"500\"", screen);
+                    Assert.DoesNotContain("[UIMain]", screen); // the won run's HUD is closed with its events
                     screen = session.Run("click WinPanel/EnterBtn", "wait 0.5", "screen");
                     Assert.Contains("[SettlePanel]", screen);
                 }

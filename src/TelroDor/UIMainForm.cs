@@ -775,6 +775,7 @@ namespace TelroDor
                 if (_game.GetScene().GameTime > 1800)
                 {
                      GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("WinPanel"),Constant.UIGroupNames.TipGroup,true);
+                    Close(true);
                     return;
                 }
                 
@@ -837,6 +838,7 @@ namespace TelroDor
                 if (_game.GetScene().GameTime > 1800)
                 {
                     GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("WinPanel"),Constant.UIGroupNames.TipGroup,true);
+                    Close(true);
                     return;
                 }
                 ShifeSettle();
