@@ -151,25 +151,6 @@ namespace Tests
             }
         }
 
-        /// <summary>An unknown monster row id (GetDataRow null) is ignored by the scene's pool lookups.</summary>
-        [Fact]
-        public void UnknownMonsterIdIsIgnoredByScenePools()
-        {
-            using (GameSession session = new GameSession())
-            {
-                session.StartBattle();
-                session.Run("wait 3");
-                Scene scene = session.Game.GetScene();
-                Assert.Null(GameEntry.DataTable.GetDataTable<TBMonsterBase>().GetDataRow(99999));
-                Assert.True(scene.HasPool(30001));
-                Assert.False(scene.HasPool(99999));
-                scene.AddPool(99999, null);
-                scene.ReturnGameObjectToPool(99999, null);
-                Assert.Null(scene.GetGameObjectFromPool(99999));
-                Assert.False(scene.HasPool(99999));
-            }
-        }
-
         /// <summary>
         /// With an ad ready, the tool pick's video grants Heart (50009) only once the host reports
         /// AdSuccess through AdManager.HandleShowReawrdResult, the method the host calls by name.

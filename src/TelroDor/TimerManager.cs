@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace TelroDor
 {
@@ -144,16 +143,9 @@ namespace TelroDor
                     timer.Remain += timer.Interval;
                 }
 
-                try
+                if (timer.Callback != null)
                 {
-                    if (timer.Callback != null)
-                    {
-                        timer.Callback();
-                    }
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
+                    timer.Callback();
                 }
             }
             _updateList.Clear();

@@ -14,25 +14,5 @@ namespace TelroDor
         {
             GameEntry.UI.CloseUIForm(this.UIForm);
         }
-
-        protected override void OnInit(object userData)
-        {
-            base.OnInit(userData);
-        }
-
-        protected override void OnOpen(object userData)
-        {
-            base.OnOpen(userData);
-        }
-
-        protected override void OnClose(bool isShutdown, object userData)
-        {
-            base.OnClose(isShutdown, userData);
-        }
-
-        protected override void OnUpdate(float elapseSeconds, float realElapseSeconds)
-        {
-            base.OnUpdate(elapseSeconds, realElapseSeconds);
-        }
     }
 }

@@ -5,10 +5,6 @@ namespace GameFramework
 {
     public class GameFrameworkException : Exception
     {
-        public GameFrameworkException()
-        {
-        }
-
         public GameFrameworkException(string message) : base(message)
         {
         }

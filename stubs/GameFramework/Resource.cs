@@ -17,10 +17,6 @@ namespace GameFramework.Resource
 
     public sealed class LoadAssetCallbacks
     {
-        public LoadAssetCallbacks(LoadAssetSuccessCallback loadAssetSuccessCallback) : this(loadAssetSuccessCallback, null)
-        {
-        }
-
         public LoadAssetCallbacks(LoadAssetSuccessCallback loadAssetSuccessCallback, LoadAssetFailureCallback loadAssetFailureCallback)
         {
             if (loadAssetSuccessCallback == null)

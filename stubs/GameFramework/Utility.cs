@@ -14,19 +14,6 @@ namespace GameFramework
                 s_Random = new System.Random(seed);
             }
 
-            public static int GetRandom()
-            {
-                return s_Random.Next();
-            }
-
-            /// <summary>
-            /// A number in [0, maxValue).
-            /// </summary>
-            public static int GetRandom(int maxValue)
-            {
-                return s_Random.Next(maxValue);
-            }
-
             /// <summary>
             /// A number in [minValue, maxValue) (minValue when they are equal).
             /// </summary>

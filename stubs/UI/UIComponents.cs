@@ -47,18 +47,11 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Value kept within [minValue, maxValue] (0..1 by default), as in Unity.</summary>
+    /// <summary>Value kept within [0, maxValue] (0..1 by default), as in Unity.</summary>
     public class Slider : MonoBehaviour
     {
-        private float m_MinValue;
         private float m_MaxValue = 1f;
         private float m_Value;
-
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; this.value = m_Value; }
-        }
 
         public float maxValue
         {
@@ -69,7 +62,7 @@ namespace UnityEngine.UI
         public virtual float value
         {
             get { return m_Value; }
-            set { m_Value = Math.Clamp(value, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue)); }
+            set { m_Value = Math.Clamp(value, Math.Min(0f, m_MaxValue), Math.Max(0f, m_MaxValue)); }
         }
     }
 }

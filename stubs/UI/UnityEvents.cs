@@ -14,11 +14,6 @@ namespace UnityEngine.Events
             m_Listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            m_Listeners.Remove(call);
-        }
-
         public void RemoveAllListeners()
         {
             m_Listeners.Clear();

@@ -136,13 +136,6 @@ namespace UnityEngine
         };
         private static int s_Next = 8;
 
-        private int m_Mask;
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
         // Each new name gets the next free layer number (8, 9, ...), up to 31.
         public static int NameToLayer(string layerName)
         {

@@ -18,11 +18,6 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return m_InstanceID;
-        }
-
         internal static bool IsNullLike(Object o)
         {
             return ReferenceEquals(o, null) || o.m_Destroyed;

@@ -147,11 +147,7 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody { get; internal set; }
-        public Vector2 relativeVelocity { get; internal set; }
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public struct RaycastHit2D
@@ -162,12 +158,6 @@ namespace UnityEngine
         internal Collider2D m_Collider;
 
         public Collider2D collider { get { return m_Collider; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-
-        public static implicit operator bool(RaycastHit2D hit)
-        {
-            return hit.m_Collider != null;
-        }
     }
 
     public static class Physics2D
@@ -319,23 +309,7 @@ namespace UnityEngine
             {
                 return;
             }
-            object argument;
-            if (trigger)
-            {
-                argument = other;
-            }
-            else
-            {
-                Rigidbody2D body = self.attachedRigidbody;
-                Rigidbody2D otherBody = other.m_Destroyed ? null : other.attachedRigidbody;
-                argument = new Collision2D
-                {
-                    collider = other,
-                    otherCollider = self,
-                    rigidbody = otherBody,
-                    relativeVelocity = (otherBody != null ? otherBody.velocity : Vector2.zero) - (body != null ? body.velocity : Vector2.zero)
-                };
-            }
+            object argument = trigger ? (object)other : new Collision2D { collider = other };
             GameObject go = self.m_GameObject;
             Engine.SendToObject(go, message, argument);
             Rigidbody2D ownBody = self.attachedRigidbody;

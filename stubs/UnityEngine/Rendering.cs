@@ -62,7 +62,6 @@ namespace UnityEngine
         internal bool m_Visible;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public bool isVisible { get { return m_Visible; } }
 
         internal override void ResetCloneState()
         {
@@ -134,7 +133,6 @@ namespace UnityEngine
         private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
-        public float GetFloat(string name) { return m_Floats.TryGetValue(name, out float v) ? v : 0f; }
 
         internal MaterialPropertyBlock Copy()
         {
@@ -165,11 +163,6 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     public sealed class Sprite : Object
@@ -189,28 +182,14 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        private readonly byte[] m_Bytes;
         private readonly string m_Text;
-
-        public TextAsset(string text)
-        {
-            m_Text = text ?? "";
-            m_Bytes = Encoding.UTF8.GetBytes(m_Text);
-        }
 
         internal TextAsset(byte[] bytes)
         {
-            m_Bytes = bytes;
             m_Text = Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
         }
 
         public string text { get { return m_Text; } }
-        public byte[] bytes { get { return m_Bytes; } }
-
-        public override string ToString()
-        {
-            return m_Text;
-        }
     }
 
     // No animation clips: remembers the state that was played.

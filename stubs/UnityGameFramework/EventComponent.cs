@@ -1,4 +1,4 @@
-// Small replacement of UnityGameFramework.Runtime: EventComponent (Subscribe by id, Fire queued to its Update, FireNow).
+// Small replacement of UnityGameFramework.Runtime: EventComponent (Subscribe by id, Fire queued to its Update).
 using System;
 using System.Collections.Generic;
 using GameFramework;
@@ -11,14 +11,6 @@ namespace UnityGameFramework.Runtime
     {
         private readonly Dictionary<int, List<EventHandler<GameEventArgs>>> m_EventHandlers = new Dictionary<int, List<EventHandler<GameEventArgs>>>();
         private readonly Queue<KeyValuePair<object, GameEventArgs>> m_Events = new Queue<KeyValuePair<object, GameEventArgs>>();
-
-        public int EventCount
-        {
-            get
-            {
-                return m_Events.Count;
-            }
-        }
 
         /// <summary>
         /// Subscribing the same handler twice to one id throws, as in the framework.
@@ -72,19 +64,6 @@ namespace UnityGameFramework.Runtime
             }
 
             m_Events.Enqueue(new KeyValuePair<object, GameEventArgs>(sender, e));
-        }
-
-        /// <summary>
-        /// The handlers run at once, then e goes back to ReferencePool.
-        /// </summary>
-        public void FireNow(object sender, GameEventArgs e)
-        {
-            if (e == null)
-            {
-                throw new GameFrameworkException("Event is invalid.");
-            }
-
-            HandleEvent(sender, e);
         }
 
         private void Update()

@@ -19,14 +19,6 @@ namespace UnityGameFramework.Runtime
 
         private readonly List<LoadAssetTask> m_Tasks = new List<LoadAssetTask>();
 
-        public int LoadingAssetCount
-        {
-            get
-            {
-                return m_Tasks.Count;
-            }
-        }
-
         public void LoadAsset(string assetName, LoadAssetCallbacks loadAssetCallbacks)
         {
             LoadAsset(assetName, loadAssetCallbacks, null);

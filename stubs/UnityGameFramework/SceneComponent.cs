@@ -33,11 +33,6 @@ namespace UnityGameFramework.Runtime
             return m_LoadingScenes.Exists(t => t.SceneAssetName == sceneAssetName);
         }
 
-        public void LoadScene(string sceneAssetName)
-        {
-            LoadScene(sceneAssetName, null);
-        }
-
         /// <summary>
         /// On a later frame the scene is loaded with Engine.LoadScene and a
         /// LoadSceneSuccessEventArgs (SceneAssetName, UserData) is fired.

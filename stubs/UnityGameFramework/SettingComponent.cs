@@ -83,11 +83,6 @@ namespace UnityGameFramework.Runtime
             }
         }
 
-        public bool GetBool(string settingName)
-        {
-            return GetBool(settingName, false);
-        }
-
         public bool GetBool(string settingName, bool defaultValue)
         {
             string value;
@@ -98,11 +93,6 @@ namespace UnityGameFramework.Runtime
         public void SetBool(string settingName, bool value)
         {
             m_Settings[settingName] = value ? "true" : "false";
-        }
-
-        public int GetInt(string settingName)
-        {
-            return GetInt(settingName, 0);
         }
 
         public int GetInt(string settingName, int defaultValue)
@@ -117,32 +107,13 @@ namespace UnityGameFramework.Runtime
             m_Settings[settingName] = value.ToString(CultureInfo.InvariantCulture);
         }
 
-        public float GetFloat(string settingName)
-        {
-            return GetFloat(settingName, 0f);
-        }
-
-        public float GetFloat(string settingName, float defaultValue)
-        {
-            string value;
-            float result;
-            return m_Settings.TryGetValue(settingName, out value) && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
-        }
-
-        public void SetFloat(string settingName, float value)
-        {
-            m_Settings[settingName] = value.ToString("R", CultureInfo.InvariantCulture);
-        }
-
+        /// <summary>
+        /// Null when the setting is not there.
+        /// </summary>
         public string GetString(string settingName)
         {
-            return GetString(settingName, null);
-        }
-
-        public string GetString(string settingName, string defaultValue)
-        {
             string value;
-            return m_Settings.TryGetValue(settingName, out value) ? value : defaultValue;
+            return m_Settings.TryGetValue(settingName, out value) ? value : null;
         }
 
         public void SetString(string settingName, string value)

@@ -47,11 +47,6 @@ namespace UnityGameFramework.Runtime
             return names;
         }
 
-        public int PlaySound(string soundAssetName, string soundGroupName)
-        {
-            return PlaySound(soundAssetName, soundGroupName, null);
-        }
-
         /// <summary>
         /// Returns the sound's serial id (1, 2, ...).
         /// </summary>

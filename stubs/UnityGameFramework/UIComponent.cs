@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using GameFramework;
-using GameFramework.UI;
 using UnityEngine;
 
 namespace UnityGameFramework.Runtime
@@ -19,18 +18,6 @@ namespace UnityGameFramework.Runtime
             internal set;
         }
 
-        public string Name
-        {
-            get
-            {
-                return gameObject.name;
-            }
-            set
-            {
-                gameObject.name = value;
-            }
-        }
-
         /// <summary>
         /// True while the form is open.
         /// </summary>
@@ -38,26 +25,6 @@ namespace UnityGameFramework.Runtime
         {
             get;
             internal set;
-        }
-
-        public bool Visible
-        {
-            get
-            {
-                return gameObject.activeSelf;
-            }
-            set
-            {
-                InternalSetVisible(value);
-            }
-        }
-
-        public Transform CachedTransform
-        {
-            get
-            {
-                return transform;
-            }
         }
 
         protected internal virtual void OnInit(object userData)
@@ -75,17 +42,12 @@ namespace UnityGameFramework.Runtime
         protected internal virtual void OnUpdate(float elapseSeconds, float realElapseSeconds)
         {
         }
-
-        protected virtual void InternalSetVisible(bool visible)
-        {
-            gameObject.SetActive(visible);
-        }
     }
 
     /// <summary>
     /// Added by UIComponent to each form instance.
     /// </summary>
-    public sealed class UIForm : MonoBehaviour, IUIForm
+    public sealed class UIForm : MonoBehaviour
     {
         public int SerialId
         {
@@ -105,40 +67,17 @@ namespace UnityGameFramework.Runtime
             internal set;
         }
 
-        public IUIGroup UIGroup
+        internal UIGroup UIGroup
         {
             get;
-            internal set;
-        }
-
-        public bool PauseCoveredUIForm
-        {
-            get;
-            internal set;
-        }
-
-        public int DepthInUIGroup
-        {
-            get
-            {
-                UIGroup uiGroup = UIGroup as UIGroup;
-                return uiGroup != null ? uiGroup.Forms.IndexOf(this) : -1;
-            }
-        }
-
-        public object Handle
-        {
-            get
-            {
-                return gameObject;
-            }
+            set;
         }
     }
 
     /// <summary>
     /// A UI group: a GameObject under the UIComponent's object holding the group's forms.
     /// </summary>
-    public sealed class UIGroup : IUIGroup
+    public sealed class UIGroup
     {
         internal readonly List<UIForm> Forms = new List<UIForm>();
 
@@ -161,29 +100,16 @@ namespace UnityGameFramework.Runtime
             private set;
         }
 
-        public GameObject Root
+        internal GameObject Root
         {
             get;
             private set;
-        }
-
-        public int UIFormCount
-        {
-            get
-            {
-                return Forms.Count;
-            }
         }
 
         /// <summary>
         /// The open forms of this group, in the order they were opened.
         /// </summary>
         public UIForm[] GetAllUIForms()
-        {
-            return Forms.ToArray();
-        }
-
-        IUIForm[] IUIGroup.GetAllUIForms()
         {
             return Forms.ToArray();
         }
@@ -195,20 +121,12 @@ namespace UnityGameFramework.Runtime
         private readonly List<UIForm> m_ClosedUIForms = new List<UIForm>();
         private int m_Serial = 0;
 
-        public int UIGroupCount
-        {
-            get
-            {
-                return m_UIGroups.Count;
-            }
-        }
-
         /// <summary>
         /// False when a group of that name exists already.
         /// </summary>
         public bool AddUIGroup(string uiGroupName, int depth = 0)
         {
-            if (string.IsNullOrEmpty(uiGroupName) || HasUIGroup(uiGroupName))
+            if (string.IsNullOrEmpty(uiGroupName) || GetUIGroup(uiGroupName) != null)
             {
                 return false;
             }
@@ -229,12 +147,7 @@ namespace UnityGameFramework.Runtime
             return true;
         }
 
-        public bool HasUIGroup(string uiGroupName)
-        {
-            return GetUIGroup(uiGroupName) != null;
-        }
-
-        public IUIGroup GetUIGroup(string uiGroupName)
+        private UIGroup GetUIGroup(string uiGroupName)
         {
             return m_UIGroups.Find(g => g.Name == uiGroupName);
         }
@@ -281,7 +194,7 @@ namespace UnityGameFramework.Runtime
                 throw new GameFrameworkException("UI form asset name is invalid.");
             }
 
-            UIGroup uiGroup = (UIGroup)GetUIGroup(uiGroupName);
+            UIGroup uiGroup = GetUIGroup(uiGroupName);
             if (uiGroup == null)
             {
                 throw new GameFrameworkException(Utility.Text.Format("UI group '{0}' is not exist.", uiGroupName));
@@ -322,7 +235,6 @@ namespace UnityGameFramework.Runtime
             uiForm.SerialId = serialId;
             uiForm.UIFormAssetName = uiFormAssetName;
             uiForm.UIGroup = uiGroup;
-            uiForm.PauseCoveredUIForm = pauseCoveredUIForm;
             try
             {
                 if (isNewInstance)
@@ -347,15 +259,10 @@ namespace UnityGameFramework.Runtime
             return serialId;
         }
 
-        public void CloseUIForm(int serialId)
-        {
-            CloseUIForm(serialId, null);
-        }
-
         /// <summary>
         /// A serial id that is not open only logs a warning.
         /// </summary>
-        public void CloseUIForm(int serialId, object userData)
+        public void CloseUIForm(int serialId)
         {
             UIForm uiForm = GetUIForm(serialId);
             if (uiForm == null)
@@ -364,20 +271,15 @@ namespace UnityGameFramework.Runtime
                 return;
             }
 
-            CloseUIForm(uiForm, userData);
-        }
-
-        public void CloseUIForm(UIForm uiForm)
-        {
-            CloseUIForm(uiForm, null);
+            CloseUIForm(uiForm);
         }
 
         /// <summary>
         /// OnClose, then the form's GameObject goes inactive and waits to be reused.
         /// </summary>
-        public void CloseUIForm(UIForm uiForm, object userData)
+        public void CloseUIForm(UIForm uiForm)
         {
-            UIGroup uiGroup = uiForm != null ? uiForm.UIGroup as UIGroup : null;
+            UIGroup uiGroup = uiForm != null ? uiForm.UIGroup : null;
             if (uiGroup == null || !uiGroup.Forms.Contains(uiForm))
             {
                 Debug.LogWarning(Utility.Text.Format("Can not close UI form '{0}': it is not open.", uiForm != null ? uiForm.SerialId : 0));
@@ -387,7 +289,7 @@ namespace UnityGameFramework.Runtime
             uiGroup.Forms.Remove(uiForm);
             try
             {
-                uiForm.Logic.OnClose(false, userData);
+                uiForm.Logic.OnClose(false, null);
             }
             catch (Exception exception)
             {
