@@ -224,6 +224,7 @@ namespace MelneTec
             _params["weapons"] = weapons;
             _params["equipment"] = equipment;
             _params["reason"] = reason.ToString();
+            _params["hardIndex"] = hardIndex.ToString();
             SendAdEvent("PlayerRevive");
         }
 
@@ -240,6 +241,7 @@ namespace MelneTec
             _params["weapons"] = weapons;
             _params["equipment"] = equipment;
             _params["monsterId"] = monsterId.ToString();
+            _params["hardIndex"] = hardIndex.ToString();
             SendAdEvent("PlayerDeath");
         }
 
@@ -256,6 +258,7 @@ namespace MelneTec
             _params["weapons"] = weapons;
             _params["equipment"] = equipment;
             _params["achievementId"] = achievementId.ToString();
+            _params["hardIndex"] = hardIndex.ToString();
 
             SendAdEvent("Settlement");
         }
@@ -281,6 +284,7 @@ namespace MelneTec
             _params["weapons"] = weapons;
             _params["equipment"] = equipment;
             _params["attribute"] = attribute;
+            _params["hardIndex"] = hardIndex.ToString();
             SendAdEvent("LevelUp");
         }
 
@@ -299,6 +303,7 @@ namespace MelneTec
             _params["weapons"] = weapons;
             _params["equipment"] = equipment;
             _params["optionIds"] = optionIds;
+            _params["hardIndex"] = hardIndex.ToString();
             SendAdEvent("SelectWeapon");
         }
 
@@ -313,6 +318,7 @@ namespace MelneTec
             _params["killNum"] = killNum.ToString();
             _params["level"] = level.ToString();
             _params["rewardNum"] = rewardNum.ToString();
+            _params["hardIndex"] = hardIndex.ToString();
             SendAdEvent("GetBox");
         }
 
@@ -331,6 +337,8 @@ namespace MelneTec
             _params["pakcetGoldNum"] = pakcetGoldNum.ToString();
             _params["boxGoldNum"] = boxGoldNum.ToString();
             _params["weaponIds"] = weaponIds;
+            _params["weaponNum"] = weaponNum.ToString();
+            _params["hardIndex"] = hardIndex.ToString();
             SendAdEvent("OpenBox");
         }
 
@@ -417,7 +425,7 @@ namespace MelneTec
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
 
-            var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             activity.Call("callJava", new object[] { message, sceneId});
         }
 
@@ -435,7 +443,7 @@ namespace MelneTec
             {
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
-            AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             return activity.Call<bool>("CallJavaDirect", new object[] { message });
         }
         public string GetChannelId()
@@ -448,7 +456,7 @@ namespace MelneTec
             {
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
-            AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             // An empty argument array calls the Java method with no parameters.
             return activity.Call<string>("GetChannelId",new object[] { });
         }
@@ -463,7 +471,7 @@ namespace MelneTec
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
 
-            var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             // Analytics JSON goes to the host's SendAdEvent method, not to callJava like ad
             // commands.
             activity.Call("SendAdEvent", new object[] { json });
@@ -484,7 +492,7 @@ namespace MelneTec
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
 
-            var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             activity.Call("SendBuglyLog", new object[] { reson, stackTrack });
         }
         /// <summary>
@@ -502,7 +510,7 @@ namespace MelneTec
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
 
-            var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             activity.Call("SendBuglyExceptionLog", new object[] { message });
         }
 
@@ -592,7 +600,7 @@ namespace MelneTec
             }
 
        
-            AdManager.Instance.ReportExceptionToBugly(traceBuilder.ToString());
+            AdManager.Instance.ReportLogToBugly(String.Format("{0}: {1}", name, reason), traceBuilder.ToString());
 
         }
 

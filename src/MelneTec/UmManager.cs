@@ -37,7 +37,7 @@ namespace MelneTec
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
 
-            AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             activity.Call("sendEvent", new object[] { eventJson });
         }
     }

@@ -35,7 +35,7 @@ namespace Assets.MelneTec
                 _androidBridge = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             }
 
-            AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaObject activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
             activity.Call("callJava", new object[] { eventString, eventArg });
         }
     }
