@@ -151,6 +151,20 @@ namespace Tests
             }
         }
 
+        /// <summary>The HP bar, opened as a scene enters, closes without an error before a hero is added.</summary>
+        [Fact]
+        public void HpBarClosedBeforeTheHeroIsAddedClosesCleanly()
+        {
+            using (GameSession session = new GameSession())
+            {
+                int serial = GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("UIHpBar"), Constant.UIGroupNames.LowGroup);
+                string before = session.Output.ToString();
+                GameEntry.UI.CloseUIForm(serial);
+                Assert.Null(Rules.Form<UIHpBar>());
+                Assert.Equal(before, session.Output.ToString());
+            }
+        }
+
         /// <summary>
         /// With an ad ready, the tool pick's video grants Heart (50009) only once the host reports
         /// AdSuccess through AdManager.HandleShowReawrdResult, the method the host calls by name.
@@ -182,6 +196,41 @@ namespace Tests
                 Assert.Null(Rules.Form<GetToolPanel>());
                 Assert.False(session.Game.IsPause);
                 Assert.Contains("UIMain/GiftContent/GiftsItem(Clone)/Text = \"Lv1\"", session.Screen());
+            }
+        }
+
+        /// <summary>
+        /// With six weapons and every piece at its top level, a level-up offers only the two
+        /// fallback items (60004, 60006); the reroll ad, once the host reports AdSuccess, offers
+        /// them again.
+        /// </summary>
+        [Fact]
+        public void LevelUpRerollOffersTheFallbackItemsAgain()
+        {
+            using (GameSession session = new GameSession())
+            {
+                session.StartBattle();
+                foreach (int id in new[] { 20003, 20004, 20005, 20006, 20007 })
+                    NowGameData.Instance.AddPlayerWeapon(id, 1);
+                foreach (int id in new[] { 20001, 20003, 20004, 20005, 20006, 20007 })
+                    NowGameData.Instance.AddPlayerWeapon(id, 4);
+                NowGameData.Instance.AddPlayerEquip(50001, 5);
+                NowGameData.Instance.AddPlayerEquip(50009, 5);
+                Func<string> cards = () => string.Join(",", new[] { 1, 2, 3 }.Select(i => Play.Text(session.Screen(), Play.Card(i) + "/Name")).Where(n => n != null).OrderBy(n => n));
+                session.Run("click UIMain/TestBtn", "wait 1");
+                Assert.Equal("Chicken,Gold Bag", cards());
+                try
+                {
+                    AndroidJavaObject.AdsReady = true;
+                    session.Run("click LevelUpPanel/VideoBtn");
+                    Rules.Call(AdManager.Instance, "HandleShowReawrdResult", "AdSuccess");
+                    session.Run("wait 0.1");
+                }
+                finally
+                {
+                    AndroidJavaObject.AdsReady = false;
+                }
+                Assert.Equal("Chicken,Gold Bag", cards());
             }
         }
     }

@@ -143,6 +143,9 @@ public class JobTests
         using GameSession s = new GameSession(SaveDir("Player.SceneID", "{\"10001\":1}"));
         s.Run("click OpenGamePanel/StartBtn");
         Assert.Equal("Hunter", Text(s.Screen(), "SelectRolePanel/ItemsContent/Item(Clone)/Describe"));
+        // Opened a second time, the picker still raises its first tile, the role already chosen.
+        s.Run("click SelectRolePanel/CloseBtn", "click OpenGamePanel/StartBtn");
+        Assert.Equal(new Vector3(1.15f, 1.15f, 1.15f), Rules.Form<SelectRolePanel>().ItemsContent.transform.Find("Item(Clone)").localScale);
         s.Run("click SelectRolePanel/ItemsContent/Item(Clone)", "click SelectRolePanel/EnterBtn");
         string screen = s.Screen();
         Assert.True(Shows(screen, "SelectMapPanel/RightBtn"));

@@ -61,8 +61,8 @@ namespace TelroDor
         private List<ToolData> _toolWeightEquip;
         /// <summary>
         /// Fallback candidates 60004 and 60006, with cumulative weights. This list is filled in
-        /// OnOpen and cleared in OnClose. Picks remove entries from it, and WeightChooseID moves
-        /// its contents into an empty pool.
+        /// OnOpen and before an ad reroll, and cleared in OnClose. Picks remove entries from it,
+        /// and WeightChooseID moves its contents into an empty pool.
         /// </summary>
         private List<ToolData> _chickenAndGold;
         /// <summary>
@@ -272,6 +272,7 @@ namespace TelroDor
                         Destroy(_weapons[i]);
                     }
                 }
+                _weapons.Clear();
             }
         }
         /// <summary>
@@ -408,14 +409,14 @@ namespace TelroDor
                 }
                 else if (attributeName[i] == "Cooldown")
                 {
-                    // Cooldown is a multiplier, shown as a percentage reduction. For example, 0.9
-                    // gives 0.9 - 1 = -0.1, which becomes -10. Adding the "-" prefix then produces
-                    // the text "--10%".
+                    // Cooldown is a multiplier, shown as a signed percentage. For example, 0.9
+                    // gives 0.9 - 1 = -0.1, which becomes -10 and the text "-10%"; 1.1 shows as
+                    // "+10%".
                     value = value - 1;
                     value = Mathf.Round(value * 100);
                     if (value != 0)
                     {
-                        _valueText[i].text = "-" + value.ToString() + "%";
+                        _valueText[i].text = (value > 0 ? "+" : "") + value.ToString() + "%";
                     }
                     else
                     {
@@ -509,6 +510,13 @@ namespace TelroDor
                     MelneTec.AdManager.Instance.SendRewardAdClickEvent(MelneTec.ADType.GetNext);
                     break;
                 case "AdSuccess":
+                    // The first roll used up the fallback items, so they are put back as OnOpen
+                    // builds them before the reroll.
+                    IDataTable<TBItemBase> ItemDT = GameEntry.DataTable.GetDataTable<TBItemBase>();
+                    int chickenWeight = int.Parse(ItemDT.GetDataRow(60004).Rarity);
+                    _chickenAndGold.Clear();
+                    _chickenAndGold.Add(new ToolData { ID = 60004, ToolWeight = chickenWeight });
+                    _chickenAndGold.Add(new ToolData { ID = 60006, ToolWeight = int.Parse(ItemDT.GetDataRow(60006).Rarity) + chickenWeight });
                     RefreshToolData();
                     MelneTec.AdManager.Instance.SendRewardAdSuccessEvent(MelneTec.ADType.GetNext);
                     break;

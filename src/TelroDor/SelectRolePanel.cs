@@ -18,16 +18,15 @@ namespace TelroDor
         public Button EnterBtn;
         public Button CloseBtn;
         /// <summary>
-        /// Holds its value across reopenings. OnClickBtn returns early when the clicked role
-        /// already equals RoleID.
+        /// Reset to 0 on each open before the first tile is selected. OnClickBtn returns early
+        /// when the clicked role already equals RoleID.
         /// </summary>
         public int RoleID;     //按钮点击选择时候的角色ID
         private LoadAssetCallbacks _loadAssetCallbacks;
 
         private List<SelectRole> _roles; //存储头像组件
         /// <summary>
-        /// Set only in OnInit, so the silent first selection happens once per form instance and not
-        /// on each open.
+        /// Set in OnInit and again on each open, so the first selection of each open is silent.
         /// </summary>
         private bool isDefault;     //第一次选中
         protected override void OnInit(object userData)
@@ -111,9 +110,11 @@ namespace TelroDor
                 }
             }
             // Simulates a click on the first tile so one role is always highlighted on open. This
-            // throws if the role dictionary is empty. On the first open isDefault suppresses the
-            // click sound. If RoleID already equals the first role from an earlier open, the click
-            // is ignored and no tile is highlighted.
+            // throws if the role dictionary is empty. isDefault suppresses the click sound. RoleID
+            // is cleared first, so a role chosen on an earlier open does not make the click return
+            // early and leave the new tiles unhighlighted.
+            RoleID = 0;
+            isDefault = true;
             _roles[0].ItemBtn.onClick.Invoke();
         }
 
@@ -206,8 +207,8 @@ namespace TelroDor
         }
         /// <summary>
         /// Clicking the current role does nothing. Otherwise the previous tile goes back to Bg1 at
-        /// scale 1, and the new tile gets Bg2 at scale 1.15. The first call skips the sound and the
-        /// reset because no tile has been highlighted yet.
+        /// scale 1, and the new tile gets Bg2 at scale 1.15. The first call on each open skips the
+        /// sound and the reset because no tile has been highlighted yet.
         /// </summary>
         private void OnClickBtn(SelectRole role)
         {

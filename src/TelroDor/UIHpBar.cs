@@ -75,9 +75,12 @@ namespace TelroDor
         {
             GameEntry.Event.Unsubscribe(HpChangeEvent.EventId, OnHpChanged);
             GameEntry.Event.Unsubscribe(AddPlayerEvent.EventId, OnAddPlayer);
-            // The pool exists only once a player was added, so closing before that event hits a
-            // null pool.
-            _pool.Destroy();
+            // The pool exists only once a player was added, so closing before that event has no
+            // pool to destroy.
+            if (_pool != null)
+            {
+                _pool.Destroy();
+            }
             base.OnClose(isShutdown, userData);
         }
         private void OnAddPlayer(object sender, GameFramework.Event.GameEventArgs e)
@@ -87,7 +90,11 @@ namespace TelroDor
             this._player = scene.GetPlayer();
             Transform t = scene.GetPool();
             // Every AddPlayerEvent creates another pool from the damage prefab, with limits 0 and
-            // 100.
+            // 100. A pool made by an earlier event is destroyed first.
+            if (_pool != null)
+            {
+                _pool.Destroy();
+            }
             _pool = SimplePool.Instance.CreatePool(_damageGo, 0, 100, t, false);
             _mainCamera = scene.GetCamera();
         }
