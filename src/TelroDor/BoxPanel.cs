@@ -565,7 +565,9 @@ namespace TelroDor
 
             #region 初始化宝箱池子类型 
             // Each column maps to a class code: the odd code means the column is filled and the
-            // even code means it is empty. Matching is done against the codes built in ChickEvo.
+            // even code means it is empty. Matching is done against the codes built in ChickEvo,
+            // and only odd codes count, because ChickEvo's 6 and 4 (nothing upgradable) equal the
+            // empty-column codes.
             List<int> boxCanWhat = new List<int>();
             if (box.PoolEmpty == "")
             {
@@ -611,7 +613,7 @@ namespace TelroDor
             #endregion
             //检测这个宝箱池子可以获取的是什么类型  也就是拿到玩家可获得的
             //去重复，得到宝箱池子玩家可以获取的类型
-            int count = boxCanWhat.Intersect(_playerToolClass).Count();
+            int count = boxCanWhat.Intersect(_playerToolClass).Count(code => code % 2 == 1);
 
             if (count > 0)
             {
@@ -793,9 +795,11 @@ namespace TelroDor
                                 playerCanTools.Add(toolData);
                             }
                         }
-                        else
+                        else if (playerWeapons.Count < 6)
                         {
                             //没有这个武器
+                            // A weapon not yet owned is offered only while one of the six weapon
+                            // slots is free.
                             toolData.ToolLevel = 1;
                             playerCanTools.Add(toolData);
                         }
@@ -824,12 +828,14 @@ namespace TelroDor
 
         private ToolData LuckyDraw(List<ToolData> noMaxLevel)
         {
-            // An empty pool returns a fresh ToolData with default fields, and that default entry
-            // is still added to the reward list by the caller.
+            // An empty pool returns a fresh ToolData with default fields, the Chicken item
+            // (60004, class 3), at level 1 as a draw would give it. The caller adds it to the
+            // reward list.
             if (noMaxLevel.Count == 0)
             {
                 //如果没有种类可以获取 那就说明没有
                 ToolData noOpen = new ToolData();
+                noOpen.ToolLevel = 1;
                 return noOpen;
             }
             // Builds running totals in AddToolWeight on the pool entries themselves, so the

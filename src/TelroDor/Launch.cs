@@ -445,12 +445,12 @@ namespace TelroDor
                 else if (list[i] == "Cooldown")
                 {
                     // Cooldown is a multiplier, so 1 means no change. For example, 0.9 becomes
-                    // -0.1, then -10, and shows as "--10%".
+                    // -0.1, then -10, and shows as "-10%"; 1.1 shows as "+10%".
                     value--;
                     value = Mathf.Round(value * 100);
                     if (value != 0)
                     {
-                        _valueText[i].text = "-" + value.ToString() + "%";
+                        _valueText[i].text = (value > 0 ? "+" : "") + value.ToString() + "%";
                     }
                     else
                     {

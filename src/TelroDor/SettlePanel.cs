@@ -166,14 +166,15 @@ namespace TelroDor
         }
         private void CleanItems()
         {
-            // Tiles are destroyed but _Weapon is never cleared. Later calls run Object.Destroy
-            // again on entries that were already destroyed.
+            // Tiles are destroyed and _Weapon is cleared, so the next run's results start with an
+            // empty list.
             if (_Weapon == null || _Weapon.Count == 0)
                 return;
             for (int i = 0; i < _Weapon.Count; i++)
             {
                 Object.Destroy(_Weapon[i].SKillEntity);
             }
+            _Weapon.Clear();
         }
         private void LoadImage(Image node, string loadPath, string resourceName, Vector3 iconScale)
         {

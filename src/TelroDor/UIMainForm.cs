@@ -411,6 +411,7 @@ namespace TelroDor
                             JumpLevelUp();
                             recordValue = 0;
                             ExpSlider.value = 0;
+                            SliderValue.text = "0%";
                         });
 
                         return;
