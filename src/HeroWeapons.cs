@@ -23,7 +23,7 @@ public class HeroWeapons : MonoBehaviour
         this.isPause = isPause;
     }
 
-    private AttackRound fixedAttackRound;
+    private List<AttackRound> fixedAttackRounds = new List<AttackRound>();
     public void Init(Player p)
     {
         // Pool of attack rounds built from the prefab: 5 made up front, capped at 20.
@@ -85,12 +85,14 @@ public class HeroWeapons : MonoBehaviour
                     }
                     else
                     {
-                        //固定位置的武器
+                        //固定位置的武器: one round for each fixed weapon
+                        AttackRound fixedAttackRound = fixedAttackRounds.Find(a => a.weapon == w);
                         if (fixedAttackRound == null)
                         {
                             fixedAttackRound = sPool.Spawn().GetComponent<AttackRound>();
                             fixedAttackRound.init(w);
                             fixedAttackRound.gameObject.SetActive(true);
+                            fixedAttackRounds.Add(fixedAttackRound);
                         }
                         else
                         {
@@ -113,7 +115,7 @@ public class HeroWeapons : MonoBehaviour
     }
     public void ReSet()
     {
-        // attackObjs and fixedAttackRound are not cleared, so rounds already spawned keep
+        // attackObjs and fixedAttackRounds are not cleared, so rounds already spawned keep
         // updating.
         weapons.Clear();
         wpcd.Clear();

@@ -43,11 +43,11 @@ public class ShengJingCheck : Check
             // decreases.
             initAngle -= elapseSeconds * speed * 100;
 
-            // After a full turn the angle resets and the hit list is cleared, so the same enemies
-            // can be hit again.
+            // After a full turn the angle wraps, keeping the overshoot, and the hit list is cleared,
+            // so the same enemies can be hit again.
             if (initAngle <= -360)
             {
-                initAngle = 0;
+                initAngle += 360;
                 hitObjs.Clear();
             }
             float x1 = playerTrans.position.x + radius * Mathf.Cos(initAngle * Mathf.Deg2Rad);

@@ -28,9 +28,8 @@ public class ShiZiJiaCheck : Check
         //移动speed
         Vector3 dir = ((Vector3)userdata).normalized;
         speed = baseSpeed * dir * attackObj.weapon.Speed*player.GetAttributeFieldValue("BulletSpeed");
-        // v is the opposite unit direction; with a negative acceleration, v*acceleration points
-        // forward.
-        v = -dir;
+        // v is the throw direction; with a negative acceleration, v*acceleration points back.
+        v = dir;
         this.collider2D.enabled = true;
     }
     //移动方向为初始方向和相反方向叠加    初始是正向的话就直线移动

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using GameFramework;
 using TelroDor;
 using UnityEngine;
@@ -100,23 +101,23 @@ public class Weapon : IEquipment
         var tb = GameEntry.DataTable.GetDataTable<TBWeaponBase>().GetDataRow(ID);
         MaxLevel = int.Parse(tb.MaxLevel);
         Rarity = int.Parse(tb.Rarity);
-        BaseDamage = float.Parse(tb.BaseDamage.Split('|')[Level -1]);
-        Area = float.Parse(tb.Area.Split('|')[Level - 1]);
-        Speed = float.Parse(tb.Speed.Split('|')[Level - 1]);
+        BaseDamage = float.Parse(tb.BaseDamage.Split('|')[Level -1], CultureInfo.InvariantCulture);
+        Area = float.Parse(tb.Area.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Speed = float.Parse(tb.Speed.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         Amount = int.Parse(tb.Amount.Split('|')[Level - 1]);
-        Duration = float.Parse(tb.Duration.Split('|')[Level - 1]);
+        Duration = float.Parse(tb.Duration.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         Penetration = int.Parse(tb.Penetration.Split('|')[Level - 1]);
-        Cooldown = float.Parse(tb.Cooldown.Split('|')[Level - 1]);
-        Interval = float.Parse(tb.Interval.Split('|')[Level - 1]);
-        Delay = float.Parse(tb.Delay.Split('|')[Level - 1]);
-        Knockback = float.Parse(tb.Knockback.Split('|')[Level - 1]);
+        Cooldown = float.Parse(tb.Cooldown.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Interval = float.Parse(tb.Interval.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Delay = float.Parse(tb.Delay.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Knockback = float.Parse(tb.Knockback.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         // The Critical property is read from the table's Chance column.
-        Critical = float.Parse(tb.Chance.Split('|')[Level - 1]);
+        Critical = float.Parse(tb.Chance.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         // PoolLimit, MaxLevel and Rarity are single values, not per-level lists.
         PoolLimit = int.Parse(tb.PoolLimit);
         BlockByWalls = int.Parse(tb.BlockByWalls.Split('|')[Level - 1]);
         IgnorePlayerAttribute = tb.IgnorePlayerAttribute;
-        CritRatio = float.Parse(tb.CritRatio.Split('|')[Level - 1]);
+        CritRatio = float.Parse(tb.CritRatio.Split('|')[Level - 1], CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -128,21 +129,21 @@ public class Weapon : IEquipment
         var tb = GameEntry.DataTable.GetDataTable<TBWeaponBase>().GetDataRow(ID);
         MaxLevel = int.Parse(tb.MaxLevel);
         Rarity = int.Parse(tb.Rarity);
-        BaseDamage = float.Parse(tb.BaseDamage.Split('|')[Level -1]);
-        Area = float.Parse(tb.Area.Split('|')[Level - 1]);
-        Speed = float.Parse(tb.Speed.Split('|')[Level - 1]);
+        BaseDamage = float.Parse(tb.BaseDamage.Split('|')[Level -1], CultureInfo.InvariantCulture);
+        Area = float.Parse(tb.Area.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Speed = float.Parse(tb.Speed.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         Amount = int.Parse(tb.Amount.Split('|')[Level - 1]);
-        Duration = float.Parse(tb.Duration.Split('|')[Level - 1]);
+        Duration = float.Parse(tb.Duration.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         Penetration = int.Parse(tb.Penetration.Split('|')[Level - 1]);
-        Cooldown = float.Parse(tb.Cooldown.Split('|')[Level - 1]);
-        Interval = float.Parse(tb.Interval.Split('|')[Level - 1]);
-        Delay = float.Parse(tb.Delay.Split('|')[Level - 1]);
-        Knockback = float.Parse(tb.Knockback.Split('|')[Level - 1]);
-        Critical = float.Parse(tb.Chance.Split('|')[Level - 1]);
+        Cooldown = float.Parse(tb.Cooldown.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Interval = float.Parse(tb.Interval.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Delay = float.Parse(tb.Delay.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Knockback = float.Parse(tb.Knockback.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Critical = float.Parse(tb.Chance.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         PoolLimit = int.Parse(tb.PoolLimit);
         BlockByWalls = int.Parse(tb.BlockByWalls.Split('|')[Level - 1]);
         IgnorePlayerAttribute = tb.IgnorePlayerAttribute;
-        CritRatio = float.Parse(tb.CritRatio.Split('|')[Level - 1]);
+        CritRatio = float.Parse(tb.CritRatio.Split('|')[Level - 1], CultureInfo.InvariantCulture);
 
     }
     /// <summary>
@@ -158,21 +159,21 @@ public class Weapon : IEquipment
         var tb = datatable.GetDataRow(ID);
         MaxLevel = int.Parse(tb.MaxLevel);
         Rarity = int.Parse(tb.Rarity);
-        BaseDamage = float.Parse(tb.BaseDamage.Split('|')[Level -1]);
-        Area = float.Parse(tb.Area.Split('|')[Level - 1]);
-        Speed = float.Parse(tb.Speed.Split('|')[Level - 1]);
+        BaseDamage = float.Parse(tb.BaseDamage.Split('|')[Level -1], CultureInfo.InvariantCulture);
+        Area = float.Parse(tb.Area.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Speed = float.Parse(tb.Speed.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         Amount = int.Parse(tb.Amount.Split('|')[Level - 1]);
-        Duration = float.Parse(tb.Duration.Split('|')[Level - 1]);
+        Duration = float.Parse(tb.Duration.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         Penetration = int.Parse(tb.Penetration.Split('|')[Level - 1]);
-        Cooldown = float.Parse(tb.Cooldown.Split('|')[Level - 1]);
-        Interval = float.Parse(tb.Interval.Split('|')[Level - 1]);
-        Delay = float.Parse(tb.Delay.Split('|')[Level - 1]);
-        Knockback = float.Parse(tb.Knockback.Split('|')[Level - 1]);
-        Critical = float.Parse(tb.Chance.Split('|')[Level - 1]);
+        Cooldown = float.Parse(tb.Cooldown.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Interval = float.Parse(tb.Interval.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Delay = float.Parse(tb.Delay.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Knockback = float.Parse(tb.Knockback.Split('|')[Level - 1], CultureInfo.InvariantCulture);
+        Critical = float.Parse(tb.Chance.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         PoolLimit = int.Parse(tb.PoolLimit);
         BlockByWalls = int.Parse(tb.BlockByWalls.Split('|')[Level - 1]);
         IgnorePlayerAttribute = tb.IgnorePlayerAttribute;
-        CritRatio = float.Parse(tb.CritRatio.Split('|')[Level - 1]);
+        CritRatio = float.Parse(tb.CritRatio.Split('|')[Level - 1], CultureInfo.InvariantCulture);
         if (evolutionAction != null)
         {
             // Called after every stat has been reloaded, so listeners see the evolved values.

@@ -84,8 +84,8 @@ public class ZhuiZongQiCheck : Check
         bool isCritical = false;
         int hitAmout = HitPoint(mosnter, out isCritical);
         mosnter.OnHit(hitAmout, isCritical);
-        // Negating the offset gives a direction from the monster toward the player.
-        var dir = -(mosnter.GetRoot().position - playerTrans.position).normalized;
+        // The offset gives a direction from the player toward the monster, pushing it away.
+        var dir = (mosnter.GetRoot().position - playerTrans.position).normalized;
         mosnter.KnockBack(attackObj.weapon.Knockback * dir);
     }
 

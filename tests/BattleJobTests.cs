@@ -125,7 +125,9 @@ public class BattleJobTests
                     {
                         float[] old = was[now.Key];
                         hit |= now.Value[0] < old[0];
-                        knocked |= (now.Value[1] != old[1] || now.Value[2] != old[2]) && (now.Value[1] != 0f || now.Value[2] != 0f);
+                        // A knock pushes the monster away from the hero.
+                        Vector3 away = now.Key.GetRoot().position - HeroPos(s);
+                        knocked |= (now.Value[1] != old[1] || now.Value[2] != old[2]) && now.Value[1] * away.x + now.Value[2] * away.y > 0f;
                         frozen |= now.Value[3] > old[3];
                     }
                 }

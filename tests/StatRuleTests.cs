@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TelroDor;
 using Xunit;
@@ -52,6 +53,32 @@ namespace Tests
                 // A stage layer of 1.5 multiplies too.
                 stage.MaxHp = 1.5f;
                 Assert.Equal(252f, player.GetAttributeFieldValue("MaxHp"), 3);
+            }
+        }
+
+        [Fact]
+        public void TableStatsReadTheSameOnACommaDecimalDevice()
+        {
+            // Difficulty 1 of stage 10001 (MobMaxHP 1|1.5, MobMoveSpd 1|1.2), the whip and a talent, on a
+            // German-locale device.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (GameSession session = new GameSession(Play.SaveDir("Player.SceneID", "{\"10001\":1}", "Player.Talents", "{\"80001\":3}")))
+                {
+                    session.Run("click OpenGamePanel/StartBtn", "click SelectRolePanel/EnterBtn", "click SelectMapPanel/RightBtn",
+                        "click SelectMapPanel/EnterBtn", "wait 1", "click GetToolPanel/NoVideoBtn", "wait 0.5");
+                    MonsterAttribute mob = session.Game.GetScene().GetMonsterAttribute();
+                    Assert.Equal((1.5f, 1.5f, 1.2f), (mob.MaxHp, mob.Damage, mob.MoveSpeed));
+                    Weapon whip = session.Player.GetAllWeapons().Single();
+                    Assert.Equal((1.5f, 0.3f, 0.05f), (whip.Cooldown, whip.Duration, whip.Critical));
+                    Assert.Equal(1.15f, session.Player.GetAttributeFieldValue("Power"), 3); // Might level 3: +0.15
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

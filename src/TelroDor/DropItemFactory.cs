@@ -2,6 +2,7 @@
  * 功能：掉落物体工厂
  **********************************************/
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 using UnityEngine;
 using UnityGameFramework.Runtime;
@@ -33,7 +34,7 @@ namespace TelroDor
                 // Each loot table is rolled independently. A chance of 0.3 drops with a roll in
                 // [0,0.3], and 1 always drops.
                 float ranValue = Random.Range(0f, 1f);
-                if (ranValue <= float.Parse(lootChances[i]))
+                if (ranValue <= float.Parse(lootChances[i], CultureInfo.InvariantCulture))
                 {
                     dropLootID.Add(int.Parse(lootTables[i]));
                 }
@@ -122,15 +123,15 @@ namespace TelroDor
                     drop.ID = t.Key;
                     if (temp.Count == 0)
                     {
-                        // Luck scales only the first entry's weight. With rarity 10 and luck 1.5
-                        // it becomes 15, floored.
+                        // Luck scales each luck entry's weight. With rarity 10 and luck 1.5 it
+                        // becomes 15, floored.
                         drop.Rarity = Mathf.FloorToInt(int.Parse(tool.Rarity) * lucky);
                     }
                     else
                     {
-                        // Later entries add their rarity to the previous total. Rarities 10, 20
+                        // Later entries add their weight to the previous total. Rarities 10, 20
                         // and 30 give totals 10, 30 and 60.
-                        drop.Rarity = int.Parse(tool.Rarity) + temp[temp.Count - 1].Rarity;
+                        drop.Rarity = Mathf.FloorToInt(int.Parse(tool.Rarity) * lucky) + temp[temp.Count - 1].Rarity;
                     }
 
                     temp.Add(drop);

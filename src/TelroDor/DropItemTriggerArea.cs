@@ -21,13 +21,17 @@ namespace TelroDor
         {
             // Box-type drops can be collected until a CanOpenPanel event says otherwise.
             _isPickUpBox = true;
-            // The subscription is never removed in this class, so the handler stays registered
-            // after this object is destroyed.
+            // OnDestroy removes the subscription.
             GameEntry.Event.Subscribe(CanOpenPanelEventArgs.EventId,PickUpBox);
             var procedure = (ProcedureMain)GameEntry.Procedure.CurrentProcedure;
             _game = procedure.GetGame();
             currentScene = _game.GetScene();
             _player = currentScene.GetPlayer();
+        }
+
+        private void OnDestroy()
+        {
+            GameEntry.Event.Unsubscribe(CanOpenPanelEventArgs.EventId,PickUpBox);
         }
 
         private void PickUpBox(object sender, UEventArgs e)

@@ -48,10 +48,6 @@ namespace TelroDor
         #region 得到音乐
         //玩家module
         private List<int> _equipIDs = new List<int>();
-        /// <summary>
-        /// Equipment and weapon lists are never loaded from settings by Init, so they stay empty
-        /// until their Deserialize methods run.
-        /// </summary>
         private List<int> _WeaponIDs = new List<int>();
         private Dictionary<int, int> _sceneDifficulities = new Dictionary<int, int>();
 
@@ -364,13 +360,15 @@ namespace TelroDor
 
 
         /// <summary>
-        /// Loads talents, roles and stage difficulties only.
+        /// Loads talents, roles, stage difficulties, equipment and weapons.
         /// </summary>
         public void Init()
         {
             DeserializeTalentsList();
             DeserializePlayerRoleList();
             DeserializeSceneIDList();
+            DeserializeEquipList();
+            DeserializeWeaponList();
         }
 
         public void Shut()

@@ -29,6 +29,8 @@ namespace TelroDor
         }
         public override void Clear()
         {
+            IsMeet = false;
+            Item = null;
         }
     }
 }

@@ -143,9 +143,9 @@ namespace TelroDor
             _attribute.ResistKnockBack = monsterBaseTableData.ResistKnockBack;
             _attribute.ResistDebuff = monsterBaseTableData.ResistDebuff;
             _attribute.ResitKill = monsterBaseTableData.ResistKill;
-            // With a nonzero HpScale, Hp grows with elapsed whole minutes, rounded up. For
-            // example, at 90 seconds Hp is MaxHp * 2.
-            Hp = monsterBaseTableData.HpScale == 0 ? MaxHp : MaxHp * Mathf.CeilToInt(_scene.GameTime / 60);
+            // With a nonzero HpScale, Hp grows with elapsed whole minutes, rounded up, at least 1.
+            // For example, at 90 seconds Hp is MaxHp * 2.
+            Hp = monsterBaseTableData.HpScale == 0 ? MaxHp : MaxHp * Mathf.Max(1, Mathf.CeilToInt(_scene.GameTime / 60));
             // Speed is fixed at spawn. Later changes to Curse do not affect _moveSpeed.
             _moveSpeed = Calculate1("MoveSpeed");
         }

@@ -72,14 +72,13 @@ namespace TelroDor
                 _timers.Remove(info.Id);
                 return;
             }
-            // The cap is checked only before the wave, so one wave can push the count up to MaxNum
-            // + Num - 1.
+            // The cap is checked before the wave and before each monster, so a wave stops at MaxNum.
             if (_monsterDict[info.Id].Count >= info.MaxNum)
             {
                 return;
             }
             Vector3 center =_player.GetRoot().position;
-            for (int i = 0; i < info.Num; i++)
+            for (int i = 0; i < info.Num && _monsterDict[info.Id].Count < info.MaxNum; i++)
             {
                 GameObject monsterGo = _scene.GetGameObjectFromPool(info.MobID);
                 if (monsterGo == null)

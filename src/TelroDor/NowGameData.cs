@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using GameFramework.DataTable;
 
 namespace TelroDor
@@ -235,7 +236,7 @@ namespace TelroDor
             var bonusValue = dataRow.BonusValue.Split('|');
             string bonusProperty = dataRow.BonusProperty;
             // The count is a 1-based tier: with BonusValue "5|10|15" and count 2, the value is 10.
-            float value = float.Parse(bonusValue[_playerEquip[equipID]-1]);
+            float value = float.Parse(bonusValue[_playerEquip[equipID]-1], CultureInfo.InvariantCulture);
             player.SetEquipmentAttribute(bonusProperty, value);
         }
 

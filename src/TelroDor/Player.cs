@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Globalization;
 using DG.Tweening;
 using GameFramework.DataTable;
 using GameFramework.Event;
@@ -76,6 +77,7 @@ namespace TelroDor
 
         private int _level;
         private List<TBPassiveBase> _passiveList;
+        private readonly Dictionary<int, float> _passiveBonus = new Dictionary<int, float>();
 
         /// <summary>
         /// Setting a level equal to or below the current one is ignored, so levels only go up and
@@ -222,8 +224,8 @@ namespace TelroDor
         /// </summary>
         private void CalacTalent()
         {
-            // Passive bonuses are written straight into _attribute, replacing the value on each
-            // level-up rather than adding to it.
+            // Passive bonuses are added to the base value in _attribute; on each level-up a
+            // passive's new bonus replaces its earlier one.
             for (int i = 0; i < _passiveList.Count; i++)
             {
                 TBPassiveBase row = _passiveList[i];
@@ -234,7 +236,11 @@ namespace TelroDor
                 {
                     //计算当前属性所得到的加成
                     float a = Math.Min(lvDetail / row.LevelInterval * row.AttributeNum, row.MaxNum);
-                    SetPropertyValue(_attribute, row.AttributeMod, a);
+                    float value, last;
+                    GetPropertyValue(_attribute, row.AttributeMod, out value);
+                    _passiveBonus.TryGetValue(i, out last);
+                    SetPropertyValue(_attribute, row.AttributeMod, value - last + a);
+                    _passiveBonus[i] = a;
                 }
             }
         }
@@ -417,8 +423,9 @@ namespace TelroDor
             HurtChecker hurtChecker = UnityExtension.GetOrAddComponent<HurtChecker>(_gameObject);
             hurtChecker.Owner = this;
             GameEntry.Event.Subscribe(RefreshAreaRadiusEventsArgs.EventId, RefreshArea);
-            // Base radius that RefreshArea scales by the event's bonus.
+            // Base radius that RefreshArea scales by the event's bonus, on Model's pickup trigger.
             _areaBase = 0.16f;
+            _circleCollider2D = _gameObject.transform.Find("Model").GetComponent<CircleCollider2D>();
             _gameObject.transform.Find("Model").gameObject.AddComponent<DropItemTriggerArea>();
             NowGameData.Instance.Init(_playerRow.InitialWeapon);
             _hpSlider = _gameObject.transform.Find("HP");
@@ -595,6 +602,10 @@ namespace TelroDor
             _equipAttribute = null;
             _stageAttribute = null;
             TimerManager.Instance.CancelTimer(_recorvyTimerId);
+            if (IsLoaded)
+            {
+                GameEntry.Event.Unsubscribe(RefreshAreaRadiusEventsArgs.EventId, RefreshArea);
+            }
         }
 
         private void RefreshArea(object sender, GameEventArgs e)
@@ -683,7 +694,7 @@ namespace TelroDor
                 TBTalent talentRow = talentTable.GetDataRow(talentId);
                 string bonusStr = talentRow.BonusValue;
                 string[] bonusArr = bonusStr.Split('|');
-                float value = float.Parse(bonusArr[talentLv - 1]);
+                float value = float.Parse(bonusArr[talentLv - 1], CultureInfo.InvariantCulture);
                 string prop = talentRow.BonusProp;
                 SetTalentAttribute(prop, value);
             }

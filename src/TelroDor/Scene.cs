@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using MelneTec;
 using Newtonsoft.Json;
@@ -148,17 +149,17 @@ namespace TelroDor
             }
 
             // 怪物属性信息
-            float mobMaxHP = float.Parse(_stageBaseRow.MobMaxHP.Split('|')[HardIndex]);
-            float mobDamage = float.Parse(_stageBaseRow.MobDamage.Split('|')[HardIndex]);
-            float mobArmor = float.Parse(_stageBaseRow.MobArmor.Split('|')[HardIndex]);
-            float mobMoveSpd = float.Parse(_stageBaseRow.MobMoveSpd.Split('|')[HardIndex]);
-            float resistKnockBack = float.Parse(_stageBaseRow.ResistKnockBack.Split('|')[HardIndex]);
-            float resistCold = float.Parse(_stageBaseRow.ResistCold.Split('|')[HardIndex]);
-            float resistKill = float.Parse(_stageBaseRow.ResistKill.Split('|')[HardIndex]);
+            float mobMaxHP = float.Parse(_stageBaseRow.MobMaxHP.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float mobDamage = float.Parse(_stageBaseRow.MobDamage.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float mobArmor = float.Parse(_stageBaseRow.MobArmor.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float mobMoveSpd = float.Parse(_stageBaseRow.MobMoveSpd.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float resistKnockBack = float.Parse(_stageBaseRow.ResistKnockBack.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float resistCold = float.Parse(_stageBaseRow.ResistCold.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float resistKill = float.Parse(_stageBaseRow.ResistKill.Split('|')[HardIndex], CultureInfo.InvariantCulture);
 
-            float playerMoveSpeed = float.Parse(_stageBaseRow.PlayerSpeed.Split('|')[HardIndex]);
-            float playerHp = float.Parse(_stageBaseRow.MaxHP.Split('|')[HardIndex]);
-            float playerLuck = float.Parse(_stageBaseRow.Luck.Split('|')[HardIndex]);
+            float playerMoveSpeed = float.Parse(_stageBaseRow.PlayerSpeed.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float playerHp = float.Parse(_stageBaseRow.MaxHP.Split('|')[HardIndex], CultureInfo.InvariantCulture);
+            float playerLuck = float.Parse(_stageBaseRow.Luck.Split('|')[HardIndex], CultureInfo.InvariantCulture);
 
             _monsterAttribute = new MonsterAttribute();
             _monsterAttribute.MaxHp = mobMaxHP;

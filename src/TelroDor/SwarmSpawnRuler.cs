@@ -106,9 +106,8 @@ namespace TelroDor
 
                 float start = row.Start + _scene.GameTime;
 
-                // Limited to MaxNum repeats. The timer id is not stored in _timers, so Shut does
-                // not cancel it.
-                TimerManager.Instance.AddTimer((int)(row.Interval / 1000), row.MaxNum, start, () => 
+                // Limited to MaxNum repeats. The timer id is stored in _timers, so Shut cancels it.
+                _timers[row.Id] = TimerManager.Instance.AddTimer((int)(row.Interval / 1000), row.MaxNum, start, () => 
                 {
                     Spawn(row);
                 });
@@ -153,8 +152,7 @@ namespace TelroDor
         }
 
         /// <summary>
-        /// _waves is nulled, so a timer that is still pending and calls Spawn after Shut will
-        /// throw.
+        /// _waves is nulled; base.Shut cancels the spawn timers, so Spawn does not run after Shut.
         /// </summary>
         public override void Shut()
         {
