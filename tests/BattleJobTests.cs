@@ -166,6 +166,7 @@ public class BattleJobTests
                 lootItems.UnionWith((loot.ItemsByLuck + "|" + loot.Items).Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse));
         }
         var dropped = new HashSet<int>();
+        var died = new HashSet<Monster>();
         var flying = new Dictionary<DropItem, float>();
         bool flew = false, xp = false, healed = false, gold = false, box = false;
         for (int step = 0; step < 2000 && !(flew && xp && healed && gold && box); step++)
@@ -178,6 +179,7 @@ public class BattleJobTests
             Vector3 to = brazier != null ? brazier.GetRoot().position - hero : Vector3.zero;
             s.Launcher.Stick(to.magnitude > 0.2f ? new Vector2(to.x, to.y) : Vector2.zero);
             s.Launcher.Wait(0.25f);
+            died.UnionWith(UnityEngine.Object.FindObjectsOfType<LinkMonster>().Select(l => l.GetMonster()).Where(m => m != null && m.IsDead));
             hero = HeroPos(s);
             foreach (DropItem item in UnityEngine.Object.FindObjectsOfType<DropItem>().Where(d => d.enabled))
             {
@@ -199,6 +201,9 @@ public class BattleJobTests
             Answer(s, screen);
         }
         Assert.NotEqual("0", Text(s.Screen(), "UIMain/KillText"));
+        // A kill counts once, though more hits land on the dying monster (the last one seen may
+        // not be counted yet).
+        Assert.InRange(NowGameData.Instance.KillNum, 1, died.Count);
         Assert.Subset(lootItems, dropped);
         Assert.Contains(60001, dropped);
         Assert.True(flew, "no pickup flew to the hero");

@@ -385,6 +385,11 @@ namespace TelroDor
         }
         public void OnHit(float damage, bool isCrit)
         {
+            // A dying monster takes no more hits, so it dies and drops its loot once.
+            if (IsDead)
+            {
+                return;
+            }
             Hp -= damage;
             var pos = _hpPoint != null ? _hpPoint.position : GetRoot().position;
             // The popup shows the damage negated and rounded. For example, 12.6 damage shows as
@@ -392,8 +397,7 @@ namespace TelroDor
             GameEntry.Event.Fire(this, HpChangeEvent.Create(pos, Mathf.RoundToInt(-damage), isCrit, false));
             if (Hp <= 0f)
             {
-                // Hp is clamped at 0. Death runs each time Hp falls to 0 or below, so it runs
-                // again on later hits.
+                // Hp is clamped at 0.
                 Hp = 0f;
                 Death();
             }
