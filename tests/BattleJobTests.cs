@@ -211,6 +211,22 @@ public class BattleJobTests
         Assert.Contains(Host.Received, r => r.Contains("\"reason\":\"10003\""));
     }
 
+    [Fact]
+    public void MonstersTakenFromThePoolInTheFrameOthersWentBackStayLive()
+    {
+        using GameSession s = new GameSession();
+        s.StartBattle();
+        // Forty-odd level-ups arm the hero with every weapon, so monsters die and return often.
+        s.Run("click UIMain/TestBtn");
+        for (int i = 0; i < 6; i++)
+        {
+            s.Run(i % 2 == 0 ? "stick 1 0" : "stick -1 0");
+            Battle(s, 20f, screen =>
+                Assert.All(GameObject.FindGameObjectsWithTag("Monster"), g => Assert.NotNull(g.GetComponent<LinkMonster>()?.GetMonster())));
+        }
+        Assert.DoesNotContain("[Exception]", s.Output.ToString());
+    }
+
     // Plays (keeping the hero alive) until the form shows; returns the screen.
     private static string PlayUntil(GameSession s, string form, Action<string> onScreen = null)
     {

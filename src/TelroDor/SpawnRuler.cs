@@ -50,8 +50,8 @@ namespace TelroDor
         }
 
         /// <summary>
-        /// The LinkMonster component is removed before the object goes back to the pool, so the
-        /// next spawn adds a fresh one with GetOrAddComponent.
+        /// The LinkMonster component is removed at once, before the object goes back to the pool,
+        /// so the next spawn, even in the same frame, adds a fresh one with GetOrAddComponent.
         /// </summary>
         protected void DestroyOnly(Monster monster)
         {
@@ -61,7 +61,7 @@ namespace TelroDor
             }
 
             GameObject go = monster.GetRoot().gameObject;
-            Object.Destroy(go.GetComponent<LinkMonster>());
+            Object.DestroyImmediate(go.GetComponent<LinkMonster>());
             _scene.ReturnGameObjectToPool(monster.Tid, go);
         }
 

@@ -126,7 +126,7 @@ namespace TelroDor
                     if (monster != null && monster.Wave == wave)
                     {
                         GameObject go = monster.GetRoot().gameObject;
-                        Object.Destroy(go.GetComponent<LinkMonster>());
+                        Object.DestroyImmediate(go.GetComponent<LinkMonster>());
                         _scene.ReturnGameObjectToPool(monster.Tid, go);
                         monsters.RemoveAt(j);
                     }

@@ -98,6 +98,11 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj);
         }
 
+        public static void DestroyImmediate(Object obj)
+        {
+            Engine.DestroyNow(obj);
+        }
+
         // Only objects made for a scene are destroyed with it; this takes the object out of its scene.
         public static void DontDestroyOnLoad(Object target)
         {

@@ -278,7 +278,8 @@ namespace UnityEngine
             List<Contact> ended = new List<Contact>();
             foreach (Contact contact in contacts)
             {
-                if (contact.seenStep != s_StepIndex)
+                // A pair whose collider an earlier callback of this step deactivated ends here.
+                if (contact.seenStep != s_StepIndex || !IsLive(contact.a) || !IsLive(contact.b))
                 {
                     ended.Add(contact);
                     continue;
