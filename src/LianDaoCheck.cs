@@ -29,7 +29,8 @@ public class LianDaoCheck : Check
 
     public override void OnUpdate(float elapseSeconds, float realElapseSeconds)
     {
-        // No lifetime check: the blade is recycled only when it runs out of penetration.
+        // No lifetime check here: the blade is recycled when it runs out of penetration, or by
+        // its AttackRound when the round's lifetime ends.
         if (isInit)
         {
             m_transform.position += dir * speed * elapseSeconds;
