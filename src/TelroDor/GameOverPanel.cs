@@ -21,7 +21,7 @@ namespace TelroDor
         protected override void OnInit(object userData)
         {
             base.OnInit(userData);
-            VideoBtn.onClick.AddListener(OnclickVideo);
+            VideoBtn.onClick.AddListener(OnClickVideo);
             GiveUpBtn.onClick.AddListener(OnClickGiveUp);
         }
 
@@ -58,7 +58,7 @@ namespace TelroDor
         }
     
 
-        private void OnclickVideo()
+        private void OnClickVideo()
         {
             Game.PlaySound("UI", 5);
             // The callback can fire several times per ad, once per stage, and GetReward decides
