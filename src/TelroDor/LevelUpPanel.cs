@@ -296,9 +296,9 @@ namespace TelroDor
             Sprite tempSprite = null;
             if (asset as Texture2D)
             {
-                var textrue = (Texture2D)asset;
-                tempSprite = Sprite.Create(textrue, new Rect(0f, 0f, textrue.width, textrue.height), new Vector2(0.5f, 0.5f));
-                tempSprite.name = textrue.name;
+                var texture = (Texture2D)asset;
+                tempSprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                tempSprite.name = texture.name;
             }
             else if (asset as Sprite)
             {
@@ -456,9 +456,9 @@ namespace TelroDor
             Tip.gameObject.SetActive(true);
             // RectTransformUtility.WorldToScreenPoint returns a Vector2. It is widened to a
             // Vector3 here.
-            Vector3 temp = RectTransformUtility.WorldToScreenPoint(_camera, pos);
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(MessContent, temp, _camera, out Vector2 Pos);
-            MessTran.anchoredPosition = Pos;
+            Vector3 screenPoint = RectTransformUtility.WorldToScreenPoint(_camera, pos);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(MessContent, screenPoint, _camera, out Vector2 localPoint);
+            MessTran.anchoredPosition = localPoint;
             IDataTable<TBWeaponBase> weapon = GameEntry.DataTable.GetDataTable<TBWeaponBase>();
             IDataTable<TBEquipBase> Equip = GameEntry.DataTable.GetDataTable<TBEquipBase>();
             TBWeaponBase thisweaponData = weapon.GetDataRow(weaponId);
@@ -537,8 +537,8 @@ namespace TelroDor
             // - 1/1 = 0, and Luck 1.25 gives a chance of 0.2. A Luck of 0 produces infinity in the
             // division.
             float random = UnityEngine.Random.Range(0f, 1f);
-            float price = 1 - 1 / _player.GetAttributeFieldValue("Luck");
-            bool isSpecial = random < price;
+            float chance = 1 - 1 / _player.GetAttributeFieldValue("Luck");
+            bool isSpecial = random < chance;
             int count = 0;
             if (isSpecial)
             {
@@ -1158,8 +1158,8 @@ namespace TelroDor
                 }
                 // This is the chance of choosing an owned item. For example, with Luck 1 it is 1 +
                 // 0.3 - 1 = 0.3 at quality index 1, and 0.6 at index 2.
-                float price = 1 + 0.3f * qualityIndex - 1 / _player.GetAttributeFieldValue("Luck");
-                if (random < price)
+                float chance = 1 + 0.3f * qualityIndex - 1 / _player.GetAttributeFieldValue("Luck");
+                if (random < chance)
                 {
                     // tools holds raw weights: the roll runs over their sum, and the loop picks the
                     // entry whose share holds the roll, defaulting to index 0.
