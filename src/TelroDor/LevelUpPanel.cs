@@ -120,24 +120,20 @@ namespace TelroDor
             _itemName = new List<string>() { "Item1", "Item2", "Item3", "Item4" };
             for (int i = 0; i < _itemName.Count; i++)
             {
-                Text text = Content1.transform.Find(_itemName[i] + "/Value").GetComponent<Text>();
-                _valueText.Add(text);
+                _valueText.Add(Content1.transform.Find(_itemName[i] + "/Value").GetComponent<Text>());
             }
             for (int i = 0; i < _itemName.Count; i++)
             {
-                Text text = Content2.transform.Find(_itemName[i] + "/Value").GetComponent<Text>();
-                _valueText.Add(text);
+                _valueText.Add(Content2.transform.Find(_itemName[i] + "/Value").GetComponent<Text>());
             }
             for (int i = 0; i < _itemName.Count; i++)
             {
-                Text text = Content3.transform.Find(_itemName[i] + "/Value").GetComponent<Text>();
-                _valueText.Add(text);
+                _valueText.Add(Content3.transform.Find(_itemName[i] + "/Value").GetComponent<Text>());
             }
             // Content4 holds only three stat rows, so it reads Item1 to Item3.
             for (int i = 0; i < _itemName.Count - 1; i++)
             {
-                Text text = Content4.transform.Find(_itemName[i] + "/Value").GetComponent<Text>();
-                _valueText.Add(text);
+                _valueText.Add(Content4.transform.Find(_itemName[i] + "/Value").GetComponent<Text>());
             }
             _toolWeightWeapon = new List<ToolData>();
             IDataTable<TBWeaponBase> weaponDt = GameEntry.DataTable.GetDataTable<TBWeaponBase>();
