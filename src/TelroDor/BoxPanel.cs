@@ -361,7 +361,6 @@ namespace TelroDor
                     Destroy(_itemEntitys[i].ItemEntity);
                 }
                 _itemEntitys.Clear();
-                _itemEntitys.Clear();
             }
         }
 
@@ -690,7 +689,7 @@ namespace TelroDor
                 {
                     foreach (var ownEquip in playerEquips)
                     {
-                        TBEquipBase ownEquipAttribute = dtEquip.GetDataRow(ownEquip.Key); ;
+                        TBEquipBase ownEquipAttribute = dtEquip.GetDataRow(ownEquip.Key);
 
                         ToolData toolData = new ToolData();
                         toolData.ID = ownEquip.Key;
