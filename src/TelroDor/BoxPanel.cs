@@ -25,8 +25,8 @@ namespace TelroDor
         public Button LostBtn;
 
 
-        private List<BoxItemData> _itemEntitys;
-        private List<ToolData> _playerGettools;
+        private List<BoxItemData> _itemEntities;
+        private List<ToolData> _playerGetTools;
         private int _playerCanGetToolCount = 0;
        
         private int _gold = 0;
@@ -67,8 +67,8 @@ namespace TelroDor
         {
             base.OnInit(userData);
             _loadAssetCallbacks = new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailed);
-            _itemEntitys = new List<BoxItemData>();
-            _playerGettools = new List<ToolData>();
+            _itemEntities = new List<BoxItemData>();
+            _playerGetTools = new List<ToolData>();
 
             VideoBtn.onClick.AddListener(OnClickVideoBtn);
             LostBtn.onClick.AddListener(OnClickLostBtn);
@@ -155,8 +155,8 @@ namespace TelroDor
             _game.Resume();
 
             CleanEntity();
-            _playerGettools.Clear();
-            _itemEntitys.Clear();
+            _playerGetTools.Clear();
+            _itemEntities.Clear();
         }
         #endregion
         #region 加载相关事件
@@ -245,7 +245,7 @@ namespace TelroDor
                         _playerCanGetToolCount = 3;
                     }
 
-                    RefreData();
+                    RefreshData();
 
                     isVideo = 1;
 
@@ -267,13 +267,13 @@ namespace TelroDor
         {
             Game.PlaySound("UI", 5, false);
 
-            RefreData();
+            RefreshData();
 
             isVideo = 0;
         }
 
 
-        private void RefreData()
+        private void RefreshData()
         {
             Bg1.SetActive(false);
             Bg2.SetActive(true);
@@ -284,15 +284,15 @@ namespace TelroDor
             LostBtn.gameObject.SetActive(false);
 
 
-            // One draw per reward slot. Evolutions added by ChickEvo also fill slots, so the loop
+            // One draw per reward slot. Evolutions added by CheckEvo also fill slots, so the loop
             // can stop early once the list reaches the count.
             for (int i = 0; i < _playerCanGetToolCount; i++)//_playerCanGetToolCount就是开宝箱个数 根据类型计算掉落池角色拥有的
             {
                 List<int> playerToolClass;
-                ChickEvo(out playerToolClass);
+                CheckEvo(out playerToolClass);
                 // Evolutions alone may have filled every slot, so the box is shown without
                 // drawing.
-                if (_playerGettools.Count == _playerCanGetToolCount)
+                if (_playerGetTools.Count == _playerCanGetToolCount)
                 {
                     OpenBox(_playerCanGetToolCount);
                     return;
@@ -338,8 +338,8 @@ namespace TelroDor
                     }
                 }
 
-                _playerGettools.Add(temp);
-                if (_playerGettools.Count == _playerCanGetToolCount)
+                _playerGetTools.Add(temp);
+                if (_playerGetTools.Count == _playerCanGetToolCount)
                 {
                     OpenBox(_playerCanGetToolCount);
                     return;
@@ -354,13 +354,13 @@ namespace TelroDor
 
         private void CleanEntity()
         {
-            if (_itemEntitys != null)
+            if (_itemEntities != null)
             {
-                for (int i = 0; i < _itemEntitys.Count; i++)
+                for (int i = 0; i < _itemEntities.Count; i++)
                 {
-                    Destroy(_itemEntitys[i].ItemEntity);
+                    Destroy(_itemEntities[i].ItemEntity);
                 }
-                _itemEntitys.Clear();
+                _itemEntities.Clear();
             }
         }
 
@@ -370,21 +370,21 @@ namespace TelroDor
         {
             Game.PlaySound("UI", 5, false);
 
-            int addnumer = 0;
+            int addNumber = 0;
 
             List<ToolSendMessage> playerToComplete = new List<ToolSendMessage>();
-            for (int i = 0; i < _playerGettools.Count; i++)
+            for (int i = 0; i < _playerGetTools.Count; i++)
             {
                 ToolSendMessage toolSendMessage = new ToolSendMessage();
-                toolSendMessage.Tid = _playerGettools[i].ID;
-                toolSendMessage.ToolClass = _playerGettools[i].ToolClass;
-                toolSendMessage.IsEvo = _playerGettools[i].IsEvo;
-                toolSendMessage.FromTid = _playerGettools[i].FromTid;
+                toolSendMessage.Tid = _playerGetTools[i].ID;
+                toolSendMessage.ToolClass = _playerGetTools[i].ToolClass;
+                toolSendMessage.IsEvo = _playerGetTools[i].IsEvo;
+                toolSendMessage.FromTid = _playerGetTools[i].FromTid;
                 // Only weapons and equipment (class 1 and 2) count toward the reported number of
                 // rewards.
                 if (toolSendMessage.ToolClass != 3)
                 {
-                    addnumer++;
+                    addNumber++;
                 }
                 playerToComplete.Add(toolSendMessage);
             }
@@ -404,14 +404,14 @@ namespace TelroDor
 
 
             List<int> otherIds = new List<int>();
-            for (int i = 0; i < _playerGettools.Count; i++)
+            for (int i = 0; i < _playerGetTools.Count; i++)
             {
-                if (_playerGettools[i].ToolClass == 3)
+                if (_playerGetTools[i].ToolClass == 3)
                 {
-                    TBItemBase item = dtItems.GetDataRow(_playerGettools[i].ID);
+                    TBItemBase item = dtItems.GetDataRow(_playerGetTools[i].ID);
                     // Items 60006 and 60007 are the only items counted as charm or XP in the
                     // analytics. Their BonusValue must parse as an int.
-                    if (_playerGettools[i].ID == 60006 || _playerGettools[i].ID == 60007)
+                    if (_playerGetTools[i].ID == 60006 || _playerGetTools[i].ID == 60007)
                     {
                         playerGetCharm = 1;
                         XpNumber += int.Parse(item.BonusValue);
@@ -419,12 +419,12 @@ namespace TelroDor
                 }
                 else
                 {
-                    otherIds.Add(_playerGettools[i].ID);
+                    otherIds.Add(_playerGetTools[i].ID);
                 }
             }
 
             string otherIdsToString = JsonConvert.SerializeObject(otherIds);
-            AdManager.Instance.SendOpenBoxEvent(NowGameData.Instance.GoldNum, _game.GetScene().GetPlayer().GetPlayerID(), _game.GetScene().SceneId, _game.GetScene().GameTime, NowGameData.Instance.Level, NowGameData.Instance.KillNum, isVideo, addnumer, playerGetCharm, XpNumber, _gold, otherIdsToString, _game.HardIndex);
+            AdManager.Instance.SendOpenBoxEvent(NowGameData.Instance.GoldNum, _game.GetScene().GetPlayer().GetPlayerID(), _game.GetScene().SceneId, _game.GetScene().GameTime, NowGameData.Instance.Level, NowGameData.Instance.KillNum, isVideo, addNumber, playerGetCharm, XpNumber, _gold, otherIdsToString, _game.HardIndex);
             AdManager.Instance.SendGoldChangeEvent(Global.Instance.GetPlayerGold, 10002);
             Close(true);
         }
@@ -437,7 +437,7 @@ namespace TelroDor
         /// evolution. It also reports which classes are still upgradable: 7/5 mean
         /// weapons/equipment below max level, 6/4 mean none, and items (1, 3) are always allowed.
         /// </summary>
-        private void ChickEvo(out List<int> playerToolClass)
+        private void CheckEvo(out List<int> playerToolClass)
         {
             //得到当前角色等级
             Dictionary<int, int> playerWeapons = NowGameData.Instance.GetPlayerWeapon();
@@ -454,7 +454,7 @@ namespace TelroDor
             {
                 // Once the reward list is full, the remaining weapons are skipped. The out list is
                 // reassigned here and again at the end.
-                if (_playerGettools.Count == _playerCanGetToolCount)
+                if (_playerGetTools.Count == _playerCanGetToolCount)
                 {
                     playerToolClass = new List<int>();
                     continue;
@@ -490,7 +490,7 @@ namespace TelroDor
                         toolData.FromTid = ownWeapon.Key;
 
 
-                        _playerGettools.Add(toolData);
+                        _playerGetTools.Add(toolData);
                     }
                 }
                 else if (ownWeapon.Value < int.Parse(weapon.MaxLevel))
@@ -502,12 +502,12 @@ namespace TelroDor
 
             // Runs over every evolved entry in the reward list on each call, so an evolution added
             // in an earlier draw is applied again on later calls.
-            for (int i = 0; i < _playerGettools.Count; i++)
+            for (int i = 0; i < _playerGetTools.Count; i++)
             {
-                if (_playerGettools[i].IsEvo)
+                if (_playerGetTools[i].IsEvo)
                 {
-                    NowGameData.Instance.EvoWeapon(_playerGettools[i].FromTid,
-                        _playerGettools[i].ID);
+                    NowGameData.Instance.EvoWeapon(_playerGetTools[i].FromTid,
+                        _playerGetTools[i].ID);
                 }
 
             }
@@ -564,8 +564,8 @@ namespace TelroDor
 
             #region 初始化宝箱池子类型 
             // Each column maps to a class code: the odd code means the column is filled and the
-            // even code means it is empty. Matching is done against the codes built in ChickEvo,
-            // and only odd codes count, because ChickEvo's 6 and 4 (nothing upgradable) equal the
+            // even code means it is empty. Matching is done against the codes built in CheckEvo,
+            // and only odd codes count, because CheckEvo's 6 and 4 (nothing upgradable) equal the
             // empty-column codes.
             List<int> boxCanWhat = new List<int>();
             if (box.PoolEmpty == "")
@@ -899,7 +899,7 @@ namespace TelroDor
                 temp.LevelText = LevelText;
                 temp.NewSign = newBiaozhi;
 
-                _itemEntitys.Add(temp);
+                _itemEntities.Add(temp);
             }
 
 
@@ -908,82 +908,82 @@ namespace TelroDor
             IDataTable<TBWeaponBase> dtWeapons = GameEntry.DataTable.GetDataTable<TBWeaponBase>();
             IDataTable<TBEquipBase> dtEquips = GameEntry.DataTable.GetDataTable<TBEquipBase>();
 
-            // The index in _playerGettools lines up with the slot in _itemEntitys, so both lists
+            // The index in _playerGetTools lines up with the slot in _itemEntities, so both lists
             // must hold at least Count entries.
             for (int i = 0; i < Count; i++)
             {
-                if (_playerGettools[i].ToolClass == 1)
+                if (_playerGetTools[i].ToolClass == 1)
                 {
-                    TBWeaponBase weapon = dtWeapons.GetDataRow(_playerGettools[i].ID);
-                    _itemEntitys[i].Name = weapon.Name;
+                    TBWeaponBase weapon = dtWeapons.GetDataRow(_playerGetTools[i].ID);
+                    _itemEntities[i].Name = weapon.Name;
                     string[] descs = weapon.Desc.Split('|');//武械怪物描述：“|”分割1级至5级的描述
-                    _itemEntitys[i].level = _playerGettools[i].ToolLevel.ToString();
+                    _itemEntities[i].level = _playerGetTools[i].ToolLevel.ToString();
                     // A weapon level above the number of descriptions, for example Lv 6 with five
                     // "|" parts, falls back to the last description and shows that level.
-                    if (descs.Length < int.Parse(_itemEntitys[i].level))
+                    if (descs.Length < int.Parse(_itemEntities[i].level))
                     {
-                        Debug.LogError(descs.Length.ToString() + "+" + _itemEntitys[i].level);
-                        _itemEntitys[i].Describe = descs[descs.Length - 1];
-                        _itemEntitys[i].level = descs.Length.ToString();
+                        Debug.LogError(descs.Length.ToString() + "+" + _itemEntities[i].level);
+                        _itemEntities[i].Describe = descs[descs.Length - 1];
+                        _itemEntities[i].level = descs.Length.ToString();
                     }
                     else
                     {
-                        _itemEntitys[i].Describe = descs[int.Parse(_itemEntitys[i].level) - 1];
+                        _itemEntities[i].Describe = descs[int.Parse(_itemEntities[i].level) - 1];
                     }
-                    if (_playerGettools[i].isNew)
+                    if (_playerGetTools[i].isNew)
                     {
-                        _itemEntitys[i].NewSign.SetActive(true);
+                        _itemEntities[i].NewSign.SetActive(true);
                     }
                     else
                     {
-                        _itemEntitys[i].NewSign.SetActive(false);
+                        _itemEntities[i].NewSign.SetActive(false);
                     }
                     string spriteTemp = weapon.Icon;
                     string loadPath = "Public/" + spriteTemp;
-                    LoadImage(_itemEntitys[i].Icon, loadPath, spriteTemp, new Vector3(1f, 1f, 1f));
+                    LoadImage(_itemEntities[i].Icon, loadPath, spriteTemp, new Vector3(1f, 1f, 1f));
                 }
-                else if (_playerGettools[i].ToolClass == 2)
+                else if (_playerGetTools[i].ToolClass == 2)
                 {
-                    TBEquipBase equip = dtEquips.GetDataRow(_playerGettools[i].ID);
-                    _itemEntitys[i].Name = equip.Name;
-                    _itemEntitys[i].Describe = equip.Desc;
-                    _itemEntitys[i].level = _playerGettools[i].ToolLevel.ToString();
-                    if (_playerGettools[i].isNew)
+                    TBEquipBase equip = dtEquips.GetDataRow(_playerGetTools[i].ID);
+                    _itemEntities[i].Name = equip.Name;
+                    _itemEntities[i].Describe = equip.Desc;
+                    _itemEntities[i].level = _playerGetTools[i].ToolLevel.ToString();
+                    if (_playerGetTools[i].isNew)
                     {
-                        _itemEntitys[i].NewSign.SetActive(true);
+                        _itemEntities[i].NewSign.SetActive(true);
                     }
                     else
                     {
-                        _itemEntitys[i].NewSign.SetActive(false);
+                        _itemEntities[i].NewSign.SetActive(false);
                     }
                     string spriteTemp = equip.Icon;
                     string loadPath = "Public/" + spriteTemp;
-                    LoadImage(_itemEntitys[i].Icon, loadPath, spriteTemp, new Vector3(1f, 1f, 1f));
+                    LoadImage(_itemEntities[i].Icon, loadPath, spriteTemp, new Vector3(1f, 1f, 1f));
                 }
                 else
                 {
-                    TBItemBase item = dtItems.GetDataRow(_playerGettools[i].ID);
-                    _itemEntitys[i].Name = item.Name;
+                    TBItemBase item = dtItems.GetDataRow(_playerGetTools[i].ID);
+                    _itemEntities[i].Name = item.Name;
                     string[] descs = item.Desc.Split('|');
-                    _itemEntitys[i].level = _playerGettools[i].ToolLevel.ToString();
+                    _itemEntities[i].level = _playerGetTools[i].ToolLevel.ToString();
                     // Items are given level 0 in the pool and raised to 1 by the draw, so this
                     // picks the first description. An item that was not drawn through LuckyDraw
                     // would index -1.
-                    _itemEntitys[i].Describe = descs[int.Parse(_itemEntitys[i].level) - 1];
-                    _itemEntitys[i].LevelText.gameObject.SetActive(false);
-                    if (_playerGettools[i].isNew)
+                    _itemEntities[i].Describe = descs[int.Parse(_itemEntities[i].level) - 1];
+                    _itemEntities[i].LevelText.gameObject.SetActive(false);
+                    if (_playerGetTools[i].isNew)
                     {
-                        _itemEntitys[i].NewSign.SetActive(true);
+                        _itemEntities[i].NewSign.SetActive(true);
                     }
                     else
                     {
-                        _itemEntitys[i].NewSign.SetActive(false);
+                        _itemEntities[i].NewSign.SetActive(false);
                     }
                     string spriteTemp = item.Icon;
                     string loadPath = "Public/" + spriteTemp;
-                    LoadImage(_itemEntitys[i].Icon, loadPath, spriteTemp, new Vector3(1f, 1f, 1f));
+                    LoadImage(_itemEntities[i].Icon, loadPath, spriteTemp, new Vector3(1f, 1f, 1f));
                 }
-                _itemEntitys[i].Init();
+                _itemEntities[i].Init();
             }
         }
         #endregion
