@@ -557,7 +557,7 @@ namespace TelroDor
         /// player can still receive. An empty PoolEmpty ends the walk at that table whatever its
         /// contents.
         /// </summary>
-        private int RecursiveGetPool(int boxId, List<int> _playerToolClass)
+        private int RecursiveGetPool(int boxId, List<int> playerToolClass)
         {
             IDataTable<TBLootTable> dt = GameEntry.DataTable.GetDataTable<TBLootTable>();
             TBLootTable box = dt.GetDataRow(boxId);
@@ -612,7 +612,7 @@ namespace TelroDor
             #endregion
             //检测这个宝箱池子可以获取的是什么类型  也就是拿到玩家可获得的
             //去重复，得到宝箱池子玩家可以获取的类型
-            int count = boxCanWhat.Intersect(_playerToolClass).Count(code => code % 2 == 1);
+            int count = boxCanWhat.Intersect(playerToolClass).Count(code => code % 2 == 1);
 
             if (count > 0)
             {
@@ -621,7 +621,7 @@ namespace TelroDor
             else
             {
                 //如果不存在，那么就通过PoolEmpty去查找低级宝箱
-                return RecursiveGetPool(int.Parse(box.PoolEmpty), _playerToolClass);
+                return RecursiveGetPool(int.Parse(box.PoolEmpty), playerToolClass);
             }
         }
 
@@ -994,11 +994,11 @@ namespace TelroDor
         /// </summary>
         private void LoadImage(Image node, string loadPath, string resourceName, Vector3 iconScale)
         {
-            Dictionary<string, Sprite> LoadedImage = Global.Instance.LoadedImage;
+            Dictionary<string, Sprite> loadedImage = Global.Instance.LoadedImage;
             Sprite tempSprite;
-            if (LoadedImage.ContainsKey(resourceName))
+            if (loadedImage.ContainsKey(resourceName))
             {
-                LoadedImage.TryGetValue(resourceName, out tempSprite);
+                loadedImage.TryGetValue(resourceName, out tempSprite);
                 node.sprite = tempSprite;
                 node.SetNativeSize();
                 node.transform.localScale = iconScale;
