@@ -33,7 +33,7 @@ namespace TelroDor
         {
             base.OnInit(userData);
             _loadAssetCallbacks = new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailed);
-            CloseBtn.onClick.AddListener(OnclickClose);
+            CloseBtn.onClick.AddListener(OnClickClose);
             EnterBtn.onClick.AddListener(OnClickEnter);
             _roles = new List<SelectRole>();
             isDefault = true;
@@ -47,15 +47,15 @@ namespace TelroDor
             IDataTable<TBWeaponBase> tableTBWeaponBase = GameEntry.DataTable.GetDataTable<TBWeaponBase>();
             // Every key in this dictionary gets a tile whatever its bool value. The unlocked check
             // further down only changes the last argument passed to LoadImage.
-            Dictionary<int, bool> dic = Global.Instance.GetPlayerRole();
-            List<int> res = new List<int>();
-            foreach(var key in dic)            //存储已经解锁的角色
+            Dictionary<int, bool> playerRoles = Global.Instance.GetPlayerRole();
+            List<int> roleIds = new List<int>();
+            foreach(var role in playerRoles)            //存储已经解锁的角色
             {
-                res.Add(key.Key);
+                roleIds.Add(role.Key);
             }
             // Tiles are made first and filled in a second loop. Each click listener captures its
             // own SelectRole, so each tile reports its own role.
-            for (int i=0; i<res.Count; i++)           //创建具体的头像实例
+            for (int i=0; i<roleIds.Count; i++)           //创建具体的头像实例
             {
                 GameObject itemEntity = Object.Instantiate(Item, ItemsContent.transform);
                 GameObject bg1 = itemEntity.transform.Find("Bg1").gameObject;
@@ -68,7 +68,7 @@ namespace TelroDor
                 itemEntity.SetActive(true);
                 SelectRole sr = new SelectRole();
                 sr.ItemEntity = itemEntity;
-                sr.RoleID = res[i];
+                sr.RoleID = roleIds[i];
                 sr.RolePhoto = rolePhoto;
                 sr.WeaponPhoto = weaponPhoto;
                 sr.Name = name;
@@ -90,23 +90,23 @@ namespace TelroDor
                 // the IsHave argument, which LoadImage does not read.
                 if (Global.Instance.HasRoleUnlock(_roles[i].RoleID))
                 {
-                    string loadPath = "Public/" + rowCha.Icon;
+                    string roleLoadPath = "Public/" + rowCha.Icon;
 
                     TBWeaponBase rowWe = tableTBWeaponBase.GetDataRow(rowCha.InitialWeapon);
-                    string loadPath1 = "Public/"+rowWe.Icon;
-                    LoadImage(_roles[i].RolePhoto,loadPath,rowCha.Icon, new Vector3(1, 1, 1));
+                    string weaponLoadPath = "Public/"+rowWe.Icon;
+                    LoadImage(_roles[i].RolePhoto,roleLoadPath,rowCha.Icon, new Vector3(1, 1, 1));
                     // Weapon icons are drawn at half size after SetNativeSize, so a 128-pixel
                     // sprite shows as 64 pixels.
-                    LoadImage(_roles[i].WeaponPhoto,loadPath1,rowWe.Icon,new Vector3(0.5f, 0.5f, 0.5f));
+                    LoadImage(_roles[i].WeaponPhoto,weaponLoadPath,rowWe.Icon,new Vector3(0.5f, 0.5f, 0.5f));
                 }
                 else
                 {
-                    string loadPath1 = "Public/" + rowCha.Icon;
+                    string roleLoadPath = "Public/" + rowCha.Icon;
                     TBWeaponBase rowWe = tableTBWeaponBase.GetDataRow(rowCha.InitialWeapon);
-                    string loadPath = "Public/"+rowWe.Icon;
+                    string weaponLoadPath = "Public/"+rowWe.Icon;
 
-                    LoadImage(_roles[i].RolePhoto, loadPath1,rowCha.Icon, new Vector3(1, 1, 1),false);
-                    LoadImage(_roles[i].WeaponPhoto, loadPath,rowWe.Icon, new Vector3(0.5f, 0.5f, 0.5f),false);
+                    LoadImage(_roles[i].RolePhoto, roleLoadPath,rowCha.Icon, new Vector3(1, 1, 1),false);
+                    LoadImage(_roles[i].WeaponPhoto, weaponLoadPath,rowWe.Icon, new Vector3(0.5f, 0.5f, 0.5f),false);
                 }
             }
             // Simulates a click on the first tile so one role is always highlighted on open. This
@@ -189,7 +189,7 @@ namespace TelroDor
             // The panel closes itself after opening the map panel, and OnClose destroys the tiles.
             Close(true);
         }
-        private void OnclickClose()
+        private void OnClickClose()
         {
             Game.PlaySound("UI", 5, false);
             Close(true);
