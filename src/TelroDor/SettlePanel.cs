@@ -22,7 +22,7 @@ namespace TelroDor
         public Text GoldText;       //获得金币数外
         public Button EnterBtn;
 
-        private List<SkillShow> _Weapon;
+        private List<SkillShow> _weaponTiles;
 
         private LoadAssetCallbacks _loadAssetCallbacks;
         private Game _game;
@@ -31,7 +31,7 @@ namespace TelroDor
             base.OnInit(userData);
             _loadAssetCallbacks = new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailed);
             EnterBtn.onClick.AddListener(OnClickEnterBtn);
-            _Weapon = new List<SkillShow>();
+            _weaponTiles = new List<SkillShow>();
         }
 
         protected override void OnOpen(object userData)
@@ -54,15 +54,15 @@ namespace TelroDor
                 Image weaponImage = weaponEntity.transform.Find("Image").GetComponent<Image>();
                 Text weaponLevel = weaponEntity.transform.Find("Text").GetComponent<Text>();
                 weaponEntity.SetActive(true);
-                string rowName = tableWeapon.GetDataRow(item.Key).Icon;
-                string loadPath = "Public/"+rowName;
-                LoadImage(weaponImage, loadPath, rowName, new Vector3(0.5f,0.5f,0.5f));
+                string iconName = tableWeapon.GetDataRow(item.Key).Icon;
+                string loadPath = "Public/"+iconName;
+                LoadImage(weaponImage, loadPath, iconName, new Vector3(0.5f,0.5f,0.5f));
                 weaponLevel.text = item.Value.ToString();
-                SkillShow su = new SkillShow();
-                su.SKillEntity = weaponEntity;
-                su.SkillImage = weaponImage;
-                su.Level = weaponLevel;
-                _Weapon.Add(su);
+                SkillShow tile = new SkillShow();
+                tile.SKillEntity = weaponEntity;
+                tile.SkillImage = weaponImage;
+                tile.Level = weaponLevel;
+                _weaponTiles.Add(tile);
             }
             LifeTIme.text = TimeUtils.FormatTime(_game.GetScene().GameTime);
             Level.text = NowGameData.Instance.Level.ToString();
@@ -166,15 +166,15 @@ namespace TelroDor
         }
         private void CleanItems()
         {
-            // Tiles are destroyed and _Weapon is cleared, so the next run's results start with an
+            // Tiles are destroyed and _weaponTiles is cleared, so the next run's results start with an
             // empty list.
-            if (_Weapon == null || _Weapon.Count == 0)
+            if (_weaponTiles == null || _weaponTiles.Count == 0)
                 return;
-            for (int i = 0; i < _Weapon.Count; i++)
+            for (int i = 0; i < _weaponTiles.Count; i++)
             {
-                Object.Destroy(_Weapon[i].SKillEntity);
+                Object.Destroy(_weaponTiles[i].SKillEntity);
             }
-            _Weapon.Clear();
+            _weaponTiles.Clear();
         }
         private void LoadImage(Image node, string loadPath, string resourceName, Vector3 iconScale)
         {
