@@ -83,11 +83,11 @@ namespace TelroDor
             //资源的类型为图集
             if (asset as Texture2D)
             {
-                Texture2D resave = (Texture2D)asset;
+                Texture2D texture2D = (Texture2D)asset;
                 // A bare texture becomes a sprite covering the whole image with its pivot at the
                 // centre, e.g. a 128x64 texture gives Rect(0,0,128,64).
-                tempSprite = Sprite.Create(resave, new Rect(0f, 0f, resave.width, resave.height), new Vector2(0.5f, 0.5f));
-                tempSprite.name = resave.name;
+                tempSprite = Sprite.Create(texture2D, new Rect(0f, 0f, texture2D.width, texture2D.height), new Vector2(0.5f, 0.5f));
+                tempSprite.name = texture2D.name;
             }
             else if (asset as Sprite)
             {
@@ -179,15 +179,15 @@ namespace TelroDor
         private void RollLoad(string[] tools)
         {
             int len = tools.Length;
-            // Random.Range with ints never includes the upper bound, so num runs from 0 to len-1;
+            // Random.Range with ints never includes the upper bound, so index runs from 0 to len-1;
             // an empty array still throws on indexing.
-            int num = UnityEngine.Random.Range(0, len);
-            string id = tools[num];
-            string str = "Public/" + id;
+            int index = UnityEngine.Random.Range(0, len);
+            string id = tools[index];
+            string loadPath = "Public/" + id;
 
             // The bare id is the cache key and "Public/" + id is the load path, so the same id
             // always hits the same cache slot.
-            LoadImage(ToolImage, str, id);
+            LoadImage(ToolImage, loadPath, id);
         }
 
         private void LoadImage(Image node, string loadPath, string resourceName)
