@@ -95,11 +95,11 @@ namespace TelroDor
             int id = int.Parse((string)userData);
             // BonusValue is "lootTableId|rewardCount". Any other shape leaves the previous box id
             // and count in place.
-            string[] countAndOwn = dtItems.GetDataRow(id).BonusValue.Split('|');
-            if (countAndOwn.Length == 2)
+            string[] boxIdAndCount = dtItems.GetDataRow(id).BonusValue.Split('|');
+            if (boxIdAndCount.Length == 2)
             {
-                _boxId = int.Parse(countAndOwn[0]);
-                _playerCanGetToolCount = int.Parse(countAndOwn[1]);
+                _boxId = int.Parse(boxIdAndCount[0]);
+                _playerCanGetToolCount = int.Parse(boxIdAndCount[1]);
             }
             else
             {
