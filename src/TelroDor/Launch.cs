@@ -419,7 +419,7 @@ namespace TelroDor
                 {
                     // Recovery is rounded to two decimals, e.g. 0.456 shows as 0.46. A zero value
                     // shows the dash text instead.
-                    value = ((float)Mathf.Round(value * 100f) / 100f);
+                    value = (Mathf.Round(value * 100f) / 100f);
                     if (value != 0)
                     {
                         _valueText[i].text = value.ToString();
@@ -703,7 +703,7 @@ namespace TelroDor
         {
             // Role ID is sent as 0 with IsStart true. OpenGamePanel.EnterGame reads RoleId only
             // from the earlier non-start event, so that event must come before this one.
-            GameEntry.Event.Fire(this, EnterBattleEventArgs.Create((int)0, _mapID, _diffID, true));
+            GameEntry.Event.Fire(this, EnterBattleEventArgs.Create(0, _mapID, _diffID, true));
 
             Close(true);
         }
