@@ -557,8 +557,7 @@ namespace TelroDor
         private void OnClickBoxBtn()
         {
             _game.Pause();
-            string str = 60013.ToString();
-            GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("BoxPanel"), Constant.UIGroupNames.TipGroup,str);
+            GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("BoxPanel"), Constant.UIGroupNames.TipGroup,60013.ToString());
         }
 
         /// <summary>
