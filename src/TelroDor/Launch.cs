@@ -88,15 +88,15 @@ namespace TelroDor
             EnterBattleEventArgs args = (EnterBattleEventArgs)e;
             if (args.IsStart == true)
             {
-                Game _game = ((ProcedureMain)GameEntry.Procedure.CurrentProcedure).GetGame();
-                _game.PlayerId = RoleId;
-                _game.SceneId = args.SceneID;
-                _game.HardIndex = args.DiffId;
+                Game game = ((ProcedureMain)GameEntry.Procedure.CurrentProcedure).GetGame();
+                game.PlayerId = RoleId;
+                game.SceneId = args.SceneID;
+                game.HardIndex = args.DiffId;
                 // Entering the scene and then pausing holds the run until the tool pick form
                 // closes. PausePanel.OnClose resumes the same Game, and other panels may do the
                 // same.
-                _game.EnterBattleScene();
-                _game.Pause();
+                game.EnterBattleScene();
+                game.Pause();
 
                 // The tool pick form opens before the main HUD, and both open before this form
                 // closes itself.
@@ -187,24 +187,24 @@ namespace TelroDor
         {
             base.OnOpen(userData);
 
-            ProcedureMain _procedure = (ProcedureMain)GameEntry.Procedure.CurrentProcedure;
-            _game = _procedure.GetGame();
+            ProcedureMain procedure = (ProcedureMain)GameEntry.Procedure.CurrentProcedure;
+            _game = procedure.GetGame();
             // While the pause panel is open, this tells listeners that other panels may not open.
             // OnClose sends true, true to allow them again.
             GameEntry.Event.Fire(this, CanOpenPanelEventArgs.Create(false, false));
             IDataTable<TBWeaponBase> dt = GameEntry.DataTable.GetDataTable<TBWeaponBase>();
-            Dictionary<int, int> list = NowGameData.Instance.GetPlayerWeapon();
+            Dictionary<int, int> weapons = NowGameData.Instance.GetPlayerWeapon();
             // One icon entry is cloned for each weapon: key is the TBWeaponBase row ID, value is
             // the shown level. OnClose destroys these clones, so reopening does not duplicate
             // them.
-            foreach (var item in list)
+            foreach (var item in weapons)
             {
                 GameObject obj = UnityEngine.Object.Instantiate(SkillEntity, SkillContent.transform);
                 Text lv = obj.transform.Find("Text").GetComponent<Text>();
                 Image skillImage = obj.transform.Find("Icon").GetComponent<Image>();
-                string skillId = dt.GetDataRow(item.Key).Icon;
-                string loadPark = "Public/" + skillId;
-                LoadImage(skillImage, loadPark, skillId);
+                string iconName = dt.GetDataRow(item.Key).Icon;
+                string loadPath = "Public/" + iconName;
+                LoadImage(skillImage, loadPath, iconName);
                 lv.text = item.Value.ToString();
 
                 obj.SetActive(true);
@@ -260,13 +260,13 @@ namespace TelroDor
         }
         private void OnLoadSuccess(string assetName, object asset, float duration, object userData)
         {
-            LoadContent LoadInfo = (LoadContent)userData;
-            if (LoadInfo == null)
+            LoadContent loadInfo = (LoadContent)userData;
+            if (loadInfo == null)
             {
                 Debug.LogError("GetToolPanel LoadContent is null ");
                 return;
             }
-            if (LoadInfo.Node == null)
+            if (loadInfo.Node == null)
             {
                 Debug.LogError("GetToolPanel LoadContent Node is null");
                 return;
@@ -290,16 +290,16 @@ namespace TelroDor
             }
             if (tempSprite != null)
             {
-                LoadInfo.Node.sprite = tempSprite;
-                LoadInfo.Node.SetNativeSize();
+                loadInfo.Node.sprite = tempSprite;
+                loadInfo.Node.SetNativeSize();
                 // The scale comes from LoadContent.Double, which PausePanel.LoadImage never
                 // assigns.
-                LoadInfo.Node.transform.localScale = LoadInfo.Double;
+                loadInfo.Node.transform.localScale = loadInfo.Double;
                 // Only the pause panel adds loaded sprites to the shared LoadedImage cache, keyed
                 // by LoadContent.Name.
-                if (!Global.Instance.LoadedImage.ContainsKey(LoadInfo.Name))
+                if (!Global.Instance.LoadedImage.ContainsKey(loadInfo.Name))
                 {
-                    Global.Instance.LoadedImage.Add(LoadInfo.Name, tempSprite);
+                    Global.Instance.LoadedImage.Add(loadInfo.Name, tempSprite);
                 }
             }
             else
@@ -392,12 +392,12 @@ namespace TelroDor
         private void RefreshAttribute()
         {
 
-            Scene _scene = ((ProcedureMain)GameEntry.Procedure.CurrentProcedure).GetGame().GetScene();
-            if (_scene == null)
+            Scene scene = ((ProcedureMain)GameEntry.Procedure.CurrentProcedure).GetGame().GetScene();
+            if (scene == null)
             {
                 return;
             }
-            Player player = _scene.GetPlayer();
+            Player player = scene.GetPlayer();
             if (player == null)
             {
                 Debug.LogError("Player is null");
@@ -405,17 +405,17 @@ namespace TelroDor
             }
             // The order must match _valueText as filled in OnInit. The names are passed to
             // GetAttributeFieldValue as written.
-            List<string> list = new List<string>() { "MaxHp", "Armor", "Recovery", "MoveSpeed", "Power", "Cooldown", "Amount", "Area", "Duration", "BulletSpeed", "Luck", "Magnitue" ,"Greed", "Curse", "Growth"};
-            for (int i = 0; i < list.Count; i++)
+            List<string> attributeNames = new List<string>() { "MaxHp", "Armor", "Recovery", "MoveSpeed", "Power", "Cooldown", "Amount", "Area", "Duration", "BulletSpeed", "Luck", "Magnitue" ,"Greed", "Curse", "Growth"};
+            for (int i = 0; i < attributeNames.Count; i++)
             {
-                float value = player.GetAttributeFieldValue(list[i]);
-                if (list[i] == "MaxHp")
+                float value = player.GetAttributeFieldValue(attributeNames[i]);
+                if (attributeNames[i] == "MaxHp")
                 {
                     // MaxHp shows as a whole number with no sign.
                     value = Mathf.FloorToInt(value);
                     _valueText[i].text = value.ToString();
                 }
-                else if (list[i] == "Recovery")
+                else if (attributeNames[i] == "Recovery")
                 {
                     // Recovery is rounded to two decimals, e.g. 0.456 shows as 0.46. A zero value
                     // shows the dash text instead.
@@ -429,7 +429,7 @@ namespace TelroDor
                         _valueText[i].text = "一";
                     }
                 }
-                else if (list[i] == "Armor" || list[i] == "Amount")
+                else if (attributeNames[i] == "Armor" || attributeNames[i] == "Amount")
                 {
                     value = Mathf.FloorToInt(value);
                     if (value != 0)
@@ -442,7 +442,7 @@ namespace TelroDor
                         _valueText[i].text = "一";
                     }
                 }
-                else if (list[i] == "Cooldown")
+                else if (attributeNames[i] == "Cooldown")
                 {
                     // Cooldown is a multiplier, so 1 means no change. For example, 0.9 becomes
                     // -0.1, then -10, and shows as "-10%"; 1.1 shows as "+10%".
@@ -476,13 +476,13 @@ namespace TelroDor
         }
         private void LoadImage(Image node, string loadPath, string resourceName)
         {
-            Dictionary<string, Sprite> dic = Global.Instance.LoadedImage;
+            Dictionary<string, Sprite> loadedImage = Global.Instance.LoadedImage;
             Sprite sprite;
             // A cached sprite is assigned straight away with no native-size or scale reset.
             // Otherwise the asset loads asynchronously and OnLoadSuccess applies it later.
-            if (dic.ContainsKey(resourceName))
+            if (loadedImage.ContainsKey(resourceName))
             {
-                dic.TryGetValue(resourceName, out sprite);
+                loadedImage.TryGetValue(resourceName, out sprite);
                 node.sprite = sprite;
             }
             else
@@ -566,30 +566,30 @@ namespace TelroDor
             base.OnOpen(userData);
 
             IDataTable<TBStageBase> dt = GameEntry.DataTable.GetDataTable<TBStageBase>();
-            Dictionary<int, int> texts = Global.Instance.GetSceneDifficulities();
-            int Idex = 0;
+            Dictionary<int, int> sceneDifficulties = Global.Instance.GetSceneDifficulities();
+            int index = 0;
             _mapID = 0;
             
-            foreach (var item in texts)
+            foreach (var item in sceneDifficulties)
             {
                 GameObject obj = Instantiate(Item, Content.transform);
                 GameObject bg1 = obj.transform.Find("bg1").gameObject;
                 GameObject bg2 = obj.transform.Find("bg2").gameObject;
-                Image MapIcon = obj.transform.Find("HeadPhoto/RolPhoto").GetComponent<Image>();
+                Image mapIcon = obj.transform.Find("HeadPhoto/RolPhoto").GetComponent<Image>();
                 
                 Text mapName = obj.transform.Find("Describe").GetComponent<Text>();
-                Text Decrebe = obj.transform.Find("Describe/Text").GetComponent<Text>();
+                Text desc = obj.transform.Find("Describe/Text").GetComponent<Text>();
 
                 obj.SetActive(true);
 
                 SelectMap selectmap = new SelectMap();
-                selectmap.Idex = Idex;
+                selectmap.Idex = index;
                 selectmap.ItemEntity = obj;
                 selectmap.Bg1 =bg1;
                 selectmap.Bg2 = bg2;
-                selectmap.MapIcon = MapIcon;
+                selectmap.MapIcon = mapIcon;
                 selectmap.MapName = mapName;
-                selectmap.Decr = Decrebe;
+                selectmap.Decr = desc;
                 // The value is the count of extra unlocked difficulties for this scene. The right
                 // arrow hides once _diffID reaches it.
                 selectmap.UnlockCount = item.Value;
@@ -605,18 +605,18 @@ namespace TelroDor
 
                 _selectMaps.Add(selectmap);
                 
-                Idex++;
+                index++;
             }
             //修改地图显示
             for (int i = 0; i < _selectMaps.Count; i++)
             {
-                TBStageBase td = dt.GetDataRow(_selectMaps[i].SceneID);
-                string loadPath2 = "Public/" + td.Icon;
-                LoadImage(_selectMaps[i].MapIcon, loadPath2,td.Icon,new Vector3(1,1,1));
+                TBStageBase stage = dt.GetDataRow(_selectMaps[i].SceneID);
+                string loadPath = "Public/" + stage.Icon;
+                LoadImage(_selectMaps[i].MapIcon, loadPath,stage.Icon,new Vector3(1,1,1));
                 // In SelectMapPanel.OnOpen, the stage row is looked up by the dictionary key; that
                 // key doubles as the scene ID sent when the run starts.
-                _selectMaps[i].MapName.text = td.Name;
-                _selectMaps[i].Decr.text = td.Desc;
+                _selectMaps[i].MapName.text = stage.Name;
+                _selectMaps[i].Decr.text = stage.Desc;
             }
             // The first map is selected by invoking its button. _mapID was reset to 0 above, so
             // this only takes effect if no scene ID is 0. With no maps at all, _selectMaps[0]
@@ -638,13 +638,13 @@ namespace TelroDor
         }
         private void OnLoadSuccess(string assetName, object asset, float duration, object userData)
         {
-            LoadContent LoadInfo = (LoadContent)userData;
-            if (LoadInfo == null)
+            LoadContent loadInfo = (LoadContent)userData;
+            if (loadInfo == null)
             {
                 Debug.LogError("GetToolPanel LoadContent is null ");
                 return;
             }
-            if (LoadInfo.Node == null)
+            if (loadInfo.Node == null)
             {
                 Debug.LogError("GetToolPanel LoadContent Node is null");
                 return;
@@ -665,10 +665,10 @@ namespace TelroDor
             }
             if (tempSprite != null)
             {
-                LoadInfo.Node.sprite = tempSprite;
-                LoadInfo.Node.SetNativeSize();
+                loadInfo.Node.sprite = tempSprite;
+                loadInfo.Node.SetNativeSize();
                 // Unlike PausePanel, this handler does not add to the shared LoadedImage cache.
-                LoadInfo.Node.transform.localScale = LoadInfo.Double;
+                loadInfo.Node.transform.localScale = loadInfo.Double;
             }
             else
             {
@@ -735,10 +735,10 @@ namespace TelroDor
             }
         }
 
-        private void OnclickItemBtn(SelectMap _selectMap)
+        private void OnclickItemBtn(SelectMap selectMap)
         {
             // Clicking the map that is already selected does nothing, so difficulty is not reset.
-            if (_mapID == _selectMap.SceneID)
+            if (_mapID == selectMap.SceneID)
             {
                 return;
             }
@@ -753,20 +753,20 @@ namespace TelroDor
                     break;
                 }
             }
-            _selectMap.Bg1.SetActive(false);
-            _selectMap.Bg2.SetActive(true);
+            selectMap.Bg1.SetActive(false);
+            selectMap.Bg2.SetActive(true);
             // The newly selected item is shown raised at 1.15 scale with its second background.
-            _selectMap.ItemEntity.transform.localScale = new Vector3(1.15f, 1.15f, 1.15f);
+            selectMap.ItemEntity.transform.localScale = new Vector3(1.15f, 1.15f, 1.15f);
 
-            _mapID = _selectMap.SceneID;
+            _mapID = selectMap.SceneID;
             // Changing map always resets difficulty to the first level.
             _diffID = 0;
-            _unlockCount = _selectMap.UnlockCount;
+            _unlockCount = selectMap.UnlockCount;
 
             NowDiff.sprite = Difficulities[_diffID].sprite;
             NowDiff.SetNativeSize();
             //关卡解锁
-            if (_selectMap.UnlockCount > 0)
+            if (selectMap.UnlockCount > 0)
             {
                 LeftBtn.gameObject.SetActive(false);
                 RightBtn.gameObject.SetActive(true);
@@ -780,11 +780,11 @@ namespace TelroDor
 
         private void LoadImage(Image node, string loadPath, string resourceName, Vector3 iconScale, bool IsHave = true)
         {
-            Dictionary<string, Sprite> dic = Global.Instance.LoadedImage;
+            Dictionary<string, Sprite> loadedImage = Global.Instance.LoadedImage;
             Sprite sprite;
-            if (dic.ContainsKey(resourceName))
+            if (loadedImage.ContainsKey(resourceName))
             {
-                dic.TryGetValue(resourceName, out sprite);
+                loadedImage.TryGetValue(resourceName, out sprite);
                 node.sprite = sprite;
                 // A cached sprite gets the requested scale at once, with no native-size call. A
                 // fresh load applies native size and then the scale.
