@@ -143,8 +143,8 @@ namespace TelroDor
 
            
 
-            GameObject Joystick =  transform.Find("Joystick").gameObject;
-            _joystick = Joystick.GetComponent<VariableJoystick>();
+            GameObject joystickObject =  transform.Find("Joystick").gameObject;
+            _joystick = joystickObject.GetComponent<VariableJoystick>();
   
             _inTime = 0;
             _gameTime = 0;
@@ -199,15 +199,15 @@ namespace TelroDor
             {
                 GameObject obj = Instantiate(WeaponItem,WeaponContent.transform);
                 Image icon = obj.transform.Find("Image").GetComponent<Image>();
-                Text LevelText = obj.transform.Find("Text").GetComponent<Text>();
-                Text EvoType = obj.transform.Find("Image/Text").GetComponent<Text>();
+                Text levelText = obj.transform.Find("Text").GetComponent<Text>();
+                Text evoType = obj.transform.Find("Image/Text").GetComponent<Text>();
                 obj.SetActive(true);
                 icon.gameObject.SetActive(false);
                 MainToolData main = new MainToolData();
                 main.ToolEntity = obj;
                 main.Icon = icon;
                 main.isAdd = true;
-                main.LevelText = LevelText;
+                main.LevelText = levelText;
           
                 _playerTool.Add(main);
             }
@@ -216,15 +216,15 @@ namespace TelroDor
             {
                 GameObject obj = Instantiate(GiftsItem,GiftContent.transform);
                 Image icon = obj.transform.Find("Image").GetComponent<Image>();
-                Text LevelText = obj.transform.Find("Text").GetComponent<Text>();
-                Text EvoType = obj.transform.Find("Image/Text").GetComponent<Text>();
+                Text levelText = obj.transform.Find("Text").GetComponent<Text>();
+                Text evoType = obj.transform.Find("Image/Text").GetComponent<Text>();
                 obj.SetActive(true);
                 icon.gameObject.SetActive(false);
                 MainToolData main = new MainToolData();
                 main.ToolEntity = obj;
                 main.Icon = icon;
                 main.isAdd = true;
-                main.LevelText = LevelText;
+                main.LevelText = levelText;
               
                 _playerTool.Add(main);
             }
@@ -247,9 +247,9 @@ namespace TelroDor
                 // - 1.
                 index++;
                 
-                var tile = weaponTable.GetDataRow(item.Key).Icon;
-                var loadPath = "Public/"+tile;
-                LoadImage(_playerTool[index - 1].Icon,loadPath,tile,new Vector3(0.5f,0.5f,0.5f));
+                var iconName = weaponTable.GetDataRow(item.Key).Icon;
+                var loadPath = "Public/"+iconName;
+                LoadImage(_playerTool[index - 1].Icon,loadPath,iconName,new Vector3(0.5f,0.5f,0.5f));
              
             }
 
@@ -263,9 +263,9 @@ namespace TelroDor
                 _playerTool[index].isAdd = false;
                 _playerTool[index].Init();
                 index++;
-                var tile = equipTable.GetDataRow(item.Key).Icon;
-                var loadPath = "Public/"+tile;
-                LoadImage(_playerTool[index - 1].Icon,loadPath,tile,new Vector3(0.5f,0.5f,0.5f));
+                var iconName = equipTable.GetDataRow(item.Key).Icon;
+                var loadPath = "Public/"+iconName;
+                LoadImage(_playerTool[index - 1].Icon,loadPath,iconName,new Vector3(0.5f,0.5f,0.5f));
                 
             }
         }
@@ -377,7 +377,7 @@ namespace TelroDor
                     // Percent of the current level filled. Example: _Exp 30 with ExpReq 120 gives
                     // 25.
                     float targetValue = _Exp / levelExp.ExpReq * 100;
-                    int ExpRe = levelExp.ExpReq;
+                    int expReq = levelExp.ExpReq;
                     float dotweenStartExp = _Exp;
                     _sliderRefreshTime = 0;
                     float start = ExpSlider.value;
@@ -405,7 +405,7 @@ namespace TelroDor
                         {
                             // Carries any overflow into the next level. Example: 150 experience at
                             // ExpReq 120 leaves 30 toward the next level.
-                            _Exp -= ExpRe;
+                            _Exp -= expReq;
                             _level++;
                             RefreshLevel();
                             JumpLevelUp();
@@ -483,9 +483,9 @@ namespace TelroDor
              // texture with a centred pivot.
              if (asset as Texture2D)
              {
-                 Texture2D temp = (Texture2D) asset;
-                 tempSprite = Sprite.Create(temp , new Rect(0,0,temp.width,temp.height), new Vector2(0.5f,0.5f));
-                 tempSprite.name = temp.name;
+                 Texture2D texture = (Texture2D) asset;
+                 tempSprite = Sprite.Create(texture , new Rect(0,0,texture.width,texture.height), new Vector2(0.5f,0.5f));
+                 tempSprite.name = texture.name;
                
              }
              else if (asset as Sprite)
@@ -603,36 +603,36 @@ namespace TelroDor
         /// <summary>
         /// 刷新人物工具
         /// </summary>
-        /// <param name="playerGettools"></param>
-        private void RefreshTools(List<ToolSendMessage> playerGettools)
+        /// <param name="playerGetTools"></param>
+        private void RefreshTools(List<ToolSendMessage> playerGetTools)
         {
             IDataTable<TBItemBase> itemTable = GameEntry.DataTable.GetDataTable<TBItemBase>();
             IDataTable<TBWeaponBase> weaponTable = GameEntry.DataTable.GetDataTable<TBWeaponBase>();
             IDataTable<TBEquipBase> equipTable = GameEntry.DataTable.GetDataTable<TBEquipBase>();
             
-            for (int i = 0; i < playerGettools.Count; i++)
+            for (int i = 0; i < playerGetTools.Count; i++)
             {
-                if (playerGettools[i].ToolClass == 1)
+                if (playerGetTools[i].ToolClass == 1)
                 {
                     for (int j = 0; j < 6; j++)
                     {
                         // An evolved weapon replaces its source weapon's slot and restarts at
                         // level 1.
-                        if (playerGettools[i].IsEvo && playerGettools[i].FromTid == _playerTool[j].Tid )
+                        if (playerGetTools[i].IsEvo && playerGetTools[i].FromTid == _playerTool[j].Tid )
                         {
-                            _playerTool[j].Tid = playerGettools[i].Tid;
+                            _playerTool[j].Tid = playerGetTools[i].Tid;
                             _playerTool[j].Level = 1;
                             _playerTool[j].Init();
                                 
-                            var tile = weaponTable.GetDataRow(_playerTool[j].Tid).Icon;
+                            var iconName = weaponTable.GetDataRow(_playerTool[j].Tid).Icon;
                 
-                            var loadPath = "Public/" + tile;
+                            var loadPath = "Public/" + iconName;
                 
-                            LoadImage(_playerTool[j].Icon,loadPath,tile,new Vector3(0.5f,0.5f,0.5f));
+                            LoadImage(_playerTool[j].Icon,loadPath,iconName,new Vector3(0.5f,0.5f,0.5f));
 
                             break;
                         }
-                        else if ( _playerTool[j].Tid == playerGettools[i].Tid)
+                        else if ( _playerTool[j].Tid == playerGetTools[i].Tid)
                         {
                             _playerTool[j].Level = NowGameData.Instance.GetWeaponLevel(_playerTool[j].Tid);
                             _playerTool[j].Init();
@@ -642,25 +642,25 @@ namespace TelroDor
                         {
                             
                             _playerTool[j].LevelText.gameObject.SetActive(true);
-                            _playerTool[j].Tid = playerGettools[i].Tid;
+                            _playerTool[j].Tid = playerGetTools[i].Tid;
                             _playerTool[j].Level = NowGameData.Instance.GetWeaponLevel(_playerTool[j].Tid);
                             _playerTool[j].isAdd = false;
                             _playerTool[j].Init();
                             
-                            var tile = weaponTable.GetDataRow(_playerTool[j].Tid).Icon;
+                            var iconName = weaponTable.GetDataRow(_playerTool[j].Tid).Icon;
                 
-                            var loadPath = "Public/" + tile;
+                            var loadPath = "Public/" + iconName;
                 
-                            LoadImage(_playerTool[j].Icon,loadPath,tile,new Vector3(0.5f,0.5f,0.5f));
+                            LoadImage(_playerTool[j].Icon,loadPath,iconName,new Vector3(0.5f,0.5f,0.5f));
 
                             break;
                         }
                     }
-                }else if (playerGettools[i].ToolClass == 2)
+                }else if (playerGetTools[i].ToolClass == 2)
                 {
                     for (int j = 6; j < _playerTool.Count; j++)
                     {
-                        if (_playerTool[j].Tid == playerGettools[i].Tid)
+                        if (_playerTool[j].Tid == playerGetTools[i].Tid)
                         {
                             _playerTool[j].Level = NowGameData.Instance.GetEquipLevel(_playerTool[j].Tid);
                             _playerTool[j].Init();
@@ -670,14 +670,14 @@ namespace TelroDor
                         {
                             
                             _playerTool[j].LevelText.gameObject.SetActive(true);
-                            _playerTool[j].Tid = playerGettools[i].Tid;
+                            _playerTool[j].Tid = playerGetTools[i].Tid;
                             _playerTool[j].isAdd = false;
                             
-                            var tile = equipTable.GetDataRow(_playerTool[j].Tid).Icon;
+                            var iconName = equipTable.GetDataRow(_playerTool[j].Tid).Icon;
                 
-                            var loadPath = "Public/" + tile;
+                            var loadPath = "Public/" + iconName;
                 
-                            LoadImage(_playerTool[j].Icon,loadPath,tile,new Vector3(0.5f,0.5f,0.5f));
+                            LoadImage(_playerTool[j].Icon,loadPath,iconName,new Vector3(0.5f,0.5f,0.5f));
                             
                             _playerTool[j].Level = NowGameData.Instance.GetEquipLevel(_playerTool[j].Tid);
                             _playerTool[j].Init();
@@ -685,23 +685,23 @@ namespace TelroDor
                         }
                     }
                 }
-                else if (playerGettools[i].ToolClass == 3 && playerGettools[i].Tid != 60004)
+                else if (playerGetTools[i].ToolClass == 3 && playerGetTools[i].Tid != 60004)
                 {
-                    TBItemBase temp = itemTable.GetDataRow(playerGettools[i].Tid);
+                    TBItemBase item = itemTable.GetDataRow(playerGetTools[i].Tid);
 
-                    if (temp == null)
+                    if (item == null)
                     {
-                        Debug.LogError(playerGettools[i].Tid);
+                        Debug.LogError(playerGetTools[i].Tid);
                         // A missing row aborts the rest of the list, not just this entry.
                         return;
                     }
                     
-                    RefreshGoldCountEff(int.Parse(temp.BonusValue));
+                    RefreshGoldCountEff(int.Parse(item.BonusValue));
                 }
                 else
                 {
-                    TBItemBase temp = itemTable.GetDataRow(playerGettools[i].Tid);
-                    _player.Curl(int.Parse(temp.BonusValue));
+                    TBItemBase item = itemTable.GetDataRow(playerGetTools[i].Tid);
+                    _player.Curl(int.Parse(item.BonusValue));
                     
                 }
             }
@@ -712,14 +712,14 @@ namespace TelroDor
             // The saved total is floored but the displayed _golds keeps fractions, so the two can
             // drift apart when fractional amounts are added.
             NowGameData.Instance.GoldNum += Mathf.FloorToInt(count);
-            var temp = 1f;
-            TextEffect(GoldText,Mathf.FloorToInt(_golds),Mathf.FloorToInt(_golds + count),temp);
+            var duration = 1f;
+            TextEffect(GoldText,Mathf.FloorToInt(_golds),Mathf.FloorToInt(_golds + count),duration);
        
             // Pulse: scales up over half the duration and back down over the other half, matching
             // the 1 s counter tween.
-            GoldIcon.transform.DOScale(new Vector3(1.5f, 1.5f, 1.5f), temp / 2).OnComplete(() =>
+            GoldIcon.transform.DOScale(new Vector3(1.5f, 1.5f, 1.5f), duration / 2).OnComplete(() =>
             {
-                GoldIcon.transform.DOScale(new Vector3(1f, 1f, 1f), temp / 2);
+                GoldIcon.transform.DOScale(new Vector3(1f, 1f, 1f), duration / 2);
             });
             
             _golds += count;
