@@ -514,12 +514,12 @@ namespace TelroDor
 
         class SelectMap
         {
-            public int Idex;
+            public int Index;
             public GameObject ItemEntity;
             public GameObject Bg1;
             public GameObject Bg2;
             public Image MapIcon;
-            public Text Decr;
+            public Text Desc;
             public Text MapName;
             public int UnlockCount;
             public int SceneID;
@@ -583,13 +583,13 @@ namespace TelroDor
                 obj.SetActive(true);
 
                 SelectMap selectmap = new SelectMap();
-                selectmap.Idex = index;
+                selectmap.Index = index;
                 selectmap.ItemEntity = obj;
                 selectmap.Bg1 =bg1;
                 selectmap.Bg2 = bg2;
                 selectmap.MapIcon = mapIcon;
                 selectmap.MapName = mapName;
-                selectmap.Decr = desc;
+                selectmap.Desc = desc;
                 // The value is the count of extra unlocked difficulties for this scene. The right
                 // arrow hides once _diffID reaches it.
                 selectmap.UnlockCount = item.Value;
@@ -600,7 +600,7 @@ namespace TelroDor
                 // each pass.
                 b.onClick.AddListener(() =>
                 {
-                    OnclickItemBtn(selectmap);
+                    OnClickItemBtn(selectmap);
                 });
 
                 _selectMaps.Add(selectmap);
@@ -616,7 +616,7 @@ namespace TelroDor
                 // In SelectMapPanel.OnOpen, the stage row is looked up by the dictionary key; that
                 // key doubles as the scene ID sent when the run starts.
                 _selectMaps[i].MapName.text = stage.Name;
-                _selectMaps[i].Decr.text = stage.Desc;
+                _selectMaps[i].Desc.text = stage.Desc;
             }
             // The first map is selected by invoking its button. _mapID was reset to 0 above, so
             // this only takes effect if no scene ID is 0. With no maps at all, _selectMaps[0]
@@ -735,7 +735,7 @@ namespace TelroDor
             }
         }
 
-        private void OnclickItemBtn(SelectMap selectMap)
+        private void OnClickItemBtn(SelectMap selectMap)
         {
             // Clicking the map that is already selected does nothing, so difficulty is not reset.
             if (_mapID == selectMap.SceneID)

@@ -59,7 +59,7 @@ namespace TelroDor
         private float _golds;
         private int _level;
         private int _timeCount;
-        private float _Exp;
+        private float _exp;
         private bool _isAddExp;
         private int _count;
         private int timeCount;
@@ -103,7 +103,7 @@ namespace TelroDor
                 20001,
             };
 
-            StopBtn.onClick.AddListener(OnclickStop);
+            StopBtn.onClick.AddListener(OnClickStop);
             BoxBtn.onClick.AddListener(OnClickBoxBtn);
             TestBtn.onClick.AddListener((() =>
             {
@@ -155,7 +155,7 @@ namespace TelroDor
             _kills = 0;
             _golds = 0;
             _timeCount = 0;
-            _Exp = 0;
+            _exp = 0;
             GameTimeText.text = "00:00";
             _isAddExp = false;
             ExpSlider.value = 0;
@@ -374,11 +374,11 @@ namespace TelroDor
                     }
 
                     TBLevelExp levelExp = dataTable.GetDataRow(_level);
-                    // Percent of the current level filled. Example: _Exp 30 with ExpReq 120 gives
+                    // Percent of the current level filled. Example: _exp 30 with ExpReq 120 gives
                     // 25.
-                    float targetValue = _Exp / levelExp.ExpReq * 100;
+                    float targetValue = _exp / levelExp.ExpReq * 100;
                     int expReq = levelExp.ExpReq;
-                    float dotweenStartExp = _Exp;
+                    float dotweenStartExp = _exp;
                     _sliderRefreshTime = 0;
                     float start = ExpSlider.value;
 
@@ -405,7 +405,7 @@ namespace TelroDor
                         {
                             // Carries any overflow into the next level. Example: 150 experience at
                             // ExpReq 120 leaves 30 toward the next level.
-                            _Exp -= expReq;
+                            _exp -= expReq;
                             _level++;
                             RefreshLevel();
                             JumpLevelUp();
@@ -425,7 +425,7 @@ namespace TelroDor
                     {
                         // If experience arrived during the tween, keep refreshing so the bar
                         // catches up on the next tick.
-                        if (dotweenStartExp < _Exp)
+                        if (dotweenStartExp < _exp)
                         {
                             _isRefresh = true;
                         }
@@ -541,7 +541,7 @@ namespace TelroDor
         /// <summary>
         /// Ignored while a level-up is pending, so a pause cannot stack on the level-up panel.
         /// </summary>
-        private void OnclickStop()
+        private void OnClickStop()
         {
             if ( _isCanOpen)
             {
@@ -581,7 +581,7 @@ namespace TelroDor
         /// </summary>
         private void AddExp(float count)
         {
-            _Exp += count;
+            _exp += count;
             if (!_isRefresh)
             {
                 _isRefresh = true;
@@ -780,12 +780,12 @@ namespace TelroDor
                 }
                 
                 
-                ShifeSettle();
+                ShiftSettle();
             }
             
         }
 
-        private void ShifeSettle()
+        private void ShiftSettle()
         {
             GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("SettlePanel"),Constant.UIGroupNames.DefaultGroup,true);
             // Closes this HUD after opening the settle panel, which runs OnClose and releases its
@@ -841,7 +841,7 @@ namespace TelroDor
                     Close(true);
                     return;
                 }
-                ShifeSettle();
+                ShiftSettle();
             }
 
         }
