@@ -83,10 +83,10 @@ namespace TelroDor
             StageInfoId = stageInfoId;
             _gameObject = go;
             _spawnRuler = ruler;
-            TBStageInfo StageInfotableData = GameEntry.DataTable.GetDataTable<TBStageInfo>().GetDataRow(StageInfoId);
+            TBStageInfo stageInfoTableData = GameEntry.DataTable.GetDataTable<TBStageInfo>().GetDataRow(StageInfoId);
             // The Target column is parsed as the monster type. Type 9 never moves, animates or
             // takes knockback, and type 3 gets a heavier body further down.
-            MonsterType = int.Parse(StageInfotableData.Target);
+            MonsterType = int.Parse(stageInfoTableData.Target);
             _animator = go.GetComponentInChildren<Animator>();
             if (_animator != null)
             {

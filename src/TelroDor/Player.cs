@@ -56,7 +56,7 @@ namespace TelroDor
         private CircleCollider2D _circleCollider2D;
         private float _areaBase;
 
-        private Animator _animaton;
+        private Animator _animator;
         private int _tid;
 
         private bool _isStop;
@@ -109,11 +109,11 @@ namespace TelroDor
 
         public void LevelUp()
         {
-            CalacTalent();
+            CalcTalent();
         }
 
         private TBCharacterBase _playerRow;
-        private int _recorvyTimerId;
+        private int _recoveryTimerId;
 
         public Player(int tid, PlayerAttribute stageAttribute)
         {
@@ -168,7 +168,7 @@ namespace TelroDor
             AddTalent();
             CurHp = GetAttributeFieldValue("MaxHp");
             // Regeneration ticks once per second until Destroy cancels it by this id.
-            _recorvyTimerId = TimerManager.Instance.AddTimer(1, 0, 1, Recovery);
+            _recoveryTimerId = TimerManager.Instance.AddTimer(1, 0, 1, Recovery);
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace TelroDor
         /// <summary>
         /// 计算天赋影响到的属性值
         /// </summary>
-        private void CalacTalent()
+        private void CalcTalent()
         {
             // Passive bonuses are added to the base value in _attribute; on each level-up a
             // passive's new bonus replaces its earlier one.
@@ -374,14 +374,14 @@ namespace TelroDor
                 return string.Empty;
             }
 
-            Dictionary<string, float> properyValues = new Dictionary<string, float>();
+            Dictionary<string, float> propertyValues = new Dictionary<string, float>();
             foreach (PropertyInfo property in properties)
             {
                 float curValue = GetAttributeFieldValue(property.Name);
-                properyValues.Add(property.Name, curValue);
+                propertyValues.Add(property.Name, curValue);
             }
 
-            return JsonConvert.SerializeObject(properyValues);
+            return JsonConvert.SerializeObject(propertyValues);
         }
 
         public void LoadModel()
@@ -400,9 +400,9 @@ namespace TelroDor
             _gameObject.transform.localPosition = Vector3.zero;
             _gameObject.transform.localRotation = Quaternion.identity;
             _gameObject.transform.localScale = Vector3.one;
-            _animaton = _gameObject.GetComponentInChildren<Animator>();
-            _animaton.Play("Walk", 0, 0);
-            _animaton.speed = 0;
+            _animator = _gameObject.GetComponentInChildren<Animator>();
+            _animator.Play("Walk", 0, 0);
+            _animator.speed = 0;
 
             Transform cam = _gameObject.transform.Find("CamAttach");
             // The prefab must contain a CamAttach child so the camera can follow the hero.
@@ -444,7 +444,7 @@ namespace TelroDor
             if (!_isStop)
             {
                 _isStop = true;
-                _animaton.speed = 0;
+                _animator.speed = 0;
             }
         }
 
@@ -470,7 +470,7 @@ namespace TelroDor
             if (_isStop)
             {
                 _isStop = false;
-                _animaton.speed = 1;
+                _animator.speed = 1;
             }
         }
 
@@ -601,7 +601,7 @@ namespace TelroDor
             _talentAttribute = null;
             _equipAttribute = null;
             _stageAttribute = null;
-            TimerManager.Instance.CancelTimer(_recorvyTimerId);
+            TimerManager.Instance.CancelTimer(_recoveryTimerId);
             if (IsLoaded)
             {
                 GameEntry.Event.Unsubscribe(RefreshAreaRadiusEventsArgs.EventId, RefreshArea);
@@ -619,14 +619,14 @@ namespace TelroDor
         {
             // Viewport (1,1) at the camera's depth gives the top-right world corner. The far sides
             // are mirrored around the camera position.
-            Vector3 screen2WolrdVec =
+            Vector3 screen2WorldVec =
                 Camera.main.ViewportToWorldPoint(new Vector3(1f, 1f, Mathf.Abs(Camera.main.transform.position.z)));
             float left = Camera.main.transform.position.x -
-                         (screen2WolrdVec.x - Camera.main.transform.position.x);
-            float screenMaxX = screen2WolrdVec.x;
-            float top = screen2WolrdVec.y;
+                         (screen2WorldVec.x - Camera.main.transform.position.x);
+            float screenMaxX = screen2WorldVec.x;
+            float top = screen2WorldVec.y;
             float screenMaxY = Camera.main.transform.position.y -
-                               (screen2WolrdVec.y - Camera.main.transform.position.y);
+                               (screen2WorldVec.y - Camera.main.transform.position.y);
             // Shrinks the box by one wall thickness (0.2) so the walls sit inside the visible
             // edge.
             float width = screenMaxX - left - 0.2f;

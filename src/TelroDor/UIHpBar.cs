@@ -16,10 +16,10 @@ namespace TelroDor
         public Slider HpSlider;
         public Text HpText;
         private float _maxHp;
-        private float _cutHP;
+        private float _curHp;
         private SPool _pool;
         private Camera _mainCamera;
-        private Camera _UICamere;
+        private Camera _uiCamera;
         private RectTransform _rt;
         private Player _player;
         private float _refreshTime;
@@ -39,7 +39,7 @@ namespace TelroDor
             GameEntry.Event.Subscribe(AddPlayerEvent.EventId, OnAddPlayer);
             // Looked up by name on every open, so a scene without an object called "UICamera"
             // throws here.
-            _UICamere = GameObject.Find("UICamera").GetComponent<Camera>();
+            _uiCamera = GameObject.Find("UICamera").GetComponent<Camera>();
         }
 
         protected override void OnUpdate(float elapseSeconds, float realElapseSeconds)
@@ -55,18 +55,18 @@ namespace TelroDor
                     if (_refreshTime > 0.2f)
                     {
                         _maxHp = _player.GetAttributeFieldValue("MaxHp");
-                        _cutHP = _player.CurHp;
+                        _curHp = _player.CurHp;
 
                         // A max of zero gives NaN or infinity here.
-                        HpSlider.value = _cutHP / _maxHp;
-                        HpText.text = _cutHP.ToString() + ":" + _maxHp.ToString();
+                        HpSlider.value = _curHp / _maxHp;
+                        HpText.text = _curHp.ToString() + ":" + _maxHp.ToString();
                         _refreshTime = 0f;
                     }
                     var screenpos = _mainCamera.WorldToScreenPoint(_player.GetHpSlider().position);
                     Vector2 localpos;
                     // The player's world point is converted to screen space by the scene camera,
                     // then to the form's local space through the UI camera.
-                    RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, screenpos, _UICamere, out localpos);
+                    RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, screenpos, _uiCamera, out localpos);
                     _hpRt.anchoredPosition = localpos;
                 }
             }
@@ -112,7 +112,7 @@ namespace TelroDor
             Vector2 screenpos = RectTransformUtility.WorldToScreenPoint(_mainCamera, worldPos);
             Vector2 localpos;
             // Hits whose point cannot be placed in the form's rectangle are not shown.
-            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, screenpos, _UICamere, out localpos))
+            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, screenpos, _uiCamera, out localpos))
             {
                 return;
             }
