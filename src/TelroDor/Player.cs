@@ -178,16 +178,16 @@ namespace TelroDor
         private void Recovery()
         {
             float recover = GetAttributeFieldValue("Recovery");
-            float hp = GetAttributeFieldValue("MaxHp");
-            if (CurHp >= hp)
+            float maxHp = GetAttributeFieldValue("MaxHp");
+            if (CurHp >= maxHp)
             {
                 return;
             }
 
             CurHp += recover;
-            if (CurHp > hp)
+            if (CurHp > maxHp)
             {
-                CurHp = hp;
+                CurHp = maxHp;
             }
         }
 
@@ -235,12 +235,12 @@ namespace TelroDor
                 if (lvDetail > 0)
                 {
                     //计算当前属性所得到的加成
-                    float a = Math.Min(lvDetail / row.LevelInterval * row.AttributeNum, row.MaxNum);
+                    float bonus = Math.Min(lvDetail / row.LevelInterval * row.AttributeNum, row.MaxNum);
                     float value, last;
                     GetPropertyValue(_attribute, row.AttributeMod, out value);
                     _passiveBonus.TryGetValue(i, out last);
-                    SetPropertyValue(_attribute, row.AttributeMod, value - last + a);
-                    _passiveBonus[i] = a;
+                    SetPropertyValue(_attribute, row.AttributeMod, value - last + bonus);
+                    _passiveBonus[i] = bonus;
                 }
             }
         }
@@ -293,11 +293,11 @@ namespace TelroDor
             float value;
             GetPropertyValue(_attribute, propertyName, out value);
 
-            float equipT;
-            GetPropertyValue(_talentAttribute, propertyName, out equipT);
+            float talent;
+            GetPropertyValue(_talentAttribute, propertyName, out talent);
 
-            float equipE;
-            GetPropertyValue(_equipAttribute, propertyName, out equipE);
+            float equip;
+            GetPropertyValue(_equipAttribute, propertyName, out equip);
 
             float stage;
             GetPropertyValue(_stageAttribute, propertyName, out stage);
@@ -306,22 +306,22 @@ namespace TelroDor
             // 198.
             if ("MaxHp" == propertyName)
             {
-                equipT = equipT == 0 ? 1 : equipT;
-                equipE = equipE == 0 ? 1 : equipE;
+                talent = talent == 0 ? 1 : talent;
+                equip = equip == 0 ? 1 : equip;
                 stage = stage == 0 ? 1 : stage;
-                return (100.0f + value) * equipT * equipE * stage;
+                return (100.0f + value) * talent * equip * stage;
             }
             else if ("Armor" == propertyName || "Recovery" == propertyName || "Amount" == propertyName ||
                      "Revive" == propertyName || "Reroll" == propertyName || "Skip" == propertyName)
             {
                 // Flat stats simply add all four layers, with no implicit base.
-                return value + equipT + equipE + stage;
+                return value + talent + equip + stage;
             }
             else
             {
                 // All other stats are multipliers around 1.0. Example: base 0.1 plus talent 0.05
                 // gives 1.15.
-                return 1.0f + value + equipT + equipE + stage;
+                return 1.0f + value + talent + equip + stage;
             }
         }
 
@@ -625,12 +625,12 @@ namespace TelroDor
                          (screen2WorldVec.x - Camera.main.transform.position.x);
             float screenMaxX = screen2WorldVec.x;
             float top = screen2WorldVec.y;
-            float screenMaxY = Camera.main.transform.position.y -
+            float screenMinY = Camera.main.transform.position.y -
                                (screen2WorldVec.y - Camera.main.transform.position.y);
             // Shrinks the box by one wall thickness (0.2) so the walls sit inside the visible
             // edge.
             float width = screenMaxX - left - 0.2f;
-            float height = top - screenMaxY - 0.2f;
+            float height = top - screenMinY - 0.2f;
 
             GameObject borderColliders = new GameObject("ScreenWall");
             borderColliders.transform.SetParent(GetRoot());
