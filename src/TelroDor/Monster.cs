@@ -42,7 +42,7 @@ namespace TelroDor
         /// The property name must match the MonsterAttribute property exactly, because Calculate4
         /// looks it up by reflection.
         /// </summary>
-        public float ResitKill => Calculate4("ResitKill");
+        public float ResistKill => Calculate4("ResistKill");
         public int IsFly => _attribute.isFly;
         public bool IsDead
         {
@@ -142,7 +142,7 @@ namespace TelroDor
             _attribute.ResistFreeze = monsterBaseTableData.ResistCold;
             _attribute.ResistKnockBack = monsterBaseTableData.ResistKnockBack;
             _attribute.ResistDebuff = monsterBaseTableData.ResistDebuff;
-            _attribute.ResitKill = monsterBaseTableData.ResistKill;
+            _attribute.ResistKill = monsterBaseTableData.ResistKill;
             // With a nonzero HpScale, Hp grows with elapsed whole minutes, rounded up, at least 1.
             // For example, at 90 seconds Hp is MaxHp * 2.
             Hp = monsterBaseTableData.HpScale == 0 ? MaxHp : MaxHp * Mathf.Max(1, Mathf.CeilToInt(_scene.GameTime / 60));

@@ -25,7 +25,7 @@ namespace TelroDor
 
         public float ResistDebuff { get; set; }
 
-        public float ResitKill { get; set; }
+        public float ResistKill { get; set; }
 
         /// <summary>
         /// Stored as an int instead of a bool.

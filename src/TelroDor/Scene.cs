@@ -168,7 +168,7 @@ namespace TelroDor
             _monsterAttribute.MoveSpeed = mobMoveSpd;
             _monsterAttribute.ResistKnockBack = resistKnockBack;
             _monsterAttribute.ResistFreeze = resistCold;
-            _monsterAttribute.ResitKill = resistKill;
+            _monsterAttribute.ResistKill = resistKill;
 
             _playerAttribute = new PlayerAttribute();
             _playerAttribute.MoveSpeed = playerMoveSpeed;
