@@ -307,8 +307,7 @@ namespace TelroDor
 
             if(_rigidbody != null)
             {
-                Vector3 position2 = transform.position + move;
-                _rigidbody.MovePosition(position2);
+                _rigidbody.MovePosition(transform.position + move);
             }
             
             // Facing flips on the sign of the x direction, and zero counts as facing left. All
