@@ -59,7 +59,7 @@ namespace TelroDor
         private SwarmSpawnRuler _swarmSpawnRuler;
         private ChomperSpawnRuler _chomperSpawnRuler;
 
-        private Dictionary<int, SPool> _dropItemEntitys;
+        private Dictionary<int, SPool> _dropItemPools;
         private int _expCount;
         private bool _canSpawn;
         private SPool _ghostPool;
@@ -179,7 +179,7 @@ namespace TelroDor
 
             _accumTime = 0f;
 
-            _dropItemEntitys = new Dictionary<int, SPool>();
+            _dropItemPools = new Dictionary<int, SPool>();
             _loadAssetCallbacks = new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailure);
             _loadAssetCallbacksDropItem = new LoadAssetCallbacks(OnLoadSuccessDropItem, OnLoadFailureDropItem);
 
@@ -585,7 +585,7 @@ namespace TelroDor
             }
 
             // Add throws on a duplicate item id.
-            _dropItemEntitys.Add(item.Id, pool);
+            _dropItemPools.Add(item.Id, pool);
         }
 
         private void OnLoadFailureDropItem(string assetName, LoadResourceStatus status, string errorMessage, object userData)
@@ -608,11 +608,11 @@ namespace TelroDor
             }
             _monsterPools.Clear();
 
-            foreach (var kv in _dropItemEntitys)
+            foreach (var kv in _dropItemPools)
             {
                 kv.Value.Destroy();
             }
-            _dropItemEntitys.Clear();
+            _dropItemPools.Clear();
 
             TimerManager.Instance.CancelTimer(_ghostTimer);
 
@@ -629,7 +629,7 @@ namespace TelroDor
 
         public Dictionary<int, SPool> GetDropItem()
         {
-            return _dropItemEntitys;
+            return _dropItemPools;
         }
 
         /// <summary>
@@ -689,7 +689,7 @@ namespace TelroDor
                     {
                         follow.enabled = false;
                     }
-                    _dropItemEntitys[_ExpdropItem[0].Tid].Recycle(_ExpdropItem[0].gameObject);
+                    _dropItemPools[_ExpdropItem[0].Tid].Recycle(_ExpdropItem[0].gameObject);
                     _ExpdropItem[0].enabled = false;
                 }
                 _ExpdropItem.RemoveAt(0);
