@@ -93,14 +93,14 @@ public class DaSuanCheck : Check
     {
         if (gameObject!=null)
         {
-            LinkMonster monster = gameObject.GetComponent<LinkMonster>();
-            if (monster != null)
+            LinkMonster link = gameObject.GetComponent<LinkMonster>();
+            if (link != null)
             {
-                Monster monster1 = monster.GetMonster();
+                Monster monster = link.GetMonster();
                 Vector3 dir = (gameObject.transform.position - player.GetRoot().position).normalized;
                 bool isCritical;
-                int hitPoint = HitPoint(monster1, out isCritical);
-                monster1.OnHit(hitPoint,isCritical);
+                int hitPoint = HitPoint(monster, out isCritical);
+                monster.OnHit(hitPoint,isCritical);
             }
         }
     }

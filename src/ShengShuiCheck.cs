@@ -122,12 +122,12 @@ public class ShengShuiCheck : Check
     {
         if (gameObject!=null)
         {
-            LinkMonster monster = gameObject.GetComponent<LinkMonster>();
-            Monster monster1 = monster.GetMonster();
+            LinkMonster link = gameObject.GetComponent<LinkMonster>();
+            Monster monster = link.GetMonster();
             Vector3 dir = (gameObject.transform.position - player.GetRoot().position).normalized;
             bool isCritical;
-            int hitPoint = HitPoint(monster1, out isCritical);
-            monster1.OnHit(hitPoint,isCritical);
+            int hitPoint = HitPoint(monster, out isCritical);
+            monster.OnHit(hitPoint,isCritical);
         }
     }
 

@@ -33,14 +33,14 @@ public class ShiZhenCheck : Check
     {
         if (collider.gameObject!=null && collider.gameObject.CompareTag("Monster") && isInit)
         {
-            LinkMonster monster = collider.gameObject.GetComponent<LinkMonster>();
-            if (monster == null)
+            LinkMonster link = collider.gameObject.GetComponent<LinkMonster>();
+            if (link == null)
             {
                 return;
             }
             // BaseDamage, scaled by the player's "Duration" attribute, is passed to OnFrozen; this
             // weapon deals no hit damage.
-            monster.GetMonster().OnFrozen(attackObj.weapon.BaseDamage*player.GetAttributeFieldValue("Duration"));
+            link.GetMonster().OnFrozen(attackObj.weapon.BaseDamage*player.GetAttributeFieldValue("Duration"));
         }
     }
 }
