@@ -68,11 +68,11 @@ public class ZhuiZongQiCheck : Check
         {
             // A short ray of 0.3 along the travel direction supplies the wall normal. If no wall
             // is that close, the direction is kept.
-            var box = Physics2D.Raycast(m_transform.position, dir, 0.3f, 1 << LayerMask.NameToLayer("Wall"));
+            var hit = Physics2D.Raycast(m_transform.position, dir, 0.3f, 1 << LayerMask.NameToLayer("Wall"));
 
-            if (box.collider != null)
+            if (hit.collider != null)
             {
-                dir = Vector3.Reflect((Vector3)dir, box.normal).normalized;
+                dir = Vector3.Reflect((Vector3)dir, hit.normal).normalized;
                 // After a bounce, the same monsters can be hit again.
                 hitObjs.Clear();
             }
@@ -80,13 +80,13 @@ public class ZhuiZongQiCheck : Check
     }
     protected override void HitEnemy(GameObject gameObject)
     {
-        var mosnter = gameObject.GetComponent<LinkMonster>().GetMonster();
+        var monster = gameObject.GetComponent<LinkMonster>().GetMonster();
         bool isCritical = false;
-        int hitAmout = HitPoint(mosnter, out isCritical);
-        mosnter.OnHit(hitAmout, isCritical);
+        int hitPoint = HitPoint(monster, out isCritical);
+        monster.OnHit(hitPoint, isCritical);
         // The offset gives a direction from the player toward the monster, pushing it away.
-        var dir = (mosnter.GetRoot().position - playerTrans.position).normalized;
-        mosnter.KnockBack(attackObj.weapon.Knockback * dir);
+        var dir = (monster.GetRoot().position - playerTrans.position).normalized;
+        monster.KnockBack(attackObj.weapon.Knockback * dir);
     }
 
     protected override void Recycle()
