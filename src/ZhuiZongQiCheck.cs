@@ -72,7 +72,7 @@ public class ZhuiZongQiCheck : Check
 
             if (hit.collider != null)
             {
-                dir = Vector3.Reflect((Vector3)dir, hit.normal).normalized;
+                dir = Vector3.Reflect(dir, hit.normal).normalized;
                 // After a bounce, the same monsters can be hit again.
                 hitObjs.Clear();
             }
