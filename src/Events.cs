@@ -21,8 +21,7 @@ public class LoadStartGameOkEventArgs : GameEventArgs
     public static LoadStartGameOkEventArgs Create()
     {
         // Taken from ReferencePool. Clear has nothing to reset because this type has no fields.
-        LoadStartGameOkEventArgs eventArgs = ReferencePool.Acquire<LoadStartGameOkEventArgs>();
-        return eventArgs;
+        return ReferencePool.Acquire<LoadStartGameOkEventArgs>();
     }
 
     public override void Clear()

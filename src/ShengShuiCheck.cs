@@ -34,8 +34,7 @@ public class ShengShuiCheck : Check
     public static int GetIndex()
     {
         // Cycles 0 to 11, so callers get one of 12 slots.
-        int temp = Index % 12;
-        return temp;
+        return Index % 12;
     }
 
     public override void Init(AttackRound attackObj, object userdata = null)
