@@ -14,7 +14,7 @@ public class ShengJingCheck : Check
     List<GameObject> hitObjs = new List<GameObject>();
     private float speed;
     private Transform playerTrans;
-    float initAngle;
+    float angle;
     
     float x1;
     float y1;
@@ -32,7 +32,7 @@ public class ShengJingCheck : Check
         // This tween assumes the scale starts below one; it grows to full size over Delay while
         // the orbit moves out from the player.
         m_transform.DOScale(Vector3.one, attackObj.weapon.Delay);
-        initAngle = (float)userdata;
+        angle = (float)userdata;
     }
 
     public override void OnUpdate(float elapseSeconds, float realElapseSeconds)
@@ -41,28 +41,28 @@ public class ShengJingCheck : Check
         {
             // Speed 1 turns the orbit 100 degrees per second, clockwise, since the angle
             // decreases.
-            initAngle -= elapseSeconds * speed * 100;
+            angle -= elapseSeconds * speed * 100;
 
             // After a full turn the angle wraps, keeping the overshoot, and the hit list is cleared,
             // so the same enemies can be hit again.
-            if (initAngle <= -360)
+            if (angle <= -360)
             {
-                initAngle += 360;
+                angle += 360;
                 hitObjs.Clear();
             }
-            float x1 = playerTrans.position.x + radius * Mathf.Cos(initAngle * Mathf.Deg2Rad);
-            float y1 = playerTrans.position.y + radius * Mathf.Sin(initAngle * Mathf.Deg2Rad);
-            Vector3 vector31 = new Vector3(x1, y1, 0);
+            float x1 = playerTrans.position.x + radius * Mathf.Cos(angle * Mathf.Deg2Rad);
+            float y1 = playerTrans.position.y + radius * Mathf.Sin(angle * Mathf.Deg2Rad);
+            Vector3 orbitPoint = new Vector3(x1, y1, 0);
             // Collision stays off until Delay has passed. Before that, the position lerps out from
             // the player to the orbit point.
             if (elapseTime >= attackObj.weapon.Delay)
             {
                 this.collider2D.enabled = true;
-                m_transform.position = vector31;
+                m_transform.position = orbitPoint;
             }
             else
             {
-                m_transform.position = Vector3.Lerp(playerTrans.position, vector31, elapseTime / attackObj.weapon.Delay);
+                m_transform.position = Vector3.Lerp(playerTrans.position, orbitPoint, elapseTime / attackObj.weapon.Delay);
             }
 
             // Total life is Delay plus Duration scaled by the player's "Duration" attribute.
