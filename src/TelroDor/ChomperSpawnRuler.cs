@@ -68,7 +68,7 @@ namespace TelroDor
             _center = center;
             // Places monsters at equal angles. Example: Num 8 gives 45 degrees apart at radius
             // RangeMin.
-            float averageRad = 360.0f / info.Num;
+            float averageAngle = 360.0f / info.Num;
             float r = info.RangeMin;
             for (int i = 0; i < info.Num; i++)
             {
@@ -81,7 +81,7 @@ namespace TelroDor
                 }
 
                 monsterGo.transform.SetParent(_world);
-                float rad = i * averageRad * Mathf.Deg2Rad;
+                float rad = i * averageAngle * Mathf.Deg2Rad;
                 Vector3 position = center + new Vector3(-Mathf.Cos(rad) * r, Mathf.Sin(rad) * r, 0);
                 monsterGo.transform.localPosition = position;
                 monsterGo.transform.localRotation = Quaternion.identity;
