@@ -19,8 +19,8 @@ namespace TelroDor
         {
             IDataTable<TBStageInfo> table = GameEntry.DataTable.GetDataTable<TBStageInfo>();
             TBStageInfo info = table.GetDataRow(stageInfo);
-            IDataTable<TBMonsterBase> dropItemTable = GameEntry.DataTable.GetDataTable<TBMonsterBase>();
-            TBMonsterBase tBMonsterBase = dropItemTable.GetDataRow(info.MobID);
+            IDataTable<TBMonsterBase> monsterTable = GameEntry.DataTable.GetDataTable<TBMonsterBase>();
+            TBMonsterBase monsterBase = monsterTable.GetDataRow(info.MobID);
             var lootTable = GameEntry.DataTable.GetDataTable<TBLootTable>();
             // LootTable and LootChance are parallel '|' lists. Entry i of the chance list is
             // tested against entry i of the table list, so both lists need the same length.
@@ -46,24 +46,24 @@ namespace TelroDor
                 var lootData = lootTable.GetDataRow(dropLootID[i]);
                 // Split never returns null, so the null checks below always pass. An empty cell
                 // yields one empty string, which int.Parse rejects.
-                string[] ItemsByLuck = lootData.ItemsByLuck.Split('|');
-                string[] Item = lootData.Items.Split('|');
+                string[] itemsByLuck = lootData.ItemsByLuck.Split('|');
+                string[] items = lootData.Items.Split('|');
                 Dictionary<int, bool> rewards = new Dictionary<int, bool>();
-                if (ItemsByLuck != null)
+                if (itemsByLuck != null)
                 {
-                    for (int j = 0; j < ItemsByLuck.Length; j++)
+                    for (int j = 0; j < itemsByLuck.Length; j++)
                     {
                         // Items from ItemsByLuck are flagged true so GetTools scales them by the
                         // player's luck. Dictionary.Add throws if an ID repeats across both lists.
-                        rewards.Add(int.Parse(ItemsByLuck[j]), true);
+                        rewards.Add(int.Parse(itemsByLuck[j]), true);
                     }
                 }
 
-                if (Item != null)
+                if (items != null)
                 {
-                    for (int j = 0; j < Item.Length; j++)
+                    for (int j = 0; j < items.Length; j++)
                     {
-                        rewards.Add(int.Parse(Item[j]), false);
+                        rewards.Add(int.Parse(items[j]), false);
                     }
                 }
 
@@ -91,7 +91,7 @@ namespace TelroDor
                 item.Tid = result[i];
                 item.StartPos = pos;
                 // Every spawned pickup carries the mob's Xp as its value, whatever the item.
-                item.value = tBMonsterBase.Xp;
+                item.value = monsterBase.Xp;
                 item.InitData();
             }
         }
@@ -113,7 +113,7 @@ namespace TelroDor
                 .GetAttributeFieldValue("Luck");
 
             var table = GameEntry.DataTable.GetDataTable<TBItemBase>();
-            var temp = new List<DropData>();
+            var drops = new List<DropData>();
             foreach (var t in rewards)
             {
                 var tool = table.GetDataRow(t.Key);
@@ -121,7 +121,7 @@ namespace TelroDor
                 {
                     DropData drop = new DropData();
                     drop.ID = t.Key;
-                    if (temp.Count == 0)
+                    if (drops.Count == 0)
                     {
                         // Luck scales each luck entry's weight. With rarity 10 and luck 1.5 it
                         // becomes 15, floored.
@@ -131,37 +131,37 @@ namespace TelroDor
                     {
                         // Later entries add their weight to the previous total. Rarities 10, 20
                         // and 30 give totals 10, 30 and 60.
-                        drop.Rarity = Mathf.FloorToInt(int.Parse(tool.Rarity) * lucky) + temp[temp.Count - 1].Rarity;
+                        drop.Rarity = Mathf.FloorToInt(int.Parse(tool.Rarity) * lucky) + drops[drops.Count - 1].Rarity;
                     }
 
-                    temp.Add(drop);
+                    drops.Add(drop);
                 }
                 else
                 {
                     DropData drop = new DropData();
                     drop.ID = t.Key;
-                    if (temp.Count == 0)
+                    if (drops.Count == 0)
                     {
                         drop.Rarity = int.Parse(tool.Rarity);
                     }
                     else
                     {
-                        drop.Rarity = int.Parse(tool.Rarity) + temp[temp.Count - 1].Rarity;
+                        drop.Rarity = int.Parse(tool.Rarity) + drops[drops.Count - 1].Rarity;
                     }
 
-                    temp.Add(drop);
+                    drops.Add(drop);
                 }
             }
 
             // The roll runs from 0 to the last total, with the last value excluded by int
             // Random.Range. With totals 10/30/60, rolls 10..29 pick the second entry. An empty
-            // rewards set makes temp[0] throw.
-            int randomNum = Random.Range(0, temp[temp.Count - 1].Rarity);
-            for (int i = 0; i < temp.Count; i++)
+            // rewards set makes drops[0] throw.
+            int randomNum = Random.Range(0, drops[drops.Count - 1].Rarity);
+            for (int i = 0; i < drops.Count; i++)
             {
-                if (randomNum < temp[i].Rarity)
+                if (randomNum < drops[i].Rarity)
                 {
-                    return temp[i].ID;
+                    return drops[i].ID;
                 }
             }
 
