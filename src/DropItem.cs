@@ -39,8 +39,8 @@ public class DropItem : MonoBehaviour
         }
         else if (item.BonusValue != "")
         {
-            var bonuss = item.BonusValue.Split('|');
-            Count = int.Parse(bonuss[0]);
+            var bonusFields = item.BonusValue.Split('|');
+            Count = int.Parse(bonusFields[0]);
         }
         else
         {

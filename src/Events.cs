@@ -43,12 +43,12 @@ public class RefreshAreaRadiusEventsArgs : GameEventArgs
             return EventId;
         }
     }
-    public static RefreshAreaRadiusEventsArgs Create(float radiusBouns)
+    public static RefreshAreaRadiusEventsArgs Create(float radiusBonus)
     {
         RefreshAreaRadiusEventsArgs eventArgs = ReferencePool.Acquire<RefreshAreaRadiusEventsArgs>();
         // Set on every Create because pooled instances are reused. Clear leaves the old value in
         // place.
-        eventArgs.RadiusBouns = radiusBouns;
+        eventArgs.RadiusBouns = radiusBonus;
         return eventArgs;
     }
     public override void Clear()

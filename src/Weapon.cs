@@ -91,10 +91,10 @@ public class Weapon : IEquipment
     /// </summary>
     public float CritRatio { get; set; }
 
-    public Weapon(int id, int Lv)
+    public Weapon(int id, int lv)
     {
         ID = id;
-        Level = Lv;
+        Level = lv;
         // Each per-level column holds values separated by '|'; Level 1 reads index 0. A level
         // beyond the listed values throws IndexOutOfRangeException, and bad text throws
         // FormatException.

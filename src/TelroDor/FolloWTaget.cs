@@ -55,8 +55,8 @@ namespace TelroDor
                 return;
             }
             //影响速度的因素为： 距离，移动的时长
-            float _speed = distance / Duration;
-            transform.position = Vector3.MoveTowards(transform.position, Target.position, _speed * Time.deltaTime);
+            float speed = distance / Duration;
+            transform.position = Vector3.MoveTowards(transform.position, Target.position, speed * Time.deltaTime);
         }
     }
 }
