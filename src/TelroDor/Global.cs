@@ -48,8 +48,8 @@ namespace TelroDor
         #region 得到音乐
         //玩家module
         private List<int> _equipIDs = new List<int>();
-        private List<int> _WeaponIDs = new List<int>();
-        private Dictionary<int, int> _sceneDifficulities = new Dictionary<int, int>();
+        private List<int> _weaponIDs = new List<int>();
+        private Dictionary<int, int> _sceneDifficulties = new Dictionary<int, int>();
 
         public Dictionary<int, int> GetTalents()
         {
@@ -190,10 +190,10 @@ namespace TelroDor
         /// </summary>
         private void DeserializePlayerRoleList()
         {
-            string equipListStr = GameEntry.Setting.GetString("Player.role");
-            if (!string.IsNullOrEmpty(equipListStr))
+            string roleListStr = GameEntry.Setting.GetString("Player.role");
+            if (!string.IsNullOrEmpty(roleListStr))
             {
-                _playerRole = JsonConvert.DeserializeObject<Dictionary<int, bool>>(equipListStr);
+                _playerRole = JsonConvert.DeserializeObject<Dictionary<int, bool>>(roleListStr);
             }
             else
             {
@@ -264,28 +264,28 @@ namespace TelroDor
         #region 玩家武器
         public List<int> GetWeapons()
         {
-            return _WeaponIDs;
+            return _weaponIDs;
         }
 
-        public void AddWeaponID(int equipID)
+        public void AddWeaponID(int weaponID)
         {
-            if (_WeaponIDs.Contains(equipID))
+            if (_weaponIDs.Contains(weaponID))
             {
                 return;
             }
-            _WeaponIDs.Add(equipID);
+            _weaponIDs.Add(weaponID);
             SerializeWeaponList();
         }
 
-        public bool HasWeaponId(int equipID)
+        public bool HasWeaponId(int weaponID)
         {
-            return _WeaponIDs.Contains(equipID);
+            return _weaponIDs.Contains(weaponID);
         }
 
         //保存玩家可以使用武器
         private void SerializeWeaponList()
         {
-            GameEntry.Setting.SetString("Player.WeaponID", JsonConvert.SerializeObject(_WeaponIDs));
+            GameEntry.Setting.SetString("Player.WeaponID", JsonConvert.SerializeObject(_weaponIDs));
             GameEntry.Setting.Save();
         }
 
@@ -295,10 +295,10 @@ namespace TelroDor
         /// </summary>
         private void DeserializeWeaponList()
         {
-            string equipListStr = GameEntry.Setting.GetString("Player.WeaponID");
-            if (!string.IsNullOrEmpty(equipListStr))
+            string weaponListStr = GameEntry.Setting.GetString("Player.WeaponID");
+            if (!string.IsNullOrEmpty(weaponListStr))
             {
-                _WeaponIDs = JsonConvert.DeserializeObject<List<int>>(equipListStr);
+                _weaponIDs = JsonConvert.DeserializeObject<List<int>>(weaponListStr);
             }
             else
             {
@@ -311,7 +311,7 @@ namespace TelroDor
 
         public Dictionary<int, int> GetSceneDifficulities()
         {
-            return _sceneDifficulities;
+            return _sceneDifficulties;
         }
 
         /// <summary>
@@ -320,20 +320,20 @@ namespace TelroDor
         /// </summary>
         public void AddSceneDifficulities(int sceneID, int level)
         {
-            if (_sceneDifficulities.ContainsKey(sceneID))
+            if (_sceneDifficulties.ContainsKey(sceneID))
             {
-                _sceneDifficulities[sceneID] = level;
+                _sceneDifficulties[sceneID] = level;
             }
             else
             {
-                _sceneDifficulities.Add(sceneID, level);
+                _sceneDifficulties.Add(sceneID, level);
             }
             SerializeSceneIDList();
         }
 
         private void SerializeSceneIDList()
         {
-            GameEntry.Setting.SetString("Player.SceneID", JsonConvert.SerializeObject(_sceneDifficulities));
+            GameEntry.Setting.SetString("Player.SceneID", JsonConvert.SerializeObject(_sceneDifficulties));
             GameEntry.Setting.Save();
         }
 
@@ -346,7 +346,7 @@ namespace TelroDor
             string sceneIDList = GameEntry.Setting.GetString("Player.SceneID");
             if (!string.IsNullOrEmpty(sceneIDList))
             {
-                _sceneDifficulities = JsonConvert.DeserializeObject<Dictionary<int, int>>(sceneIDList);
+                _sceneDifficulties = JsonConvert.DeserializeObject<Dictionary<int, int>>(sceneIDList);
             }
             else
             {
