@@ -93,15 +93,15 @@ namespace TelroDor
             _playerEvoedWeapon.Clear();
         }
 
-        public bool HasWeaponID(int WeaponId)
+        public bool HasWeaponID(int weaponId)
         {
-            return _playerWeapon.ContainsKey(WeaponId);
+            return _playerWeapon.ContainsKey(weaponId);
         }
 
-        public int GetWeaponLevel(int WeaponId)
+        public int GetWeaponLevel(int weaponId)
         {
             int level;
-            if (_playerWeapon.TryGetValue(WeaponId, out level))
+            if (_playerWeapon.TryGetValue(weaponId, out level))
             {
                 return level;
             }
@@ -109,15 +109,15 @@ namespace TelroDor
         }
 
         /// <summary>
-        /// The base weapon is swapped for EvoID at level 1; isEvo keeps AddPlayerWeapon from also
+        /// The base weapon is swapped for evoID at level 1; isEvo keeps AddPlayerWeapon from also
         /// giving the player a second weapon object, because the existing one evolves in place.
         /// </summary>
-        public void EvoWeapon(int needEvoWeapon,int EvoID)
+        public void EvoWeapon(int needEvoWeapon,int evoID)
         {
             if (_playerWeapon.ContainsKey(needEvoWeapon))
             {
                 _playerWeapon.Remove(needEvoWeapon);
-                AddPlayerWeapon(EvoID,1,true);
+                AddPlayerWeapon(evoID,1,true);
                 _playerEvoedWeapon.Add(needEvoWeapon);
             }
 
@@ -144,11 +144,11 @@ namespace TelroDor
         /// For a known weapon the count acts as its level and is pushed to the matching Weapon
         /// object; a new weapon is also added to the player.
         /// </summary>
-        public void AddPlayerWeapon(int WeaponId, int addCount,bool isEvo = false)
+        public void AddPlayerWeapon(int weaponId, int addCount,bool isEvo = false)
         {
-            if (_playerWeapon.ContainsKey(WeaponId))
+            if (_playerWeapon.ContainsKey(weaponId))
             {
-                _playerWeapon[WeaponId] += addCount;
+                _playerWeapon[weaponId] += addCount;
                 if (_player == null)
                 {
                     Game game = ((ProcedureMain)GameEntry.Procedure.CurrentProcedure).GetGame();
@@ -158,9 +158,9 @@ namespace TelroDor
                 List<Weapon> playerWeapons = _player.GetAllWeapons();
                 for (int i = 0; i < playerWeapons.Count; i++)
                 {
-                    if (playerWeapons[i].ID==WeaponId)
+                    if (playerWeapons[i].ID==weaponId)
                     {
-                        playerWeapons[i].WeaponToLevel(_playerWeapon[WeaponId]);
+                        playerWeapons[i].WeaponToLevel(_playerWeapon[weaponId]);
                         break;
                     }
                 }
@@ -170,18 +170,18 @@ namespace TelroDor
             {
                 if (isEvo)
                 {
-                    _playerWeapon.Add(WeaponId,addCount);
+                    _playerWeapon.Add(weaponId,addCount);
                 }
                 else
                 {
-                    _playerWeapon.Add(WeaponId, addCount);
+                    _playerWeapon.Add(weaponId, addCount);
 
                     if (_player == null)
                     {
                         Game game = ((ProcedureMain)GameEntry.Procedure.CurrentProcedure).GetGame();
                         _player = game.GetScene().GetPlayer();
                     }
-                    _player.AddWeapon(WeaponId,1);
+                    _player.AddWeapon(weaponId,1);
                 }
             }
             // Only logs past six weapons; the extra weapon is still kept.
@@ -191,15 +191,15 @@ namespace TelroDor
             }
         }
 
-        public bool HasEquipId(int WeaponId)
+        public bool HasEquipId(int equipId)
         {
-            return _playerEquip.ContainsKey(WeaponId);
+            return _playerEquip.ContainsKey(equipId);
         }
 
-        public int GetEquipLevel(int WeaponId)
+        public int GetEquipLevel(int equipId)
         {
             int level;
-            if (_playerEquip.TryGetValue(WeaponId, out level))
+            if (_playerEquip.TryGetValue(equipId, out level))
             {
                 return level;
             }
