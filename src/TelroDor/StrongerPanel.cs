@@ -31,20 +31,20 @@ namespace TelroDor
             base.OnInit(userData);
             _loadAssetCallbacks = new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailed);
             _items = new List<ItemMessage>();
-            CloseBtn.onClick.AddListener(OnclickCloseBtn);
+            CloseBtn.onClick.AddListener(OnClickCloseBtn);
             _chooseMessage = new ChooseMessage();
             Image icon = MessageEntity.transform.Find("Describe/IconBg/Icon").GetComponent<Image>();
             Text name = MessageEntity.transform.Find("Describe/Name").GetComponent<Text>();
             Text describe = MessageEntity.transform.Find("Describe/Text").GetComponent<Text>();
-            Button LevelUpBtn = MessageEntity.transform.Find("LevelUp").GetComponent<Button>();
-            GameObject MaxEntity = MessageEntity.transform.Find("Max").gameObject;
-            Text Levelup = MessageEntity.transform.Find("LevelUp/Text").GetComponent<Text>();
+            Button levelUpBtn = MessageEntity.transform.Find("LevelUp").GetComponent<Button>();
+            GameObject maxEntity = MessageEntity.transform.Find("Max").gameObject;
+            Text goldText = MessageEntity.transform.Find("LevelUp/Text").GetComponent<Text>();
             _chooseMessage.Icon = icon;
             _chooseMessage.Name = name;
             _chooseMessage.Describe = describe;
-            _chooseMessage.LevelUpBtn = LevelUpBtn;
-            _chooseMessage.MaxEntity = MaxEntity;
-            _chooseMessage.GoldText = Levelup;
+            _chooseMessage.LevelUpBtn = levelUpBtn;
+            _chooseMessage.MaxEntity = maxEntity;
+            _chooseMessage.GoldText = goldText;
             _isDefault = true;
         }
 
@@ -65,7 +65,7 @@ namespace TelroDor
                     Image toolImage = itemEntity.transform.Find("ToolBg/Image").GetComponent<Image>();
                     GameObject sign = itemEntity.transform.Find("Sign").gameObject;
                     GameObject noHave = itemEntity.transform.Find("Level/NoHave").gameObject;
-                    GameObject choooseEntity = itemEntity.transform.Find("Choose").gameObject;
+                    GameObject chooseEntity = itemEntity.transform.Find("Choose").gameObject;
                     sign.SetActive(false);
                     #region 初始化item
                     // Price is a '|' separated list and its length is the max level. "100|200|300"
@@ -98,9 +98,9 @@ namespace TelroDor
                     else
                         mes.Level = 0;
 
-                    string loadPath = rows[i].Icon;
-                    string loadPath1 = "Public/" + loadPath;
-                    LoadImage(toolImage, loadPath1, loadPath, new Vector3(0.5f, 0.5f, 0.5f));
+                    string iconName = rows[i].Icon;
+                    string loadPath = "Public/" + iconName;
+                    LoadImage(toolImage, loadPath, iconName, new Vector3(0.5f, 0.5f, 0.5f));
                     itemEntity.SetActive(true);
                     // id equals the list index, and OnClickItemBtn relies on that when it reads
                     // _items[btnId].
@@ -109,11 +109,11 @@ namespace TelroDor
                     mes.ToolName = itemName;
                     mes.ToolImage = toolImage;
                     mes.sign = sign;
-                    mes.Decribe = rows[i].Desc;
+                    mes.Describe = rows[i].Desc;
                     mes.Name = rows[i].Name;
                     mes.ToolName.text = mes.Name;
-                    mes.IconName = loadPath;
-                    mes.ChooseEntity = choooseEntity;
+                    mes.IconName = iconName;
+                    mes.ChooseEntity = chooseEntity;
                     itemEntity.GetComponent<Button>().onClick.AddListener(() => { OnClickItemBtn(mes.id); });
                     _items.Add(mes);
                     #endregion
@@ -136,7 +136,7 @@ namespace TelroDor
         protected override void OnClose(bool isShutdown, object userData)
         {
             base.OnClose(isShutdown, userData);
-            CleanEntiry();
+            CleanEntities();
         }
         #region 回调函数
         private void OnLoadSuccess(string assetName, object asset, float duration, object userData)
@@ -194,7 +194,7 @@ namespace TelroDor
             _golds -= cost;
             PlayerGold.text = _golds.ToString();
             _items[_chooseId].Level++;
-            Refreshinf(_items[_chooseId]);
+            RefreshInfo(_items[_chooseId]);
             Global.Instance.GetPlayerGold = _golds;
             Global.Instance.AddPlayerTalent(_items[_chooseId].TalentID, 1);
             MelneTec.AdManager.Instance.SendGoldChangeEvent(Global.Instance.GetPlayerGold, 20001);
@@ -202,13 +202,13 @@ namespace TelroDor
             RefreshLevelUp();
         }
 
-        private void OnclickCloseBtn()
+        private void OnClickCloseBtn()
         {
             Game.PlaySound("UI", 5, false);
             GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("OpenGamePanel"), Constant.UIGroupNames.DefaultGroup, true);
             Close(true);
         }
-        private void CleanEntiry()
+        private void CleanEntities()
         {
             if (_items != null)
             {
@@ -239,15 +239,15 @@ namespace TelroDor
 
         private void RefreshMessage(ItemMessage mess)
         {
-            string loadPath = mess.IconName;
-            string loadPath1 = "Public/" + loadPath;
-            LoadImage(_chooseMessage.Icon, loadPath1, loadPath, new Vector3(1, 1, 1));
+            string iconName = mess.IconName;
+            string loadPath = "Public/" + iconName;
+            LoadImage(_chooseMessage.Icon, loadPath, iconName, new Vector3(1, 1, 1));
             _chooseMessage.Name.text = mess.Name;
-            _chooseMessage.Describe.text = mess.Decribe;
-            Refreshinf(mess);
+            _chooseMessage.Describe.text = mess.Describe;
+            RefreshInfo(mess);
         }
 
-        private void Refreshinf(ItemMessage mess)
+        private void RefreshInfo(ItemMessage mess)
         {
             // At max level the button is hidden and the Max marker is shown, which also stops the
             // Cost index from going out of range.
@@ -281,7 +281,7 @@ namespace TelroDor
         }
 
         /// <summary>
-        /// Sets each item's affordable marker using the same price rule as Refreshinf: level n buys
+        /// Sets each item's affordable marker using the same price rule as RefreshInfo: level n buys
         /// level n+1 at Cost[n], and an item at max level is never marked.
         /// </summary>
         public void RefreshLevelUp()
@@ -304,9 +304,9 @@ namespace TelroDor
             var images = Global.Instance.LoadedImage;
             if (images.ContainsKey(resourceName))
             {
-                Sprite _sprite;
-                images.TryGetValue(resourceName, out _sprite);
-                node.sprite = _sprite;
+                Sprite sprite;
+                images.TryGetValue(resourceName, out sprite);
+                node.sprite = sprite;
                 node.SetNativeSize();
                 node.transform.localScale = imageScale;
                 return;
@@ -342,7 +342,7 @@ namespace TelroDor
             public string[] Cost;
             public GameObject sign;
             public List<GameObject> signs = new List<GameObject>();
-            public string Decribe;
+            public string Describe;
             public string IconName;
             public GameObject ChooseEntity;
         }
