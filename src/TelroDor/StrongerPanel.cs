@@ -156,7 +156,7 @@ namespace TelroDor
             if (asset as Texture2D)
             {
                 Texture2D tempResources = (Texture2D)asset;
-                tempSprite = Sprite.Create(tempResources as Texture2D, new Rect(0, 0, tempResources.width, tempResources.height), new Vector2(0.5f, 0.5f));
+                tempSprite = Sprite.Create(tempResources, new Rect(0, 0, tempResources.width, tempResources.height), new Vector2(0.5f, 0.5f));
             }
             else if (asset as Sprite)
             {
