@@ -323,7 +323,7 @@ namespace MelneTec
         }
 
         public void SendOpenBoxEvent(int totalGold, int playerId, int sceneId, float duration, int level, int killNum,
-                          int openWay, int weaponNum, int isGetPacket, int pakcetGoldNum, int boxGoldNum, string weaponIds, int hardIndex)
+                          int openWay, int weaponNum, int isGetPacket, int packetGoldNum, int boxGoldNum, string weaponIds, int hardIndex)
         {
             _params.Clear();
             _params["totalGold"] = totalGold.ToString();
@@ -334,7 +334,7 @@ namespace MelneTec
             _params["level"] = level.ToString();
             _params["openWay"] = openWay.ToString();
             _params["isGetPacket"] = isGetPacket.ToString();
-            _params["pakcetGoldNum"] = pakcetGoldNum.ToString();
+            _params["pakcetGoldNum"] = packetGoldNum.ToString();
             _params["boxGoldNum"] = boxGoldNum.ToString();
             _params["weaponIds"] = weaponIds;
             _params["weaponNum"] = weaponNum.ToString();
@@ -342,11 +342,11 @@ namespace MelneTec
             SendAdEvent("OpenBox");
         }
 
-        public void SendEnhanceEvent(int totalGold, string atributeName, int oldLv, int newLv)
+        public void SendEnhanceEvent(int totalGold, string attributeName, int oldLv, int newLv)
         {
             _params.Clear();
             _params["totalGold"] = totalGold.ToString();
-            _params["atributeName"] = atributeName;
+            _params["atributeName"] = attributeName;
             _params["oldLv"] = oldLv.ToString();
             _params["newLv"] = newLv.ToString();
             SendAdEvent("Enhance");
@@ -479,9 +479,9 @@ namespace MelneTec
         /// <summary>
         /// 上报闪退log
         /// </summary>
-        /// <param name="reson"></param>
-        /// <param name="stackTrack"></param>
-        public void ReportLogToBugly(string reson, string stackTrack)
+        /// <param name="reason"></param>
+        /// <param name="stackTrace"></param>
+        public void ReportLogToBugly(string reason, string stackTrace)
         {
             if (_closeAd)
             {
@@ -493,7 +493,7 @@ namespace MelneTec
             }
 
             using var activity = _androidBridge.GetStatic<AndroidJavaObject>("currentActivity");
-            activity.Call("SendBuglyLog", new object[] { reson, stackTrack });
+            activity.Call("SendBuglyLog", new object[] { reason, stackTrace });
         }
         /// <summary>
         /// 上报异常
