@@ -171,9 +171,7 @@ namespace MelneTec
         {
             _params.Add("eventId", eventName);
 
-            var evetJson = LitJson.JsonMapper.ToJson(_params);
-            
-            callReportEvent(evetJson);
+            callReportEvent(LitJson.JsonMapper.ToJson(_params));
         }
 
         /// <summary>
@@ -369,9 +367,7 @@ namespace MelneTec
             _params.Clear();
             _params["adPoint"] = type.ToString();
             _params["eventId"] = "AdRequest";
-            string json = LitJson.JsonMapper.ToJson(_params);
-
-            callReportEvent(json);
+            callReportEvent(LitJson.JsonMapper.ToJson(_params));
         }
 
         public void SendRewardAdClickEvent(ADType type)
@@ -379,8 +375,7 @@ namespace MelneTec
             _params.Clear();
             _params["adPoint"] = type.ToString();
             _params["eventId"] = "AdClick";
-            string json = LitJson.JsonMapper.ToJson(_params);
-            callReportEvent(json);
+            callReportEvent(LitJson.JsonMapper.ToJson(_params));
         }
 
         public void SendRewardAdShowEvent(ADType type)
@@ -388,8 +383,7 @@ namespace MelneTec
             _params.Clear();
             _params["adPoint"] = type.ToString();
             _params["eventId"] = "AdShow";
-            string json = LitJson.JsonMapper.ToJson(_params);
-            callReportEvent(json);
+            callReportEvent(LitJson.JsonMapper.ToJson(_params));
         }
 
         public void SendRewardAdSuccessEvent(ADType type)
@@ -397,8 +391,7 @@ namespace MelneTec
             _params.Clear();
             _params["adPoint"] = type.ToString();
             _params["eventId"] = "AdSuccess";
-            string json = LitJson.JsonMapper.ToJson(_params);
-            callReportEvent(json);
+            callReportEvent(LitJson.JsonMapper.ToJson(_params));
         }
 
         public void SendRewardAdFailEvent(ADType type)
@@ -406,8 +399,7 @@ namespace MelneTec
             _params.Clear();
             _params["adPoint"] = type.ToString();
             _params["eventId"] = "AdFail";
-            string json = LitJson.JsonMapper.ToJson(_params);
-            callReportEvent(json);
+            callReportEvent(LitJson.JsonMapper.ToJson(_params));
         }
 
         /// <summary>

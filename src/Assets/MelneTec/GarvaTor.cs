@@ -20,8 +20,7 @@ namespace Assets.MelneTec
         public static void iphoneVibrate(long milliseconds)
         {
             Debug.Log("iphoneVibrate");
-            string str = milliseconds + "";
-            callAndroidEvent("iphoneVibrate", str);
+            callAndroidEvent("iphoneVibrate", milliseconds + "");
         }
 
         /// <summary>
