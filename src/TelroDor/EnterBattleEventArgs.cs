@@ -28,13 +28,13 @@ namespace TelroDor
         /// <summary>
         /// IsStart defaults to false when omitted.
         /// </summary>
-        public static EnterBattleEventArgs Create(int id,int sceneID,int diff,bool IsStart=false)
+        public static EnterBattleEventArgs Create(int roleId,int sceneID,int diff,bool isStart=false)
         {
             EnterBattleEventArgs enterBattle = ReferencePool.Acquire<EnterBattleEventArgs>();
-            enterBattle.RoleID = id;
+            enterBattle.RoleID = roleId;
             enterBattle.SceneID = sceneID;
             enterBattle.DiffId = diff;
-            enterBattle.IsStart = IsStart;
+            enterBattle.IsStart = isStart;
             return enterBattle;
         }
         public override void Clear()

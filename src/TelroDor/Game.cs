@@ -125,7 +125,7 @@ namespace TelroDor
         /// Plays an audio row from TBAudio. Looping sounds follow the music setting, and one-shots
         /// follow the sound-effect setting. Returns -1 when the matching setting is off.
         /// </summary>
-        public static int PlaySound(string Hierarchy, int id,bool isLoop = false)
+        public static int PlaySound(string soundGroupName, int id,bool isLoop = false)
         {
             if (isLoop)
             {
@@ -136,7 +136,7 @@ namespace TelroDor
                     param.FadeInSeconds = 0;
                     // GetDataRow returns null for an unknown id, and .AudioName then throws.
                     var musicPath = AssetUtility.GetSoundAsset(GameEntry.DataTable.GetDataTable<TBAudio>().GetDataRow(id).AudioName);
-                    return GameEntry.Sound.PlaySound(musicPath, Hierarchy, param);
+                    return GameEntry.Sound.PlaySound(musicPath, soundGroupName, param);
                 }
                 return -1;
             }
@@ -148,7 +148,7 @@ namespace TelroDor
                     param.Loop = isLoop;
                     param.FadeInSeconds = 0;
                     var musicPath = AssetUtility.GetSoundAsset(GameEntry.DataTable.GetDataTable<TBAudio>().GetDataRow(id).AudioName);
-                    return GameEntry.Sound.PlaySound(musicPath, Hierarchy, param);
+                    return GameEntry.Sound.PlaySound(musicPath, soundGroupName, param);
                 }
                 return -1;
             }

@@ -15,11 +15,11 @@ namespace TelroDor
 
         public bool IsRaies { get; private set; }
         public static readonly int EventId = typeof(PlayerRaisedEventArgs).GetHashCode();
-        public static PlayerRaisedEventArgs Create(bool isRaies)
+        public static PlayerRaisedEventArgs Create(bool isRaised)
         {
             // Clear is empty, but Create always sets IsRaies, so no stale value survives reuse.
             PlayerRaisedEventArgs playerRaised = ReferencePool.Acquire<PlayerRaisedEventArgs>();
-            playerRaised.IsRaies = isRaies;
+            playerRaised.IsRaies = isRaised;
             return playerRaised;
         }
         public override void Clear()
