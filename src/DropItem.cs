@@ -70,11 +70,11 @@ public class DropItem : MonoBehaviour
     /// The event fires while the item is still registered. After that the item is removed from the
     /// scene and handed to the recycler keyed by Tid.
     /// </summary>
-    public void DestroyOwer()
+    public void DestroyOwner()
     {
         GameEntry.Event.Fire(this, MeetDropItemEventArgs.Create(true, this));
         _scene.RemoveDropItem(this);
-        FollowTaget follow = gameObject.GetComponent<FollowTaget>();
+        FollowTarget follow = gameObject.GetComponent<FollowTarget>();
         if (follow != null)
         {
             follow.enabled = false;

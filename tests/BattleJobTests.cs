@@ -184,7 +184,7 @@ public class BattleJobTests
             foreach (DropItem item in UnityEngine.Object.FindObjectsOfType<DropItem>().Where(d => d.enabled))
             {
                 dropped.Add(item.Tid);
-                FollowTaget follow = item.GetComponent<FollowTaget>();
+                FollowTarget follow = item.GetComponent<FollowTarget>();
                 float d = (item.transform.position - hero).magnitude, before;
                 if (follow != null && follow.enabled && follow.IsStart)
                 {

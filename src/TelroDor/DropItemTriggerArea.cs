@@ -59,12 +59,12 @@ namespace TelroDor
                 {
                     if (_isPickUpBox)
                     {
-                        FollowTaget target = other.gameObject.GetOrAddComponent<FollowTaget>();
+                        FollowTarget target = other.gameObject.GetOrAddComponent<FollowTarget>();
                         if (target!=null)
                         {
                             target.enabled = true;
                             target.Target = _player.GetRoot();
-                            target.Ower = dropItem;
+                            target.Owner = dropItem;
                             // The pickup flies to the player's root over 0.5 seconds.
                             target.Duration = 0.5f;
                             target._game = _game;
@@ -75,12 +75,12 @@ namespace TelroDor
 
                     return;
                 }
-                FollowTaget reward = other.gameObject.GetOrAddComponent<FollowTaget>();
+                FollowTarget reward = other.gameObject.GetOrAddComponent<FollowTarget>();
                 if (reward != null)
                 {
                     reward.enabled = true;
                     reward.Target = _player.GetRoot();
-                    reward.Ower = dropItem;
+                    reward.Owner = dropItem;
                     reward.Duration = 0.5f;
                     reward._game = _game;
                     reward.IsStart = true;

@@ -684,7 +684,7 @@ namespace TelroDor
                 // thrown.
                 if (_ExpdropItem[0] != null && _ExpdropItem[0].gameObject != null)
                 {
-                    FollowTaget follow = _ExpdropItem[0].gameObject.GetOrAddComponent<FollowTaget>();
+                    FollowTarget follow = _ExpdropItem[0].gameObject.GetOrAddComponent<FollowTarget>();
                     if (follow != null)
                     {
                         follow.enabled = false;

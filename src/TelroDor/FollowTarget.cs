@@ -6,7 +6,7 @@ namespace TelroDor
     /// Moves a pickup to the hero in exactly Duration seconds of unpaused time, whatever the
     /// distance.
     /// </summary>
-    public class FollowTaget : MonoBehaviour
+    public class FollowTarget : MonoBehaviour
     {
         /// <summary>
         /// 时长
@@ -26,7 +26,7 @@ namespace TelroDor
         /// <summary>
         /// 拥有者
         /// </summary>
-        public DropItem Ower { get; set; }
+        public DropItem Owner { get; set; }
 
         public Game _game;
 
@@ -51,7 +51,7 @@ namespace TelroDor
             {
                 IsStart = false;
                 transform.position = Target.position;
-                Ower.DestroyOwer();
+                Owner.DestroyOwner();
                 return;
             }
             //影响速度的因素为： 距离，移动的时长
