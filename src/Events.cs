@@ -32,10 +32,10 @@ public class LoadStartGameOkEventArgs : GameEventArgs
 /// <summary>
 /// 刷新范围事件
 /// </summary>
-public class RefreshAreaRadiusEventsArgs : GameEventArgs
+public class RefreshAreaRadiusEventArgs : GameEventArgs
 {
-    public static readonly int EventId = typeof(RefreshAreaRadiusEventsArgs).GetHashCode();
-    public float RadiusBouns { get; private set; }
+    public static readonly int EventId = typeof(RefreshAreaRadiusEventArgs).GetHashCode();
+    public float RadiusBonus { get; private set; }
     public override int Id
     {
         get
@@ -43,12 +43,12 @@ public class RefreshAreaRadiusEventsArgs : GameEventArgs
             return EventId;
         }
     }
-    public static RefreshAreaRadiusEventsArgs Create(float radiusBonus)
+    public static RefreshAreaRadiusEventArgs Create(float radiusBonus)
     {
-        RefreshAreaRadiusEventsArgs eventArgs = ReferencePool.Acquire<RefreshAreaRadiusEventsArgs>();
+        RefreshAreaRadiusEventArgs eventArgs = ReferencePool.Acquire<RefreshAreaRadiusEventArgs>();
         // Set on every Create because pooled instances are reused. Clear leaves the old value in
         // place.
-        eventArgs.RadiusBouns = radiusBonus;
+        eventArgs.RadiusBonus = radiusBonus;
         return eventArgs;
     }
     public override void Clear()

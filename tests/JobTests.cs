@@ -246,7 +246,7 @@ public class JobTests
             Assert.Equal(gold.ToString(), Text(a.Screen(), "StrongerPanel/PlayerGold"));
             // SettlePanel makes this call after a run past 20 minutes (a rule test covers when);
             // playing that long here would take most of a minute.
-            Global.Instance.AddSceneDifficulities(10001, 1);
+            Global.Instance.AddSceneDifficulties(10001, 1);
         }
         using GameSession s = new GameSession(dir);
         string screen = s.Screen();
@@ -255,7 +255,7 @@ public class JobTests
         Assert.DoesNotContain("MenuBg", screen);
         Assert.Equal(new Dictionary<int, int> { { 80001, 1 } }, Global.Instance.GetTalents());
         Assert.Equal(new Dictionary<int, bool> { { 10001, true } }, Global.Instance.GetPlayerRole());
-        Assert.Equal(new Dictionary<int, int> { { 10001, 1 } }, Global.Instance.GetSceneDifficulities());
+        Assert.Equal(new Dictionary<int, int> { { 10001, 1 } }, Global.Instance.GetSceneDifficulties());
 
         s.Run("click OpenGamePanel/StrengBtn");
         Assert.Equal("20", Text(s.Screen(), "StrongerPanel/MessageEntity/LevelUp/Text"));

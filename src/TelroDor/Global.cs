@@ -309,7 +309,7 @@ namespace TelroDor
 
         #endregion
 
-        public Dictionary<int, int> GetSceneDifficulities()
+        public Dictionary<int, int> GetSceneDifficulties()
         {
             return _sceneDifficulties;
         }
@@ -318,7 +318,7 @@ namespace TelroDor
         /// Overwrites any earlier level for the scene instead of keeping the higher one, then
         /// saves.
         /// </summary>
-        public void AddSceneDifficulities(int sceneID, int level)
+        public void AddSceneDifficulties(int sceneID, int level)
         {
             if (_sceneDifficulties.ContainsKey(sceneID))
             {
@@ -353,7 +353,7 @@ namespace TelroDor
                 var stage = GameEntry.DataTable.GetDataTable<TBStageBase>().GetAllDataRows();
                 for (int i = 0; i < stage.Length; i++)
                 {
-                    AddSceneDifficulities(stage[i].Id, 0);
+                    AddSceneDifficulties(stage[i].Id, 0);
                 }
             }
         }

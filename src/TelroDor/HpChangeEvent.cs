@@ -22,11 +22,11 @@ namespace TelroDor
         public Vector3 WorldPos { get; set; }
 
         public int Damage { get; set; }
-        public bool IsCirt { get; set; }
+        public bool IsCrit { get; set; }
         public bool IsCurl { get; set; }
 
         /// <summary>
-        /// isCrit is stored in IsCirt. All fields are set on each Create, so no stale pooled values
+        /// isCrit is stored in IsCrit. All fields are set on each Create, so no stale pooled values
         /// carry over.
         /// </summary>
         public static HpChangeEvent Create(Vector3 pos, int damage, bool isCrit, bool isCurl)
@@ -34,7 +34,7 @@ namespace TelroDor
             HpChangeEvent hpChange = GameFramework.ReferencePool.Acquire<HpChangeEvent>();
             hpChange.WorldPos= pos;
             hpChange.Damage= damage;
-            hpChange.IsCirt = isCrit;
+            hpChange.IsCrit = isCrit;
             hpChange.IsCurl = isCurl;
             return hpChange;
         }

@@ -209,7 +209,7 @@ namespace TelroDor
 
                 obj.SetActive(true);
                 SkillShow s = new SkillShow();
-                s.SKillEntity = obj;
+                s.SkillEntity = obj;
                 s.SkillImage = skillImage;
                 s.Level = lv;
                 _skills.Add(s);
@@ -252,7 +252,7 @@ namespace TelroDor
                 {
                     if (_skills[i] != null)
                     {
-                        Destroy(_skills[i].SKillEntity);
+                        Destroy(_skills[i].SkillEntity);
                     }
                 }
                 _skills.Clear();
@@ -497,7 +497,7 @@ namespace TelroDor
     }
     public class SkillShow
     {
-        public GameObject SKillEntity;
+        public GameObject SkillEntity;
         public Text Level;
         public Image SkillImage;
     }
@@ -532,7 +532,7 @@ namespace TelroDor
         /// Keys 0 and 1 are the only difficulty images, so _diffID must stay within 0..1 or the
         /// lookup throws.
         /// </summary>
-        public Dictionary<int, Image> Difficulities;
+        public Dictionary<int, Image> Difficulties;
         public Image Image1;
         public Image Image2;
 
@@ -548,7 +548,7 @@ namespace TelroDor
             base.OnInit(userData);
             _selectMaps = new List<SelectMap>();
 
-            Difficulities = new Dictionary<int, Image>();
+            Difficulties = new Dictionary<int, Image>();
             _loadAssetCallbacks = new LoadAssetCallbacks(OnLoadSuccess, OnLoadFailed);
 
             CloseBtn.onClick.AddListener(OnClickCloseBtn);
@@ -557,8 +557,8 @@ namespace TelroDor
             LeftBtn.onClick.AddListener(OnClickLeftBtn);
             RightBtn.onClick.AddListener(OnClickRightBtn);
 
-            Difficulities.Add(0, Image1);
-            Difficulities.Add(1, Image2);
+            Difficulties.Add(0, Image1);
+            Difficulties.Add(1, Image2);
 
         }
         protected override void OnOpen(object userData)
@@ -566,7 +566,7 @@ namespace TelroDor
             base.OnOpen(userData);
 
             IDataTable<TBStageBase> dt = GameEntry.DataTable.GetDataTable<TBStageBase>();
-            Dictionary<int, int> sceneDifficulties = Global.Instance.GetSceneDifficulities();
+            Dictionary<int, int> sceneDifficulties = Global.Instance.GetSceneDifficulties();
             int index = 0;
             _mapID = 0;
             
@@ -713,7 +713,7 @@ namespace TelroDor
             // Reaching 0 hides the left arrow. The right arrow is shown again only when stepping
             // back to 0.
             _diffID--;
-            NowDiff.sprite = Difficulities[_diffID].sprite;
+            NowDiff.sprite = Difficulties[_diffID].sprite;
             NowDiff.SetNativeSize();
             if (_diffID == 0)
             {
@@ -725,7 +725,7 @@ namespace TelroDor
         {
             _diffID++;
 
-            NowDiff.sprite = Difficulities[_diffID].sprite;
+            NowDiff.sprite = Difficulties[_diffID].sprite;
             NowDiff.SetNativeSize();
             // The right arrow hides only on exact equality with _unlockCount.
             if (_unlockCount == _diffID)
@@ -763,7 +763,7 @@ namespace TelroDor
             _diffID = 0;
             _unlockCount = selectMap.UnlockCount;
 
-            NowDiff.sprite = Difficulities[_diffID].sprite;
+            NowDiff.sprite = Difficulties[_diffID].sprite;
             NowDiff.SetNativeSize();
             //关卡解锁
             if (selectMap.UnlockCount > 0)

@@ -422,7 +422,7 @@ namespace TelroDor
             heroWeapons.Init(this);
             HurtChecker hurtChecker = UnityExtension.GetOrAddComponent<HurtChecker>(_gameObject);
             hurtChecker.Owner = this;
-            GameEntry.Event.Subscribe(RefreshAreaRadiusEventsArgs.EventId, RefreshArea);
+            GameEntry.Event.Subscribe(RefreshAreaRadiusEventArgs.EventId, RefreshArea);
             // Base radius that RefreshArea scales by the event's bonus, on Model's pickup trigger.
             _areaBase = 0.16f;
             _circleCollider2D = _gameObject.transform.Find("Model").GetComponent<CircleCollider2D>();
@@ -604,15 +604,15 @@ namespace TelroDor
             TimerManager.Instance.CancelTimer(_recoveryTimerId);
             if (IsLoaded)
             {
-                GameEntry.Event.Unsubscribe(RefreshAreaRadiusEventsArgs.EventId, RefreshArea);
+                GameEntry.Event.Unsubscribe(RefreshAreaRadiusEventArgs.EventId, RefreshArea);
             }
         }
 
         private void RefreshArea(object sender, GameEventArgs e)
         {
-            RefreshAreaRadiusEventsArgs args = (RefreshAreaRadiusEventsArgs)e;
-            // Radius = 0.16 * RadiusBouns; for example a bonus of 1.5 gives 0.24.
-            _circleCollider2D.radius = _areaBase * args.RadiusBouns;
+            RefreshAreaRadiusEventArgs args = (RefreshAreaRadiusEventArgs)e;
+            // Radius = 0.16 * RadiusBonus; for example a bonus of 1.5 gives 0.24.
+            _circleCollider2D.radius = _areaBase * args.RadiusBonus;
         }
 
         private void AddScreenWall()

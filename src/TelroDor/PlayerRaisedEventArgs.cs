@@ -4,7 +4,7 @@ using GameFramework.Event;
 namespace TelroDor
 {
     /// <summary>
-    /// Pooled event telling whether the player has been revived, via IsRaies.
+    /// Pooled event telling whether the player has been revived, via IsRaised.
     /// </summary>
     public class PlayerRaisedEventArgs : GameEventArgs
     {
@@ -13,13 +13,13 @@ namespace TelroDor
             get { return EventId; }
         }
 
-        public bool IsRaies { get; private set; }
+        public bool IsRaised { get; private set; }
         public static readonly int EventId = typeof(PlayerRaisedEventArgs).GetHashCode();
         public static PlayerRaisedEventArgs Create(bool isRaised)
         {
-            // Clear is empty, but Create always sets IsRaies, so no stale value survives reuse.
+            // Clear is empty, but Create always sets IsRaised, so no stale value survives reuse.
             PlayerRaisedEventArgs playerRaised = ReferencePool.Acquire<PlayerRaisedEventArgs>();
-            playerRaised.IsRaies = isRaised;
+            playerRaised.IsRaised = isRaised;
             return playerRaised;
         }
         public override void Clear()

@@ -59,7 +59,7 @@ namespace TelroDor
                 LoadImage(weaponImage, loadPath, iconName, new Vector3(0.5f,0.5f,0.5f));
                 weaponLevel.text = item.Value.ToString();
                 SkillShow tile = new SkillShow();
-                tile.SKillEntity = weaponEntity;
+                tile.SkillEntity = weaponEntity;
                 tile.SkillImage = weaponImage;
                 tile.Level = weaponLevel;
                 _weaponTiles.Add(tile);
@@ -81,7 +81,7 @@ namespace TelroDor
             if (hardIndex+1 < rowStage.LevelDesign.Split('|').Length && _game.GetScene().GameTime > 1200)
             {
                 hardIndex++;
-                Global.Instance.AddSceneDifficulities(sceneId, hardIndex);
+                Global.Instance.AddSceneDifficulties(sceneId, hardIndex);
             }
 
             //结算时天梯数据存储(宝石、武器、装备)
@@ -172,7 +172,7 @@ namespace TelroDor
                 return;
             for (int i = 0; i < _weaponTiles.Count; i++)
             {
-                Object.Destroy(_weaponTiles[i].SKillEntity);
+                Object.Destroy(_weaponTiles[i].SkillEntity);
             }
             _weaponTiles.Clear();
         }

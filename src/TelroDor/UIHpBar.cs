@@ -150,7 +150,7 @@ namespace TelroDor
                 dTxt.color = textcolor;
             }
 
-            float endScale = hp.IsCirt ? 1.8f : 1.2f;
+            float endScale = hp.IsCrit ? 1.8f : 1.2f;
             // Critical hits grow to 1.8 and normal hits to 1.2 over 0.4s.
             effectGo.transform.DOScale(endScale, 0.4f);
 

@@ -765,7 +765,7 @@ namespace TelroDor
         private void JumpSettle(object sender , GameEventArgs e)
         {
             PlayerRaisedEventArgs eventArgs = (PlayerRaisedEventArgs) e;
-            if (eventArgs.IsRaies == false)
+            if (eventArgs.IsRaised == false)
             {
                 _game.Pause();
                 
