@@ -199,7 +199,7 @@ public class AttackRound : MonoBehaviour
     /// </summary>
     private Vector3 GetFaceDir()
     {
-        Vector3 dir = new Vector3(Player.vector2.x, Player.vector2.y, 0f);
+        Vector3 dir = new Vector3(Player.MoveDirection.x, Player.MoveDirection.y, 0f);
         if (dir.sqrMagnitude < 0.0001f)
         {
             dir = new Vector3(_player.GetRoot().localScale.x < 0 ? -1f : 1f, 0f, 0f);

@@ -12,7 +12,7 @@ public class HeroWeapons : MonoBehaviour
     private Transform m_transform;
     private List<Weapon> weapons;
     private List<AttackRound> attackObjs = new List<AttackRound>();
-    private List<float> wpcd;
+    private List<float> weaponCooldowns;
     public AttackRound attackRound;//挥杖、斩刀预制体，放在英雄下的
     private SPool sPool;
     private bool isPause = false;
@@ -30,18 +30,18 @@ public class HeroWeapons : MonoBehaviour
         sPool = SimplePool.Instance.CreatePool(attackRound.gameObject, 5, 20, Scene.Pool.transform, false);
         m_transform = transform;
         weapons = new List<Weapon>();
-        wpcd = new List<float>();
+        weaponCooldowns = new List<float>();
         player = p;
     }
 
     public void AddWeapon(int id,int lv = 1)
     {
-        // Duplicate ids are ignored. wpcd is filled in step with weapons, so index i holds the
+        // Duplicate ids are ignored. weaponCooldowns is filled in step with weapons, so index i holds the
         // cooldown timer for weapons[i].
         if (weapons.Find(a =>a.ID == id)==null)
         {
             weapons.Add(new Weapon(id,lv));
-            wpcd.Add(0);
+            weaponCooldowns.Add(0);
         }
     }
 
@@ -59,7 +59,7 @@ public class HeroWeapons : MonoBehaviour
                 {
                     // Every weapon's timer keeps growing, including fixed ones that never reset
                     // it.
-                    wpcd[i] += Time.deltaTime;
+                    weaponCooldowns[i] += Time.deltaTime;
                     Weapon w = weapons[i];
                     // A Duration of zero or less marks a weapon that stays at a fixed position
                     // instead of being spawned again on cooldown.
@@ -67,13 +67,13 @@ public class HeroWeapons : MonoBehaviour
                     {
                         // The player's "Cooldown" attribute multiplies the interval, e.g. 2s × 0.8
                         // fires once more than 1.6s have passed.
-                        if (wpcd[i] > w.Cooldown*player.GetAttributeFieldValue("Cooldown"))
+                        if (weaponCooldowns[i] > w.Cooldown*player.GetAttributeFieldValue("Cooldown"))
                         {
                             AttackRound _attackRound = sPool.Spawn().GetComponent<AttackRound>();
                             _attackRound.transform.SetParent(Scene.Pool.transform);
                             _attackRound.transform.position = m_transform.position;
                             _attackRound.init(w);
-                            wpcd[i] = 0f;
+                            weaponCooldowns[i] = 0f;
                             // Pooled rounds come back, so the contains check keeps each one in the
                             // update list only once.
                             if (!attackObjs.Contains(_attackRound))
@@ -118,6 +118,6 @@ public class HeroWeapons : MonoBehaviour
         // attackObjs and fixedAttackRounds are not cleared, so rounds already spawned keep
         // updating.
         weapons.Clear();
-        wpcd.Clear();
+        weaponCooldowns.Clear();
     }
 }

@@ -130,7 +130,7 @@ namespace Tests
                 int ticks = 0;
                 TimerManager.Instance.AddTimer(0.5f, 0, 0.5f, () => ticks++);
                 Scene scene = session.Game.GetScene();
-                List<float> cooldowns = Rules.Get<List<float>>(session.Player.GetRoot().GetComponent<HeroWeapons>(), "wpcd");
+                List<float> cooldowns = Rules.Get<List<float>>(session.Player.GetRoot().GetComponent<HeroWeapons>(), "weaponCooldowns");
                 Func<string> state = () => string.Join(";", ticks, scene.GameTime, cooldowns[0], session.Player.GetRoot().position,
                     string.Join(",", UnityEngine.Object.FindObjectsOfType<Rigidbody2D>().Select(b => b.position)));
 

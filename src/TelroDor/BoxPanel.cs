@@ -193,7 +193,7 @@ namespace TelroDor
             {
                 loadContent.Node.sprite = tempSprite;
                 loadContent.Node.SetNativeSize();
-                loadContent.Node.transform.localScale = loadContent.Double;
+                loadContent.Node.transform.localScale = loadContent.Scale;
                 // Two loads of the same name may both finish, so the first one to arrive keeps the
                 // cache slot.
                 if (!Global.Instance.LoadedImage.ContainsKey(loadContent.Name))
@@ -1008,7 +1008,7 @@ namespace TelroDor
                 LoadContent temp = new LoadContent();
                 temp.Node = node;
                 temp.Name = resourceName;
-                temp.Double = iconScale;
+                temp.Scale = iconScale;
                 GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath), _loadAssetCallbacks, temp);
             }
         }

@@ -98,9 +98,9 @@ namespace TelroDor
             {
                 current.Node.sprite = tempSprite;
                 current.Node.SetNativeSize();
-                // SetNativeSize resets the size first, then Double scales it; the default (1,1,1)
+                // SetNativeSize resets the size first, then Scale scales it; the default (1,1,1)
                 // leaves it at native size.
-                current.Node.transform.localScale = current.Double;
+                current.Node.transform.localScale = current.Scale;
                 
 
                 // Caches by resource name, not asset path, and keeps the first sprite when the

@@ -23,19 +23,19 @@ namespace TelroDor
 
         public int Damage { get; set; }
         public bool IsCrit { get; set; }
-        public bool IsCurl { get; set; }
+        public bool IsCure { get; set; }
 
         /// <summary>
         /// isCrit is stored in IsCrit. All fields are set on each Create, so no stale pooled values
         /// carry over.
         /// </summary>
-        public static HpChangeEvent Create(Vector3 pos, int damage, bool isCrit, bool isCurl)
+        public static HpChangeEvent Create(Vector3 pos, int damage, bool isCrit, bool isCure)
         {
             HpChangeEvent hpChange = GameFramework.ReferencePool.Acquire<HpChangeEvent>();
             hpChange.WorldPos= pos;
             hpChange.Damage= damage;
             hpChange.IsCrit = isCrit;
-            hpChange.IsCurl = isCurl;
+            hpChange.IsCure = isCure;
             return hpChange;
         }
         public override void Clear()

@@ -292,9 +292,9 @@ namespace TelroDor
             {
                 loadInfo.Node.sprite = tempSprite;
                 loadInfo.Node.SetNativeSize();
-                // The scale comes from LoadContent.Double, which PausePanel.LoadImage never
+                // The scale comes from LoadContent.Scale, which PausePanel.LoadImage never
                 // assigns.
-                loadInfo.Node.transform.localScale = loadInfo.Double;
+                loadInfo.Node.transform.localScale = loadInfo.Scale;
                 // Only the pause panel adds loaded sprites to the shared LoadedImage cache, keyed
                 // by LoadContent.Name.
                 if (!Global.Instance.LoadedImage.ContainsKey(loadInfo.Name))
@@ -668,7 +668,7 @@ namespace TelroDor
                 loadInfo.Node.sprite = tempSprite;
                 loadInfo.Node.SetNativeSize();
                 // Unlike PausePanel, this handler does not add to the shared LoadedImage cache.
-                loadInfo.Node.transform.localScale = loadInfo.Double;
+                loadInfo.Node.transform.localScale = loadInfo.Scale;
             }
             else
             {
@@ -794,7 +794,7 @@ namespace TelroDor
             {
                 LoadContent info = new LoadContent();
                 info.Node = node;
-                info.Double = iconScale;
+                info.Scale = iconScale;
                 GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath), _loadAssetCallbacks, info);
             }
         }

@@ -304,7 +304,7 @@ namespace TelroDor
             {
                 lc.Node.sprite = tempSprite;
                 lc.Node.SetNativeSize();
-                lc.Node.transform.localScale = lc.Double;
+                lc.Node.transform.localScale = lc.Scale;
                 // Two requests for the same icon can both finish loading, so the name is checked
                 // before it is added to the cache.
                 if (!Global.Instance.LoadedImage.ContainsKey(lc.Name))
@@ -340,7 +340,7 @@ namespace TelroDor
                 LoadContent lc = new LoadContent();
                 lc.Node = node;
                 lc.Name = resourceName;
-                lc.Double = iconScale;
+                lc.Scale = iconScale;
                 GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath), _loadAssetCallbacks, lc);
             }
         }

@@ -13,5 +13,5 @@ namespace TelroDor
     {
         public Image Node;
         public string Name;
-        public Vector3 Double=new Vector3(1,1,1);
+        public Vector3 Scale=new Vector3(1,1,1);
     }}

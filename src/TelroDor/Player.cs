@@ -98,7 +98,7 @@ namespace TelroDor
 
         public float CurHp { get; set; }
 
-        public static Vector2 vector2;
+        public static Vector2 MoveDirection;
         private HeroWeapons heroWeapons;
         private SpriteRenderer _render;
         private MaterialPropertyBlock _block;
@@ -455,7 +455,7 @@ namespace TelroDor
                 return;
             }
 
-            vector2 = dir;
+            MoveDirection = dir;
             // dir.x of exactly 0 counts as facing left.
             int flipX = dir.x > 0 ? 1 : -1;
             _gameObject.transform.localScale = new Vector3(flipX, 1, 1);
@@ -501,7 +501,7 @@ namespace TelroDor
         /// 治疗,不能超过血量上限
         /// </summary>
         /// <param name="hp"></param>
-        public void Curl(float hp)
+        public void Cure(float hp)
         {
             CurHp += hp;
             float mHp = GetAttributeFieldValue("MaxHp");

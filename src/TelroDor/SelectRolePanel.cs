@@ -167,7 +167,7 @@ namespace TelroDor
                 load.Node.SetNativeSize();
                 // The scale is applied after SetNativeSize because SetNativeSize resets the rect
                 // size but not the scale.
-                load.Node.transform.localScale = load.Double;
+                load.Node.transform.localScale = load.Scale;
             }
             else
             {
@@ -253,7 +253,7 @@ namespace TelroDor
             }
             LoadContent loadContent = new LoadContent();
             loadContent.Node = node;
-            loadContent.Double = iconScale;
+            loadContent.Scale = iconScale;
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath), _loadAssetCallbacks, loadContent);
         }
 

@@ -140,7 +140,7 @@ namespace TelroDor
             {
                 load.Node.sprite = tempSprite;
                 load.Node.SetNativeSize();
-                load.Node.transform.localScale = load.Double;
+                load.Node.transform.localScale = load.Scale;
                 // The name is only added if it is not already cached. Two loads of the same icon
                 // can both finish, and the second would otherwise throw on Add.
                 if (!Global.Instance.LoadedImage.ContainsKey(load.Name))
@@ -191,7 +191,7 @@ namespace TelroDor
             LoadContent loadContent = new LoadContent();
             loadContent.Node = node;
             loadContent.Name = resourceName;
-            loadContent.Double = iconScale;
+            loadContent.Scale = iconScale;
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath), _loadAssetCallbacks, loadContent);
         }
     }

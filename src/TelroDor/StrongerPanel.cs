@@ -166,7 +166,7 @@ namespace TelroDor
             {
                 load.Node.sprite = tempSprite;
                 load.Node.SetNativeSize();
-                load.Node.transform.localScale = load.Double;
+                load.Node.transform.localScale = load.Scale;
                 if (!Global.Instance.LoadedImage.ContainsKey(load.Name))
                 {
                     Global.Instance.LoadedImage.Add(load.Name, tempSprite);
@@ -313,7 +313,7 @@ namespace TelroDor
             }
             LoadContent loadContent = new LoadContent();
             loadContent.Node = node;
-            loadContent.Double = imageScale;
+            loadContent.Scale = imageScale;
             loadContent.Name = resourceName;
             GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath), _loadAssetCallbacks, loadContent);
         }

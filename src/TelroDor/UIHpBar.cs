@@ -128,8 +128,8 @@ namespace TelroDor
             {
                 textcolor = new Color(1f, 0.039f, 0.098f, 1f);
             }
-            // A true IsCurl flag overrides the size color.
-            if (hp.IsCurl)
+            // A true IsCure flag overrides the size color.
+            if (hp.IsCure)
             {
                 textcolor = new Color(0.66f, 1f, 0.46f, 1f);
             }

@@ -498,7 +498,7 @@ namespace TelroDor
              {
                  content.Node.sprite = tempSprite;
                  content.Node.SetNativeSize();
-                 content.Node.transform.localScale = content.Double;
+                 content.Node.transform.localScale = content.Scale;
                  content.Node.gameObject.SetActive(true);
                  // Checked because two loads of the same icon can both be in flight before either
                  // finishes, and Add would throw on the duplicate key.
@@ -701,7 +701,7 @@ namespace TelroDor
                 else
                 {
                     TBItemBase item = itemTable.GetDataRow(playerGetTools[i].Tid);
-                    _player.Curl(int.Parse(item.BonusValue));
+                    _player.Cure(int.Parse(item.BonusValue));
                     
                 }
             }
@@ -806,7 +806,7 @@ namespace TelroDor
                 else if (eventArgs.Item.ItemClass == "AddCurHp")
                 {
                     Game.PlaySound("UI", 10, false);
-                    _player.Curl(eventArgs.Item.Count);
+                    _player.Cure(eventArgs.Item.Count);
                 }
                 else if (eventArgs.Item.ItemClass == "AddGold")
                 {
@@ -922,7 +922,7 @@ namespace TelroDor
 		        LoadContent content = new LoadContent();
 		
 		        content.Node = node;
-		        content.Double = iconScale;
+		        content.Scale = iconScale;
 		        content.Name = resourceName;
 		        GameEntry.Resource.LoadAsset(AssetUtility.GetUIAtlas(loadPath),_loadAssetCallbacks,content);
 	        }
