@@ -432,7 +432,7 @@ public class BattleJobTests
         screen = s.Screen();
         Assert.True(Shows(screen, "GameOverPanel") && s.Player.IsDead);
         Assert.Equal(0f, s.Player.CurHp);
-        Assert.Equal(1, NowGameData.Instance._playerRevive);
+        Assert.Equal(1, NowGameData.Instance.PlayerRevive);
         Assert.Equal(clock, Text(screen, "UIMain/GameTimeText"));
 
         s.Run("click GameOverPanel/GiveUpBtn", "wait 1");

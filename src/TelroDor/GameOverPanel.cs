@@ -97,7 +97,7 @@ namespace TelroDor
         {
             // Nothing here stops this count going below zero; the check lives with whoever opens
             // the panel.
-            NowGameData.Instance._playerRevive -= 1;
+            NowGameData.Instance.PlayerRevive -= 1;
             // Before closing, give-up sends the same event with false, so listeners hear one
             // outcome per death.
             GameEntry.Event.Fire(this, PlayerRaisedEventArgs.Create(true));

@@ -50,8 +50,8 @@ namespace TelroDor
         {
             return _playerEvoedWeapon;
         }
-        public int _playerVideoCount;
-        public int _playerRevive { get; set; }
+        public int PlayerVideoCount;
+        public int PlayerRevive { get; set; }
 
         /// <summary>
         /// 击杀数量
@@ -75,8 +75,8 @@ namespace TelroDor
         public void Init(int id)
         {
             // Each run starts with 10 for the video count, 1 revive and level 1.
-            _playerVideoCount = 10;
-            _playerRevive = 1;
+            PlayerVideoCount = 10;
+            PlayerRevive = 1;
             // Dropping the cached player makes the next weapon call look it up again in the
             // current scene.
             _player = null;
@@ -246,7 +246,7 @@ namespace TelroDor
         /// </summary>
         public bool isHaveCount(int count)
         {
-            return _playerVideoCount- count>0;
+            return PlayerVideoCount- count>0;
         }
 
     }

@@ -829,7 +829,7 @@ namespace TelroDor
         {
             _game.Pause();
             // While revives remain, the game-over panel is offered instead of ending the run.
-            if (NowGameData.Instance._playerRevive > 0)
+            if (NowGameData.Instance.PlayerRevive > 0)
             {
                 GameEntry.UI.OpenUIForm(AssetUtility.GetUIFormAsset("GameOverPanel"),Constant.UIGroupNames.TipGroup,true);
             }
