@@ -1204,9 +1204,9 @@ namespace TelroDor
         /// <summary>
         /// toolWeight must hold running totals in ascending order. If it is empty, the fallback
         /// items are moved into it and the fallback list is emptied. If both are empty, reading
-        /// toolWeight[0] throws. The idex argument is not used in the shown code.
+        /// toolWeight[0] throws. The index argument is not used.
         /// </summary>
-        private int WeightChooseID(List<ToolData> toolWeight, int idex)
+        private int WeightChooseID(List<ToolData> toolWeight, int index)
         {
             if (toolWeight.Count == 0 && _chickenAndGold.Count != 0)
             {
