@@ -870,7 +870,7 @@ namespace TelroDor
         }
 
 
-        private void OpenBox(int Count)//把要出来的东西实例化出来  实例化几次由Count决定   把_playerGettools当中的信息出示在界面上放在ADDCountContent 之下
+        private void OpenBox(int Count)//把要出来的东西实例化出来  实例化几次由Count决定   把_playerGetTools当中的信息出示在界面上放在ADDCountContent 之下
         {
             for (int i = 0; i < Count; i++)//实例化相应数量的ItemEntity
             {
